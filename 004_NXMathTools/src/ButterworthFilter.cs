@@ -295,15 +295,15 @@ namespace NXMathTools
             fltpost[1] = fltpost[0];
 
             // Last 2 sample
-            flt[nsamples - 2] =
+            fltpost[0] =
                 CoEff[0] * flt[nsamples - 2] +
                 CoEff[1] * flt[nsamples - 1] +
                 CoEff[2] * fltPostPad[0] +
                 CoEff[3] * fltpost[1] +
                 CoEff[4] * fltpost[2];
 
-            // Used for last 1
-            flt[nsamples - 1] = fltpost[1];
+            fltpost[2] = fltpost[1];
+            fltpost[1] = fltpost[0];
 
 
             for (int i = nsamples - 3; i >= 0; i--)
@@ -319,6 +319,9 @@ namespace NXMathTools
                 fltpost[2] = fltpost[1];
                 fltpost[1] = fltpost[0];
             }
+
+            flt[1] = fltpost[2];
+            flt[0] = fltpost[1];
         }
 
         /// <summary>
@@ -350,12 +353,13 @@ namespace NXMathTools
         /// SamplePeriod is in seconds. High-pass types skip the ratio check and design at 1 / (2.5
         /// * SamplePeriod) - CutOffFreq; for example T = 0.01 s with 5 Hz gives 40 - 5 = 35 Hz.
         /// Every other type, including None, gets critically damped low-pass coefficients. If the
-        /// ratio check fails, flt is not touched.
+        /// ratio check fails, flt is null.
         /// </summary>
-        public void Filter(double[] data, ref double[] flt,
+        public void Filter(double[] data, out double[] flt,
             double SamplePeriod, double CutOffFreq,
             enDigFlt digflt)
         {
+            flt = null;
             double _Freq = 0;
             double _CutOffFreq = 0;
 

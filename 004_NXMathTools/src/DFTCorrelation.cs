@@ -111,8 +111,6 @@ namespace NXMathTools
         public double[] InverseDFT()
         {
             double[] Y = new double[N];
-           
-            double AF = 2.0 / (N );
 
             int sizeOfOutputReals = (int)Math.Floor(NL / FF);
            
@@ -140,10 +138,10 @@ namespace NXMathTools
 
                     // Only magnitudes are used, so coefficient signs and phase are dropped when
                     // rebuilding.
-                    mag = (Math.Abs(IMX[fBin])) / AF;
+                    mag = (Math.Abs(IMX[fBin]));
                     Y[k] = Y[k] + (mag * SinTheta );
                     
-                    mag =( Math.Abs(REX[fBin])) / AF;
+                    mag =( Math.Abs(REX[fBin]));
                     Y[k] = Y[k] + (mag * CosTheta);
                 }
 

@@ -63,11 +63,11 @@ namespace NXMathTools
             double sinLon = Math.Sin(lon);
             double cosLon = Math.Cos(lon);
 
-            double N = a / Math.Sqrt(cosLon * cosLon + e2 * sinLon * sinLon);
+            double N = a / Math.Sqrt(cosLat * cosLat + e2 * sinLat * sinLat);
 
-            PosInEcef[0] = (N + alt) * cosLon * cosLat;
-            PosInEcef[1] = (N + alt) * cosLon * sinLat;
-            PosInEcef[2] = ((N) * e2 + alt) * sinLon;
+            PosInEcef[0] = (N + alt) * cosLat * cosLon;
+            PosInEcef[1] = (N + alt) * cosLat * sinLon;
+            PosInEcef[2] = ((N) * e2 + alt) * sinLat;
         }
        
         /// <summary>
@@ -96,7 +96,7 @@ namespace NXMathTools
             double lon = lonDGS * radPerDg;
 
             // 0.0066943799901413165 is the WGS-84 first eccentricity squared, f(2-f).
-            double nu = a / Math.Sqrt(1 - (0.0066943799901413165 * Math.Sin(lon) * Math.Sin(lon)));
+            double nu = a / Math.Sqrt(1 - (0.0066943799901413165 * Math.Sin(lat) * Math.Sin(lat)));
 
             double sin_lat = Math.Sin(lat);
             double cos_lat = Math.Cos(lat);
@@ -109,10 +109,10 @@ namespace NXMathTools
             ecefItem = new ECEFItem();
             // The ref argument is replaced with a new ECEFItem, so any object the caller passed in
             // is left unchanged.
-            ecefItem.x = (nu + altitude) * (Math.Cos(lon) * Math.Cos(lat));
-            ecefItem.y = (nu + altitude) * (Math.Cos(lon) * Math.Sin(lat));
+            ecefItem.x = (nu + altitude) * (Math.Cos(lat) * Math.Cos(lon));
+            ecefItem.y = (nu + altitude) * (Math.Cos(lat) * Math.Sin(lon));
             // 0.9933056200098587 is 1 - e².
-            ecefItem.z = (0.9933056200098587 * nu + altitude) * Math.Sin(lon);
+            ecefItem.z = (0.9933056200098587 * nu + altitude) * Math.Sin(lat);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace NXMathTools
         /// <param name="fromPosInEcef">地点Aの ECEF</param>
         /// <param name="toPosInEcef">地点Bの ECEF</param>
         /// <returns>地点A-B間の距離。m</returns>
-        private double NXGet_Distance_ECEF(ECEFItem fromPosInEcef, ECEFItem toPosInEcef)
+        internal double NXGet_Distance_ECEF(ECEFItem fromPosInEcef, ECEFItem toPosInEcef)
         {
             // This is the straight-line chord distance, not the distance along the surface. The
             // result is in the inputs' units and is the same if the two points are swapped.

@@ -99,7 +99,7 @@ namespace NXMathTools
         /// <summary>
         /// Stop is inclusive. On ties the first index is kept.
         /// </summary>
-        public double Max(int Start, int Stop, double[] data, ref int index)
+        public double Max(int Start, int Stop, double[] data, out int index)
         {
             int n = data.Length;
 
@@ -165,7 +165,7 @@ namespace NXMathTools
         /// Stop is exclusive here. The search starts from data[0] at index 0, so data[0] also
         /// competes when Start is above zero.
         /// </summary>
-        public double Min(int Start, int Stop, double[] data, ref int index)
+        public double Min(int Start, int Stop, double[] data, out int index)
         {
             index = 0;
             double min = data[0];

@@ -44,8 +44,10 @@ namespace NXMathTools
             return DetectCrossings(data, crossingPoint, ref crossingIdxData, ref crossingSlopeIdxData);
         }
 
-        public bool FindCrossing(double[] data, int _from, int _to, double crossingPoint, ref double[] crossingIdxData, ref enTDSlope[] crossingSlopeIdxData)
+        public bool FindCrossing(double[] data, int _from, int _to, double crossingPoint, out double[] crossingIdxData, out enTDSlope[] crossingSlopeIdxData)
         {
+            crossingIdxData = null;
+            crossingSlopeIdxData = null;
             From = _from;
             To = _to - nPoints;
             return DetectCrossings(data, crossingPoint, ref crossingIdxData, ref crossingSlopeIdxData);

@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NXMathTools;
+using Xunit;
+
+namespace NXTests
+{
+    /// <summary>
+    /// 004_NXMathTools: one test per job with the check values of the notes, then the mended slips
+    /// (zero-phase edges, inverse DFT scale, Geo2Ecef lat/lon) and the branches the jobs rest on.
+    /// </summary>
+    public class NXMathToolsTests
+    {
+        private static double[] NXSine(double hz, int seconds, int samplesPerSec)
+        {
+            return new NXMaths().WaveGenerator(NXMaths.WaveType.Sin, hz, 0, seconds, samplesPerSec);
+        }
+
+        [Fact]
+        public void Filter_ButterworthLowPass_HalvesPowerAtCutoff()
+        {
+            double[] flt;
+            new ButterworthFilter().Filter(NXSine(10, 2, 100), out flt, 0.01, 10, enDigFlt.LPButterWorth);
+
+            Assert.Equal(200, flt.Length);
+            Assert.Equal(0.7071, flt.Skip(100).Max(v => Math.Abs(v)), 3);
+        }
+
+        [Fact]
+        public void Filter_RatioCheck_ZeroPhasedCriticalDampedFailsAt20HzCut3_ButterworthPasses()
+        {
+            double[] speed = Enumerable.Range(0, 100).Select(i => 3.0 + Math.Sin(i * 0.2)).ToArray();
+            ButterworthFilter bwf = new ButterworthFilter();
+
+            double[] fltCD;
+            bwf.Filter(speed, out fltCD, 0.05, 3.0, enDigFlt.LPZeroPhasedCD);
+            double[] fltBW;
+            bwf.Filter(speed, out fltBW, 0.05, 3.0, enDigFlt.LPZeroPhasedBW);
+
+            Assert.Null(fltCD);
+            Assert.Equal(speed.Length, fltBW.Length);
+        }
+
+        [Fact]
+        public void Filter_ZeroPhased_EdgesAreForwardPlusBackwardPass()
+        {
+            // Reference values from a separate forward pass (same pads) followed by a backward pass
+            // over the forward output and its post-pad.
+            double[] ramp = Enumerable.Range(0, 60).Select(i => 10 + 0.5 * i).ToArray();
+            double[] flt;
+            new ButterworthFilter().Filter(ramp, out flt, 0.01, 5, enDigFlt.LPZeroPhasedBW);
+
+            Assert.Equal(7.3633, flt[0], 3);
+            Assert.Equal(8.7572, flt[1], 3);
+            Assert.Equal(25.0009, flt[30], 3);
+            Assert.Equal(38.5892, flt[58], 3);
+            Assert.Equal(38.6987, flt[59], 3);
+        }
+
+        [Fact]
+        public void LeastSquaresFit_Line()
+        {
+            double slope = 0, intercept = 0, r = 0;
+            new CurveFit().LeastSquaresFit(new double[] { 0, 1, 2, 3 }, new double[] { 1, 3, 5, 7 }, ref slope, ref intercept, ref r);
+
+            Assert.Equal(2.0, slope, 9);
+            Assert.Equal(1.0, intercept, 9);
+            Assert.Equal(1.0, r, 9);
+        }
+
+        [Fact]
+        public void PolynomialCurveFit_2ndOrder_Quadratic()
+        {
+            double[] x = { -2, -1, 0, 1, 2, 3 };
+            double[] y = x.Select(v => v * v + 2 * v + 1).ToArray();
+            double a0 = 0, a1 = 0, a2 = 0;
+            new NXMaths.PolynomialCurveFit_2ndOrder().Get_CoEfficients(x, y, ref a0, ref a1, ref a2);
+
+            Assert.Equal(1.0, a0, 9);
+            Assert.Equal(2.0, a1, 9);
+            Assert.Equal(1.0, a2, 9);
+        }
+
+        [Fact]
+        public void DFT_AutoPowerSpectrum_UnitSinePeaksAt1Hz()
+        {
+            DFTCorrelation dft = new DFTCorrelation();
+            dft.DFT(NXSine(1, 2, 100), 2.0, 100);
+
+            double[] power = dft.AutoPowerSpectrum();
+            double[] hz = dft.AutoPowerSpectrum_XAxisFrequencies();
+            int peak = Array.IndexOf(power, power.Max());
+
+            Assert.Equal(1.0, hz[peak], 9);
+            Assert.Equal(1.0, power[peak], 6);
+        }
+
+        [Fact]
+        public void InverseDFT_RebuildsTheUnitSine()
+        {
+            double[] sine = NXSine(1, 2, 100);
+            DFTCorrelation dft = new DFTCorrelation();
+            dft.DFT(sine, 2.0, 100);
+
+            double[] rebuilt = dft.InverseDFT();
+
+            Assert.Equal(200, rebuilt.Length);
+            Assert.Equal(1.0, rebuilt.Max(), 3);
+            Assert.Equal(sine[25], rebuilt[25], 3);
+        }
+
+        [Fact]
+        public void ECEF_ConversionAndDistances_BothConvertersAgree()
+        {
+            var equator = EarthCenteredEarthFixed.ECEFConverter_Precision.Convert(0, 0, 0);
+            Assert.Equal(6378137.0, equator.x, 6);
+            Assert.Equal(0.0, equator.y, 6);
+            Assert.Equal(0.0, equator.z, 6);
+
+            var p0 = EarthCenteredEarthFixed.ECEFConverter_Precision.Convert(51.5, -0.1, 0);
+            var p1 = EarthCenteredEarthFixed.ECEFConverter_Precision.Convert(51.6, 0.2, 10);
+            Assert.Equal(3978642, p0.x, 0);
+            Assert.Equal(-6944, p0.y, 0);
+            Assert.Equal(4968362, p0.z, 0);
+            double chord = Math.Sqrt((p1.x - p0.x) * (p1.x - p0.x) + (p1.y - p0.y) * (p1.y - p0.y) + (p1.z - p0.z) * (p1.z - p0.z));
+
+            double high = new NX_GNSS_ECEF_HIGHPRECISION_CONVERTER_CLASS().NX_GetDistance(51.5, -0.1, 0, 51.6, 0.2, 10);
+            double welvavel = new NX_GNSS_ECEF_WELVAVEL_CONVERTER_CLASS().NX_GetDistance(51.5, -0.1, 0, 51.6, 0.2, 10);
+
+            Assert.Equal(chord, high, 6);
+            Assert.Equal(high, welvavel, 6);
+        }
+
+        [Fact]
+        public void Vincenty_FlindersPeakToBuninyong_ThroughPositionVectors()
+        {
+            double flindersLat = -(37 + 57 / 60.0 + 3.72030 / 3600.0);
+            double flindersLon = 144 + 25 / 60.0 + 29.52440 / 3600.0;
+            double buninyongLat = -(37 + 39 / 60.0 + 10.15610 / 3600.0);
+            double buninyongLon = 143 + 55 / 60.0 + 35.38390 / 3600.0;
+            double[] lat = { flindersLat, buninyongLat, flindersLat };
+            double[] lon = { flindersLon, buninyongLon, flindersLon };
+            List<double> ns = null, ew = null, xy = null;
+
+            new NX_GNSS_Build_PositionVector_Methods().NX_Build_PositionVectos_FromOrigin_ToCoordinateLocaton_VINCENTY_ELLIPSOID(
+                0, lat.Length, flindersLat, flindersLon, lat, lon, ref ns, ref ew, ref xy);
+
+            Assert.Equal(54972.271, xy[1], 3);
+            Assert.True(ns[1] > 0 && ew[1] < 0);
+            Assert.Equal(0.0, xy[2]);
+        }
+
+        [Fact]
+        public void PositionVectors_ECEFHighPrecisionMatchVincenty_AndOdometerSumsTheSteps()
+        {
+            double[] lat = Enumerable.Range(0, 6).Select(i => 51.5 + 0.0002 * i).ToArray();
+            double[] lon = Enumerable.Range(0, 6).Select(i => -0.1 + 0.0003 * i).ToArray();
+            double[] alt = new double[6];
+            NX_GNSS_Build_PositionVector_Methods pvm = new NX_GNSS_Build_PositionVector_Methods();
+            List<double> ns = null, ew = null, xy = null, vNs = null, vEw = null, vXy = null;
+
+            pvm.NX_Build_PositionVectos_X_Y_XY_ECEF_HIGH_PRECISION_CONVERTER(0, 6, 51.5, -0.1, 0, lat, lon, alt, ref ns, ref ew, ref xy);
+            pvm.NX_Build_PositionVectos_FromOrigin_ToCoordinateLocaton_VINCENTY_ELLIPSOID(0, 6, 51.5, -0.1, lat, lon, ref vNs, ref vEw, ref vXy);
+            double[] odo = null;
+            pvm.NX_Get_Builds_Odometer_From_XYData_Arrays(0, 6, ew.ToArray(), ns.ToArray(), ref odo);
+
+            Assert.InRange(xy[5], 100, 200);
+            for (int i = 0; i < 6; i++)
+            {
+                Assert.Equal(vXy[i], xy[i], 2);
+                Assert.Equal(vEw[i], ew[i], 2);
+                Assert.Equal(vNs[i], ns[i], 2);
+            }
+            Assert.Equal(xy[5], odo[5], 2);
+        }
+
+        [Fact]
+        public void Haversine_OneDegreeOfLongitudeOnTheEquator()
+        {
+            Assert.Equal(111.195, new NX_Haversine().GetDistance(0, 0, 0, 1), 3);
+        }
+
+        [Fact]
+        public void NXStats_MeanVarStdMaxMin()
+        {
+            double[] data = { 3, 9, 1, 7, 5 };
+            NXStats nxs = new NXStats();
+
+            int maxIdx, minIdx;
+            double max = nxs.Max(0, 4, data, out maxIdx);
+            double min = nxs.Min(0, 5, data, out minIdx);
+
+            Assert.Equal(5.0, nxs.Mean(data));
+            Assert.Equal(10.0, nxs.Var(data), 9);
+            Assert.Equal(Math.Sqrt(10.0), nxs.Std(data), 9);
+            Assert.Equal((9.0, 1), (max, maxIdx));
+            Assert.Equal((1.0, 2), (min, minIdx));
+        }
+
+        [Fact]
+        public void ThresholdDetector_FindCrossing_BothSlopes_AndNoneOnFlatData()
+        {
+            double[] sine = NXSine(1, 2, 100);
+            ThresholdDetector td = new ThresholdDetector();
+            td.DataPeriod = 0.01;
+
+            double[] crossings;
+            enTDSlope[] slopes;
+            bool found = td.FindCrossing(sine, 0, sine.Length, 0.0, out crossings, out slopes);
+
+            Assert.True(found);
+            Assert.Equal(new double[] { 50, 100, 150 }, crossings);
+            Assert.Equal(new[] { enTDSlope.TDFalling, enTDSlope.TDRising, enTDSlope.TDFalling }, slopes);
+
+            found = td.FindCrossing(new double[100], 0, 100, 0.0, out crossings, out slopes);
+            Assert.False(found);
+            Assert.Null(crossings);
+        }
+
+        [Fact]
+        public void SlopeDetector_Detect_FindsWhereTheRiseBegins()
+        {
+            // Speed falling to a minimum at sample 30, then rising; settings as 001 uses them.
+            double[] speed = Enumerable.Range(0, 60).Select(i => 1.0 + 0.1 * Math.Abs(i - 30)).ToArray();
+            SlopeDetector sd = new SlopeDetector();
+            sd.DataPeriod = 0.05;
+            sd.SlopeThreshold = 0.0;
+
+            int idx = -1;
+            bool found = sd.Detect(speed, 10, ref idx, enTDSlope.TDRising, enTDDirection.Forwards);
+
+            Assert.True(found);
+            Assert.Equal(31, idx);
+        }
+
+        [Fact]
+        public void Integration_Simpson_XSquared()
+        {
+            NXMaths nxm = new NXMaths();
+            double result = 0;
+            nxm.Integrate_SimpsonsOneThird_Rule(new double[] { 0, 1, 4, 9, 16 }, 0, 4, 1.0, ref result);
+
+            double a01 = 0, a12 = 0, a23 = 0;
+            nxm.Integrate_Composite_Simpsons_Rule(1.0, 0, 1, 4, 9, ref a01, ref a12, ref a23);
+
+            Assert.Equal(21.333, result, 3);
+            Assert.Equal(1 / 3.0, a01, 9);
+            Assert.Equal(7 / 3.0, a12, 9);
+            Assert.Equal(19 / 3.0, a23, 9);
+        }
+    }
+}
