@@ -345,6 +345,10 @@ namespace NXDatabase_MsgStreamDecoder
                 // Assign back new list to session
                 nxBSDecoder.nx_UBX_GNSS_MsgList = _UBX_Decoder.nx_UBX_GNSS_MsgList;
             }
+            else
+                // No packets (a raw .ubx log): end the UBX decoder's tasks, which would spin on
+                // for ever.
+                _UBX_Decoder.isDataSourceComplete = true;
         }
     }
 }
