@@ -1,10 +1,4 @@
 using System;
-using NX_Geoinformatics;
-using NX_Unmanaged_Type_Extensions;
-using NX_ArrayCalcAlgoLib;
-using NX_TimeConversions;
-using NX_GNSS_Tools;
-using NXData;
 
 namespace NX_Session
 {

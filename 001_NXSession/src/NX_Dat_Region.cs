@@ -152,8 +152,8 @@ namespace NX_Session
             posVectorItem.startTOW_Time = endUser_DatRegion_StartTime;
             posVectorItem.finishTOW_Time = endUser_DatRegion_FinishTime;
 
-            double[] GNSSTimeArray, GNSSSpeedArray;
-            nxSession.NXGet_GNSS_Doppler_Speed(out GNSSTimeArray, out GNSSSpeedArray);
+            double[] GNSSTimeArray = null, GNSSSpeedArray = null;
+            nxSession.NXGet_GNSS_Doppler_Speed(ref GNSSTimeArray, ref GNSSSpeedArray);
             double[] pvtTOWArray = GNSSTimeArray;
 
             int GNSS_Idx_Start = 0;
@@ -161,8 +161,8 @@ namespace NX_Session
             int GNSS_Idx_Finish = 0;
             nxSession.NX_FindClosest(region_time_End, pvtTOWArray, out GNSS_Idx_Finish);
 
-            double[] imu_TimeArray, xAxisAccArray;
-            nxSession.NXGet_IMU_AccX(out imu_TimeArray, out xAxisAccArray);
+            double[] imu_TimeArray = null, xAxisAccArray = null;
+            nxSession.NXGet_IMU_AccX(ref imu_TimeArray, ref xAxisAccArray);
             double[] imu_20hz_TimeArray = imu_TimeArray;
 
             // The IMU window is looked up from the GNSS sample times actually chosen, not from the
@@ -218,7 +218,7 @@ namespace NX_Session
 
             /////////////////////////////////////////////////////////////////////////
 
-            double[] speedArrayAfterCubicSpline, speedAccelerationArrayAfterCubicSpline, times1;
+            double[] speedArrayAfterCubicSpline, speedAccelerationArrayAfterCubicSpline, times1 = null;
 
             var samplePeriod_20hz = posVectorItem.NX_GetGNSS_SamplePeriod_20hz();
             var samplePeriod_100hz = posVectorItem.NX_GetGNSS_SamplePeriod_100hz();
@@ -229,7 +229,7 @@ namespace NX_Session
                                 out speedArrayAfterCubicSpline, out speedAccelerationArrayAfterCubicSpline);
 
             nxSession.NXBuild_Derivative_DataArray(speedArrayAfterCubicSpline,
-                                    speedAccelerationArrayAfterCubicSpline, out times1);
+                                    speedAccelerationArrayAfterCubicSpline, ref times1);
             int startIdx = 0;
             // The first array returned by the cubic spline call is searched as a time axis. It is
             // also what fills the 100 Hz TOW column below.
@@ -663,7 +663,7 @@ namespace NX_Session
 
                     // The origin altitude goes under Alt_HAMSL. For ellipsoid height, an extra
                     // delimiter shifts it into the HAE column. With NONE, no altitude is written.
-                    if (posVectorItem.enALtitide_State != GNSS_PositionVectorItem.enALtitide.NONE)
+                    if (posVectorItem.enALtitide_State != GNSS_PositionVectorItem.enALtitide.None)
                     {
                         if (posVectorItem.enALtitide_State == GNSS_PositionVectorItem.enALtitide.HeightAboveMeanSeaLevel)
                             __text += nx_Delimiter + nxSession.NXGetFormatedNumber(posVectorItem.originAltitude, spaces, format_2);
@@ -769,7 +769,7 @@ namespace NX_Session
             List<double> yAxeList = null;
             List<double> xyAxeList = null;
             nxSession.NX_Build_PositionVectos_X_Y_XY_VINCENTY_ELLIPSOID(endUser_DatRegion_StartTime, endUser_DatRegion_FinishTime,
-                out xAxeList, out yAxeList, out xyAxeList);
+                out yAxeList, out xAxeList, out xyAxeList);
 
             double[] yAxes = yAxeList.ToArray();
             double[] xAxes = xAxeList.ToArray();
@@ -819,12 +819,12 @@ namespace NX_Session
             List<NX_MSG_UBX_NAV_PVT> PVT_List = null;
             // When no PVT list is available, this returns false before any header is added. The
             // section is then absent from the file, while the other sections are still written.
-            if (!nxSession.nxPVT_GetList(out PVT_List)) return false;
+            if (!nxSession.nxPVT_GetList(ref PVT_List)) return false;
             if (PVT_List == null) return false;
 
             double[] xData_GNSS_Time_Corrected = null;
             double[] yData_GNSS_Speed_Corrected = null;
-            nxSession.NXGet_GNSS_Doppler_Speed_Corrected(out xData_GNSS_Time_Corrected, out yData_GNSS_Speed_Corrected);
+            nxSession.NXGet_GNSS_Doppler_Speed_Corrected(ref xData_GNSS_Time_Corrected, ref yData_GNSS_Speed_Corrected);
 
             csvList.Add("[NX_BEGIN_GNSS_NAV_PVT]");
             csvList.Add("ItemNo" + nx_Delimiter + "TOW" + nx_Delimiter + "Lat" + nx_Delimiter + "Lon" + nx_Delimiter + "numSV" + nx_Delimiter + "gSpeed");
@@ -1169,7 +1169,7 @@ namespace NX_Session
             // end zone. Rows are read by raw GNSS index, so the returned lists must cover that
             // full index range.
             nxSession.NX_Build_PositionVectos_X_Y_XY_VINCENTY_ELLIPSOID(startTime, finishTime,
-                out xAxeList, out yAxeList, out xyAxeList);
+                out yAxeList, out xAxeList, out xyAxeList);
 
             double[] yAxes = yAxeList.ToArray();
             double[] xAxes = xAxeList.ToArray();
@@ -1218,12 +1218,12 @@ namespace NX_Session
         {
 
             List<NX_MSG_UBX_NAV_PVT> PVT_List = null;
-            if (!nxSession.nxPVT_GetList(out PVT_List)) return false;
+            if (!nxSession.nxPVT_GetList(ref PVT_List)) return false;
             if (PVT_List == null) return false;
 
             double[] xData_GNSS_Time_Corrected = null;
             double[] yData_GNSS_Speed_Corrected = null;
-            nxSession.NXGet_GNSS_Doppler_Speed_Corrected(out xData_GNSS_Time_Corrected, out yData_GNSS_Speed_Corrected);
+            nxSession.NXGet_GNSS_Doppler_Speed_Corrected(ref xData_GNSS_Time_Corrected, ref yData_GNSS_Speed_Corrected);
 
             csvItemsList.Add("[NX_BEGIN_GNSS_NAV_PVT]");
             csvItemsList.Add("ItemNo" + nx_Delimiter + "TOW" + nx_Delimiter + "Lat" + nx_Delimiter + "Lon" + nx_Delimiter + "numSV" + nx_Delimiter + "gSpeed");

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Excel = Microsoft.Office.Interop.Excel;
 using NXMathTools;
-using NXDataBase;
 using NXDatabase_MsgStreamDecoder;
 
 namespace NX_Session
@@ -502,12 +500,12 @@ namespace NX_Session
         public void NX_Find_LatLon_AtTime_From_StatsMean( double atTime, ref double meanLAT, ref double meanLON, ref double meanHAMSL, ref double meanHAE)
         {
             int x = 0;
-            NX_FindClosest(atTime, xData_GNSS_Time_RAW, ref x);
+            NX_FindClosest(atTime, xData_GNSS_Time_RAW, out x);
             int T1 = 0;
             // The window runs from 2 s before atTime to one 100 Hz period after it.
-            NX_FindClosest(atTime-2.0, xData_GNSS_Time_RAW, ref T1);
+            NX_FindClosest(atTime-2.0, xData_GNSS_Time_RAW, out T1);
             int T2 = 0;
-            NX_FindClosest(atTime + sampleTimePeriod_GNSS_100HZ, xData_GNSS_Time_RAW, ref T2);
+            NX_FindClosest(atTime + sampleTimePeriod_GNSS_100HZ, xData_GNSS_Time_RAW, out T2);
 
 
             NXStats nXStats = new NXStats();
@@ -554,13 +552,13 @@ namespace NX_Session
         {
 
             int x = 0;
-            NX_FindClosest(atTime, xData_GNSS_Time_RAW, ref x);
+            NX_FindClosest(atTime, xData_GNSS_Time_RAW, out x);
             // USE A WINDOW OF 2 SECONDS.
             //
             int T1 = 0;
-            NX_FindClosest(atTime - 2.0, xData_GNSS_Time_RAW, ref T1);
+            NX_FindClosest(atTime - 2.0, xData_GNSS_Time_RAW, out T1);
             int T2 = 0;
-            NX_FindClosest(atTime + sampleTimePeriod_GNSS_100HZ, xData_GNSS_Time_RAW, ref T2);
+            NX_FindClosest(atTime + sampleTimePeriod_GNSS_100HZ, xData_GNSS_Time_RAW, out T2);
 
             NXStats nXStats = new NXStats();
             List<double> listOfValuesTime = new List<double>();
@@ -639,9 +637,9 @@ namespace NX_Session
             GeodeticCalculator geo = new GeodeticCalculator();
             Ellipsoid reference = Ellipsoid.WGS84;
             int seriesEntryIterator = 0;
-            NX_FindClosest(towBegin, xData_GNSS_Time_RAW, ref seriesEntryIterator);
+            NX_FindClosest(towBegin, xData_GNSS_Time_RAW, out seriesEntryIterator);
             int cutOff = 0;
-            NX_FindClosest(towEnd, xData_GNSS_Time_RAW, ref cutOff);
+            NX_FindClosest(towEnd, xData_GNSS_Time_RAW, out cutOff);
             int count = yData_GNSS_Lat_RAW.Length;
 
             // Index 0 is skipped and the end index is kept inside the array. Samples outside the
@@ -727,7 +725,7 @@ namespace NX_Session
                 yAxisPositionVector_NorthSouth_List[x] = distance_NorthSouth;
             }
         }
-        public void NX_Build_PositionVectos_X_Y_XY_VINCENTY_ELLIPSOID(double towBegin, double towEnd, ref List<double> yAxisPositionVector_NorthSouth_List, ref List<double> xAxisPositionVector_EastWest_List, ref List<double> PositionVector_FromOrigin_ToLocation_List)
+        public void NX_Build_PositionVectos_X_Y_XY_VINCENTY_ELLIPSOID(double towBegin, double towEnd, out List<double> yAxisPositionVector_NorthSouth_List, out List<double> xAxisPositionVector_EastWest_List, out List<double> PositionVector_FromOrigin_ToLocation_List)
         {
 
             GeodeticCalculator geo = new GeodeticCalculator();
@@ -756,11 +754,11 @@ namespace NX_Session
             // USE A WINDOW OF 2 SECONDS BEFORE THE BEGIN TIME.
             //
             int obs_TOW = 0;
-            NX_FindClosest(towBegin, xData_GNSS_Time_RAW, ref obs_TOW);
+            NX_FindClosest(towBegin, xData_GNSS_Time_RAW, out obs_TOW);
             int T1 = 0;
-            NX_FindClosest(towBegin - 2.0, xData_GNSS_Time_RAW, ref T1);
+            NX_FindClosest(towBegin - 2.0, xData_GNSS_Time_RAW, out T1);
             int T2 = 0;
-            NX_FindClosest(towEnd, xData_GNSS_Time_RAW, ref T2);
+            NX_FindClosest(towEnd, xData_GNSS_Time_RAW, out T2);
 
             // NEW FOR 2.0.0.7.
             // NEW WINDOW WE ARE SETTING THE LAT/LON FIELD HERE, FROM THE WINDOW...
@@ -878,9 +876,9 @@ namespace NX_Session
 
 
             int obs_TOW = 0;
-            NX_FindClosest(towBegin, xData_GNSS_Time_RAW, ref obs_TOW);
+            NX_FindClosest(towBegin, xData_GNSS_Time_RAW, out obs_TOW);
             int seriesExit = 0;
-            NX_FindClosest(towEnd, xData_GNSS_Time_RAW, ref seriesExit);
+            NX_FindClosest(towEnd, xData_GNSS_Time_RAW, out seriesExit);
 
             // ORIGIN LOCATION...
             // THE ORIGIN IS THE SAMPLE AT THE START OF THE OBSERVATION WINDOW...

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NXDatabase;
 using NXDatabase_MsgStreamDecoder;
 using NXMathTools;
 
@@ -8,7 +7,7 @@ namespace NX_Session
 {
    public partial class NX_Session
    {
-      public void NX_Build_PositionVectos_X_Y_XY_RAW_Haversine(double towBegin, double towEnd, double latOrigin, double lonOrigin,ref List<double> yAxisPositionVector_NorthSouth_List, ref List<double> xAxisPositionVector_EastWest_List, ref List<double> PositionVector_FromOrigin_ToLocation_List)
+      public void NX_Build_PositionVectos_X_Y_XY_RAW_Haversine(double towBegin, double towEnd, double latOrigin, double lonOrigin,out List<double> yAxisPositionVector_NorthSouth_List, out List<double> xAxisPositionVector_EastWest_List, out List<double> PositionVector_FromOrigin_ToLocation_List)
       {
          NX_Haversine nx_Haversine = new NX_Haversine();
          double[] arrLAT = yData_GNSS_Lat_RAW;
@@ -227,7 +226,7 @@ namespace NX_Session
 
       public void NX_Get_Builds_Odometer_From_XYData_Arrays(int idxBegin, int idxEnd,
                                                             double[] xAxisVector, double[] yAxisVector,
-                                                            ref double[] odometer_Array)
+                                                            out double[] odometer_Array)
       {
          odometer_Array = new double[xAxisVector.Length];
          double dx = 0.0;
@@ -433,12 +432,12 @@ namespace NX_Session
       {
          double[] arrIMU_AccX = null;
          double[] arrIMU_time = null;
-         NXGet_IMU_AccX(out arrIMU_time, out arrIMU_AccX);
+         NXGet_IMU_AccX(ref arrIMU_time, ref arrIMU_AccX);
 
          ButterworthFilter bwf = new ButterworthFilter();
          double[] arrGNSS_velocity = null;
          double[] arrGNSS_time = null;
-         NXGet_GNSS_Doppler_Speed(out arrGNSS_time, out arrGNSS_velocity);
+         NXGet_GNSS_Doppler_Speed(ref arrGNSS_time, ref arrGNSS_velocity);
          arrIMU_AccX = null;
 
          double lowPassFilterCutOff = this.lowPassCutOff_VelocityThreshold_GNSS;
@@ -446,7 +445,7 @@ namespace NX_Session
          double[] arrVelocity_FiletedLowPass = null;
          // Every routine applies the same low-pass filter settings. This keeps region indices
          // found on one filtered series valid on the others.
-         bwf.Filter(arrGNSS_velocity, out arrVelocity_FiletedLowPass, samplePeriod, lowPassFilterCutOff, enDigFlt.LOWPASS);
+         bwf.Filter(arrGNSS_velocity, out arrVelocity_FiletedLowPass, samplePeriod, lowPassFilterCutOff, enDigFlt.LPZeroPhasedBW);
 
          SlopeDetector slopeDetector = new SlopeDetector();
          slopeDetector.DataPeriod = 0.05;    //20Hz
@@ -456,7 +455,7 @@ namespace NX_Session
          // The search goes from the current start along the filtered speed. Slope threshold 0 with
          // a rising, positive direction looks for where the rise begins. Only the start is moved;
          // the end and the IMU end stay as found.
-         bool found = slopeDetector.Detect(arrVelocity_FiletedLowPass, pri.idxEvent_RegionStart_GNSS, out slopeIdxRegionStart_GNSS, enTDSlope.RISING, enTDDirection.DIR_POSITIVE);
+         bool found = slopeDetector.Detect(arrVelocity_FiletedLowPass, pri.idxEvent_RegionStart_GNSS, ref slopeIdxRegionStart_GNSS, enTDSlope.TDRising, enTDDirection.Forwards);
          if (found)
          {
             pri.idxEvent_RegionStart_GNSS = slopeIdxRegionStart_GNSS;
@@ -491,19 +490,19 @@ namespace NX_Session
          //need the velocity data to work off of
          double[] arrVelocity = null;
          double[] arrGNSS_time = null;
-         NXGet_GNSS_Doppler_Speed(out arrGNSS_time, out arrVelocity);
+         NXGet_GNSS_Doppler_Speed(ref arrGNSS_time, ref arrVelocity);
 
          //need the IMU accel data to work off of
          double[] arrIMU_time = null;
          double[] arrIMU_AccX = null;
-         NXGet_IMU_AccX(out arrIMU_time, out arrIMU_AccX);
+         NXGet_IMU_AccX(ref arrIMU_time, ref arrIMU_AccX);
 
          
          ButterworthFilter bwf = new ButterworthFilter();
          double[] arrVelocity_FiltedLowPass = null;
          double lowPassFilterCutOff = this.lowPassCutOff_VelocityThreshold_GNSS;
          double samplePeriod = this.sampleTimePeriod_GNSS_20HZ;
-         bwf.Filter(arrVelocity, out arrVelocity_FiltedLowPass, samplePeriod, lowPassFilterCutOff, enDigFlt.LOWPASS);
+         bwf.Filter(arrVelocity, out arrVelocity_FiltedLowPass, samplePeriod, lowPassFilterCutOff, enDigFlt.LPZeroPhasedBW);
 
          foreach (NX_PaddleRegionItem pri in nxPaddleRegionList)
          {
@@ -593,19 +592,19 @@ namespace NX_Session
       {
          double[] arrVelocity = null;
          double[] arrGPS_time = null;
-         NXGet_GNSS_Doppler_Speed(out arrGPS_time, out arrVelocity);
+         NXGet_GNSS_Doppler_Speed(ref arrGPS_time, ref arrVelocity);
 
          double[] arrIMU_AccX = null;
          double[] arrIMU_time = null;
 
-         NXGet_IMU_AccX(out arrIMU_time, out arrIMU_AccX);
+         NXGet_IMU_AccX(ref arrIMU_time, ref arrIMU_AccX);
 
 
          ButterworthFilter bwf = new ButterworthFilter();
          double[] arrVelocity_FiltedLowPass = null;
          double lowPassFilterCutOff = this.lowPassCutOff_VelocityThreshold_GNSS;
          double samplePeriod = this.sampleTimePeriod_GNSS_20HZ;
-         bwf.Filter(arrVelocity, out arrVelocity_FiltedLowPass, samplePeriod, lowPassFilterCutOff, enDigFlt.LOWPASS);
+         bwf.Filter(arrVelocity, out arrVelocity_FiltedLowPass, samplePeriod, lowPassFilterCutOff, enDigFlt.LPZeroPhasedBW);
 
 
          List<double> nx_BaseLine_YForce = new List<double>();           //gets all the yForce values between nx_Baseline_PaddleRegionList
@@ -647,7 +646,7 @@ namespace NX_Session
             double[] arrLocal_yData = nxMath.bbsSubset(arrVelocity, idx_Velocity_Start, idx_Velocity_End);
             // The straight-line fit uses the unfiltered speed against GNSS time over the gap. A
             // strongly negative slope marks a gap where the boat is slowing down.
-            cft.LeastSquaresFit(arrLocal_xData, arrLocal_yData, out cft_offset, out cft_cor, out cft_slope);
+            cft.LeastSquaresFit(arrLocal_xData, arrLocal_yData, ref cft_slope, ref cft_offset, ref cft_cor);
             nx_BaseLine_Velocity_Slope.Add(cft_slope);
             nx_BaseLine_Velocity_Offset.Add(cft_offset);
 
@@ -735,18 +734,18 @@ namespace NX_Session
          _nxPaddleRegionList = new List<NX_PaddleRegionItem>();
          double[] arrGPS_Doppler_Speed = null;
          double[] arrGPS_TOW = null;
-         NXGet_GNSS_Doppler_Speed(out arrGPS_TOW, out arrGPS_Doppler_Speed);
+         NXGet_GNSS_Doppler_Speed(ref arrGPS_TOW, ref arrGPS_Doppler_Speed);
 
          double[] arrIMU_AccX = null;
          double[] arrIMU_time = null;
-         NXGet_IMU_AccX(out arrIMU_time, out arrIMU_AccX);
+         NXGet_IMU_AccX(ref arrIMU_time, ref arrIMU_AccX);
          arrIMU_AccX = null;
 
          double[] arrGPS_Doppler_Speed_Filtered = null;
 
          double lowPassFilterCutOff = this.lowPassCutOff_VelocityThreshold_GNSS;
          double samplePeriod = this.sampleTimePeriod_GNSS_20HZ;
-         filter.Filter(arrGPS_Doppler_Speed, out arrGPS_Doppler_Speed_Filtered, samplePeriod, lowPassFilterCutOff, enDigFlt.LOWPASS);
+         filter.Filter(arrGPS_Doppler_Speed, out arrGPS_Doppler_Speed_Filtered, samplePeriod, lowPassFilterCutOff, enDigFlt.LPZeroPhasedBW);
 
          nxRegionSearchType _searchType = nxRegionSearchType.nxRisingX;
 
@@ -818,18 +817,18 @@ namespace NX_Session
          nxPaddleRegionList = new List<NX_PaddleRegionItem>();
          double[] arrGPS_Doppler_Speed = null;
          double[] arrGPS_TOW = null;
-         NXGet_GNSS_Doppler_Speed(out arrGPS_TOW, out arrGPS_Doppler_Speed);
+         NXGet_GNSS_Doppler_Speed(ref arrGPS_TOW, ref arrGPS_Doppler_Speed);
 
          double[] arrIMU_AccX = null;
          double[] arrIMU_time = null;
-         NXGet_IMU_AccX(out arrIMU_time, out arrIMU_AccX);
+         NXGet_IMU_AccX(ref arrIMU_time, ref arrIMU_AccX);
          arrIMU_AccX = null;
 
          double[] arrGPS_Doppler_Speed_Filtered = null;
 
          double lowPassFilterCutOff = this.lowPassCutOff_VelocityThreshold_GNSS;
          double samplePeriod = this.sampleTimePeriod_GNSS_20HZ;
-         filter.Filter(arrGPS_Doppler_Speed, out arrGPS_Doppler_Speed_Filtered, samplePeriod, lowPassFilterCutOff, enDigFlt.LOWPASS);
+         filter.Filter(arrGPS_Doppler_Speed, out arrGPS_Doppler_Speed_Filtered, samplePeriod, lowPassFilterCutOff, enDigFlt.LPZeroPhasedBW);
 
          nxRegionSearchType _searchType = nxRegionSearchType.nxRisingX;
 
@@ -948,7 +947,7 @@ namespace NX_Session
 
       }
 
-      public void NXBuild_Derivative_DataArray(double[] xData, double[] yData, out double[] derivedData)
+      public void NXBuild_Derivative_DataArray(double[] xData, double[] yData, ref double[] derivedData)
       {
          int n = xData.Length;
          derivedData = null;

@@ -38,7 +38,7 @@ namespace NX_Session
             lpfDataArray = null;
             // lpfDataArray is filled by the filter; the sample period and cut-off must use
             // matching units.
-            butterworth.Filter(dataArray, ref lpfDataArray, samplePeriod_IMU, lowPassCut_IMU, enDigFlt.LPF);
+            butterworth.Filter(dataArray, out lpfDataArray, samplePeriod_IMU, lowPassCut_IMU, enDigFlt.LPZeroPhasedBW);
 
         }
         private void Build_Resampled_DataArrays(int roundingNDecimals, double _ResamplePeriod, double[] xData, double[] yData, ref double[] xDataResampled, ref double[] yDataResampled)
@@ -123,7 +123,7 @@ namespace NX_Session
             }
         }
 
-        public void NX_FindClosest(double dataValue, double[] dataArray, ref int idx)
+        public void NX_FindClosest(double dataValue, double[] dataArray, out int idx)
         {
             // First() throws when no element is >= dataValue. The array must be sorted ascending
             // for the neighbour check to be valid.
@@ -149,7 +149,7 @@ namespace NX_Session
 
         }
 
-        public void NX_FindClosestBefore(double dataValue, double[] dataArray, ref int idx)
+        public void NX_FindClosestBefore(double dataValue, double[] dataArray, out int idx)
         {
             double nearestX = dataArray.Where(x => x >= dataValue).First();
             int i = Array.FindIndex(dataArray, x => x >= nearestX);
@@ -158,7 +158,7 @@ namespace NX_Session
             idx = i - 1;
         }
 
-        public void NX_FindClosestAfter(double dataValue, double[] dataArray, ref int idx)
+        public void NX_FindClosestAfter(double dataValue, double[] dataArray, out int idx)
         {
             double nearestX = dataArray.Where(x => x >= dataValue).First();
             int i = Array.FindIndex(dataArray, x => x >= nearestX);

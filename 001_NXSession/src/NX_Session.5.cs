@@ -178,7 +178,7 @@ namespace NX_Session
             }
 
             // populate nxn_FIFO_SampleCount and sample times for IMU data
-            for (int i = 1; i < tsSYNC_TS_Total; i++)
+            for (int i = 1; i < this.nxIMU_TimeStamp_SYNC_MsgList.Count; i++)
             {
                 // The difference is cast to uint, so a decrease between neighbours becomes a large
                 // positive value instead of a negative one.
@@ -594,7 +594,7 @@ namespace NX_Session
 
             //
             //  calculate the differences for TOW and ESP-PPS-micros 
-            for (int i = 1; i < tsTotal; i++)
+            for (int i = 1; i < nxGNSS_TimeStamp_SYNC_MsgList.Count; i++)
             {
                 // The difference is cast to uint, so a decrease before the week-wrap correction
                 // shows up as a large value.

@@ -4,11 +4,6 @@ using System.IO;
 using System.Linq;
 using NXDatabase_MsgStreamDecoder;
 using NXMathTools;
-using static NXDataBase.NXDataBase;
-using static NXDataBase.NXMessages;
-using static NXDataBase.NXMsgConv;
-using static NXMathTools.NXMT;
-using static NX_Session.NX_Version_Release_Update;
 
 namespace NX_Session
 {

@@ -50,7 +50,7 @@ namespace NX_Session
 
             csvItemsList.Add("[NX_END_OF_FILE]");
 
-            using (StreamWriter outputFile = File.CreateText(nxGet_Pellavan_Import_FilenamePath()))
+            using (StreamWriter outputFile = File.CreateText(nxGet_Logan_Import_FilenamePath()))
             {
                 foreach (var item in csvItemsList)
                 {
@@ -100,7 +100,7 @@ namespace NX_Session
 
             csvItemsList.Add("[NX_END_OF_FILE]");
 
-            using (StreamWriter outputFile = File.CreateText(nxGet_Pellavan_Import_FilenamePath()))
+            using (StreamWriter outputFile = File.CreateText(nxGet_Logan_Import_FilenamePath()))
             {
                 foreach (var item in csvItemsList)
                 {
@@ -330,10 +330,10 @@ namespace NX_Session
             // The start and end indexes are looked up in gnss_time_Array but are also used to
             // start the PVT pointer. Rows run from the start index up to, but not including, the
             // end index.
-            NX_FindClosest(region_time_Begin, gnss_time_Array, ref idxGNSS_PVT);
+            NX_FindClosest(region_time_Begin, gnss_time_Array, out idxGNSS_PVT);
 
             int idxGNSS_END = 0;
-            NX_FindClosest(region_time_End, gnss_time_Array, ref idxGNSS_END);
+            NX_FindClosest(region_time_End, gnss_time_Array, out idxGNSS_END);
 
             // This uses the same two-decimal rounding as the whole-session merge, so the equality
             // test below can succeed.
@@ -401,10 +401,10 @@ namespace NX_Session
 
 
             int idxGNSS_Begin = 0;
-            NX_FindClosest(startTime, gnss_time_Array, ref idxGNSS_Begin);
+            NX_FindClosest(startTime, gnss_time_Array, out idxGNSS_Begin);
 
             int idxGNSS_END = 0;
-            NX_FindClosest(finishTime + timeEndZone, gnss_time_Array, ref idxGNSS_END);
+            NX_FindClosest(finishTime + timeEndZone, gnss_time_Array, out idxGNSS_END);
 
             List<double> positionXVectorList;
             List<double> positionYVectorList;
@@ -493,10 +493,10 @@ namespace NX_Session
 
 
             int idxGNSS_Begin = 0;
-            NX_FindClosest(timeBegin, gnss_time_Array, ref idxGNSS_Begin);
+            NX_FindClosest(timeBegin, gnss_time_Array, out idxGNSS_Begin);
 
             int idxGNSS_END = 0;
-            NX_FindClosest(timeEnd, gnss_time_Array, ref idxGNSS_END);
+            NX_FindClosest(timeEnd, gnss_time_Array, out idxGNSS_END);
 
 
             // The loop starts one past the begin index because each step reads the previous sample
@@ -557,10 +557,10 @@ namespace NX_Session
             int idxGNSS_PVT = 0;
             // The row range is half-open, starting at the index nearest timeStart and stopping
             // before the index nearest timeEnd.
-            NX_FindClosest(timeStart, gnss_time_Array, ref idxGNSS_PVT);
+            NX_FindClosest(timeStart, gnss_time_Array, out idxGNSS_PVT);
 
             int idxGNSS_END = 0;
-            NX_FindClosest(timeEnd, gnss_time_Array, ref idxGNSS_END);
+            NX_FindClosest(timeEnd, gnss_time_Array, out idxGNSS_END);
 
             double locatedTime_PVT = Math.Round(array_MSG_Pvt[idxGNSS_PVT].dTOW, 2);
 
@@ -615,10 +615,10 @@ namespace NX_Session
             double[] gyrZ = Get_IMU_GyrZ_RAW();
 
             int idxIMUBegin = 0;
-            NX_FindClosest(region_time_Begin, IMU_xValueLagCorrected, ref idxIMUBegin);
+            NX_FindClosest(region_time_Begin, IMU_xValueLagCorrected, out idxIMUBegin);
 
             int idxIMUEnd = 0;
-            NX_FindClosest(region_time_End, IMU_xValueLagCorrected, ref idxIMUEnd);
+            NX_FindClosest(region_time_End, IMU_xValueLagCorrected, out idxIMUEnd);
 
             int number = 0;
             // The IMU rows use the lag-corrected IMU time axis, so the region bounds are matched
@@ -720,8 +720,8 @@ namespace NX_Session
             double newStart = timeStart - timeLeadLag;
             double newEnd = timeEnd + timeLeadLag;
 
-            NX_FindClosest(newStart, gnss_time_Array, ref idxGNSS_Begin);
-            NX_FindClosest(newEnd, gnss_time_Array, ref idxGNSS_End);
+            NX_FindClosest(newStart, gnss_time_Array, out idxGNSS_Begin);
+            NX_FindClosest(newEnd, gnss_time_Array, out idxGNSS_End);
 
             double[] gnss_time_Array_Loc = null;
             double[] doppler_Speed_Corrected_Array_Loc = null;
@@ -744,8 +744,8 @@ namespace NX_Session
             int idxIMU_Begin = -1;
             int idxIMU_End = -1;
 
-            NX_FindClosest(newStart, imu_time_Lag_Array, ref idxIMU_Begin);
-            NX_FindClosest(newEnd, imu_time_Lag_Array, ref idxIMU_End);
+            NX_FindClosest(newStart, imu_time_Lag_Array, out idxIMU_Begin);
+            NX_FindClosest(newEnd, imu_time_Lag_Array, out idxIMU_End);
         }
         #endregion NX Data Analysis
 
@@ -805,7 +805,7 @@ namespace NX_Session
                 double m = 0;
                 double c = 0;
                 double r_value = 0;
-                curveFit.LeastSquaresFit(xTimes.ToArray(), yValues.ToArray(), out m, out c, out r_value);
+                curveFit.LeastSquaresFit(xTimes.ToArray(), yValues.ToArray(), ref m, ref c, ref r_value);
 
                 stroke.gnssSpeedSlope_ForwardOf = m;
 
@@ -818,7 +818,7 @@ namespace NX_Session
                     xTimes.Add(gnss_time_100HZ_RAW[i]);
                     yValues.Add(gnss_speed_100HZ_DelayCorrected[i]);
                 }
-                curveFit.LeastSquaresFit(xTimes.ToArray(), yValues.ToArray(), out m, out c, out r_value);
+                curveFit.LeastSquaresFit(xTimes.ToArray(), yValues.ToArray(), ref m, ref c, ref r_value);
                 stroke.gnssSpeedSlope_BackwardOf = m;
             }
 
@@ -870,7 +870,7 @@ namespace NX_Session
                         // A line through the two bracketing samples, inverted at zero, gives the
                         // crossing time. For example, -0.2 at 10.00 s and +0.2 at 10.01 s give
                         // 10.005 s.
-                        curveFit.LeastSquaresFit(xTimes, yValues, out m, out c, out r_value);
+                        curveFit.LeastSquaresFit(xTimes, yValues, ref m, ref c, ref r_value);
                         double foundTime = curveFit.InverseLSFInterpolate(0);
 
                         //Zero Crossings and RefillCatch

@@ -52,8 +52,8 @@ namespace NX_Session
                         // a zero time of 10.005.
                         double[] xD = new double[] { xData_IMU[i - 1], xData_IMU[i] };
                         double[] yD = new double[] { y_BackwardMinusOne, y_Backward };
-                        double mC, qC, r;
-                        cf.LeastSquaresFit(xD, yD, out mC, out qC, out r);
+                        double mC = 0, qC = 0, r = 0;
+                        cf.LeastSquaresFit(xD, yD, ref mC, ref qC, ref r);
                         double interpolatedAccelrationX_is_zero = cf.InverseLSFInterpolate(0);
 
                         strokeEventItem.closestIndex_IMU_NegativeToZero_Bwd = i;
@@ -153,7 +153,7 @@ namespace NX_Session
                 int idx_Est = (int)estTimes[i];
 
                 // Only upward crossings start a stroke. Downward crossings are discarded.
-                if(xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.INCREASING)
+                if(xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.TDRising)
                 {
                     strokeEventList.Add(new NX_Stroke_EventDetector_Item()
                     {
@@ -258,8 +258,8 @@ namespace NX_Session
                 }
 
                 //left side
-                double mLB, qLB, rLB;
-                cf.LeastSquaresFit(lbTimeList.ToArray(), lbSpeedList.ToArray(), out mLB, out qLB, out rLB);
+                double mLB = 0, qLB = 0, rLB = 0;
+                cf.LeastSquaresFit(lbTimeList.ToArray(), lbSpeedList.ToArray(), ref mLB, ref qLB, ref rLB);
                 item.slopLeftOfStart = mLB;
 
                 //Right hand size
@@ -271,9 +271,9 @@ namespace NX_Session
                     rbTimeList.Add(xData_GNSS_Time_100HZ[n]);
                     rbSpeedList.Add(yData_GNSS_Speed_100HZ[n]);
                 }
-                double mRB, qRB;
+                double mRB = 0, qRB = 0;
                 // The fit quality from the right side overwrites rLB and is not used.
-                cf.LeastSquaresFit(rbTimeList.ToArray(), rbSpeedList.ToArray(), out mRB, out qRB, out rLB);
+                cf.LeastSquaresFit(rbTimeList.ToArray(), rbSpeedList.ToArray(), ref mRB, ref qRB, ref rLB);
                 item.slopRightOfStart = mRB;
 
                 //Rower or Paddler Mean Speed 
@@ -507,7 +507,7 @@ namespace NX_Session
             {
                 int idx_Est = (int)estTimes[i];
 
-                if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.INCREASING)
+                if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.TDRising)
                 {
                     strokeEventList.Add(new NX_Stroke_EventDetector_Item()
                     {
@@ -624,7 +624,7 @@ namespace NX_Session
             {
                 int idx_Est = (int)estTimes[i];
 
-                if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.INCREASING)
+                if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.TDRising)
                 {
                     strokeEventList.Add(new NX_Stroke_EventDetector_Item()
                     {
@@ -855,7 +855,7 @@ namespace NX_Session
                 {
                     int idx_Est = (int)estTimes[i];
 
-                    if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.INCREASING)
+                    if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.TDRising)
                     {
                         strokeEventList.Add(new NX_Stroke_EventDetector_Item()
                         {
@@ -960,7 +960,7 @@ namespace NX_Session
                 {
                     int idx_Est = (int)estTimes[i];
 
-                    if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.INCREASING)
+                    if (xEst_DecreasingOrIncreasing[i] == NXMathTools.enTDSlope.TDRising)
                     {
                         strokeEventList.Add(new NX_Stroke_EventDetector_Item()
                         {

@@ -313,10 +313,10 @@ namespace NX_Session
             for (int i = 0; i < nxPaddleRegionList.Count; i++)
             {
                 int idxEvent_Region_Start = -1;
-                NX_FindClosest(nxPaddleRegionList[i].towStart, time_RAW, ref idxEvent_Region_Start);
+                NX_FindClosest(nxPaddleRegionList[i].towStart, time_RAW, out idxEvent_Region_Start);
 
                 int idxEvent_Region_End = -1;
-                NX_FindClosest(nxPaddleRegionList[i].towEnd, time_RAW, ref idxEvent_Region_End);
+                NX_FindClosest(nxPaddleRegionList[i].towEnd, time_RAW, out idxEvent_Region_End);
 
                 NX_AdjustSyncLAG_Of_Speed_Region_With_INS_DEL(ref theDataList, idxEvent_Region_Start, 
                     idxEvent_Region_End, nxPaddleRegionList[i]._lagCountCorrection, nxPaddleRegionList[i]._lagPeriodCorrection);

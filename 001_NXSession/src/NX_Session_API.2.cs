@@ -57,7 +57,7 @@ namespace NX_Session
                 nx_session.Get_IMU_AccX_RAW(ref xData_IMU_Time, ref yData_IMU_RAW);
                 nx_session.NX_Get_LPF_DataArray(_lowPassCutOff_IMU, nx_session.sampleTimePeriod_IMU_100Hz, yData_IMU_RAW, ref yData_IMU);
 
-                nx_session.NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(gnssSamplePeriod_NX, gnssSamplePeriod_CubicSpline_100HZ, ref xData_GNSS_Time_100HZ, ref yData_GNSS_Speed_100HZ);
+                nx_session.NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(gnssSamplePeriod_NX, gnssSamplePeriod_CubicSpline_100HZ, out xData_GNSS_Time_100HZ, out yData_GNSS_Speed_100HZ);
             }
 
             /// <summary>
@@ -68,8 +68,8 @@ namespace NX_Session
             {
                 int index1 = -1;
                 int index2 = -1;
-                nx_session.NX_FindClosest(timeStart, xData_IMU_Time, ref index1);
-                nx_session.NX_FindClosest(timeEnd, xData_IMU_Time, ref index2);
+                nx_session.NX_FindClosest(timeStart, xData_IMU_Time, out index1);
+                nx_session.NX_FindClosest(timeEnd, xData_IMU_Time, out index2);
 
                 //  Quick generator to build cut level (Relative)
                 int count_Positive = 0;
@@ -117,7 +117,7 @@ namespace NX_Session
                 enTDSlope[] slopes = null;
 
 
-                td1.FindCrossing(adjustedDataArray.ToArray(), index1, index2, 0.0, ref xCrossings, ref slopes);
+                td1.FindCrossing(adjustedDataArray.ToArray(), index1, index2, 0.0, out xCrossings, out slopes);
 
                 // Replaces the caller's list, so earlier contents are discarded.
                 strokeEventList = new List<NX_Stroke_EventDetector_Item>();
@@ -125,7 +125,7 @@ namespace NX_Session
                 //  Setup rough event detector.
                 for (int ii = 0; ii < xCrossings.Length; ii++)
                 {
-                    if (slopes[ii] == enTDSlope.EZT_Upwards)
+                    if (slopes[ii] == enTDSlope.TDRising)
                     {
                         // The fractional crossing position is truncated to a sample index. The
                         // time comes from that sample and is refined later.
@@ -365,11 +365,11 @@ namespace NX_Session
                     currentItem.EventRate = 60 / currentItem.EventPeriod;
 
                     int index_gnss_start = 0;
-                    nx_session.NX_FindClosest(currentItem.time_IMU_Start, xData_GNSS_Time_100HZ, ref index_gnss_start);
+                    nx_session.NX_FindClosest(currentItem.time_IMU_Start, xData_GNSS_Time_100HZ, out index_gnss_start);
                     currentItem.closestIndex_GNSS_Start_100HZ = index_gnss_start;
 
                     int index_gnss_end = 0;
-                    nx_session.NX_FindClosest(currentItem.time_IMU_End, xData_GNSS_Time_100HZ, ref index_gnss_end);
+                    nx_session.NX_FindClosest(currentItem.time_IMU_End, xData_GNSS_Time_100HZ, out index_gnss_end);
                     currentItem.closestIndex_GNSS_End_100HZ = index_gnss_end;
 
                 }

@@ -22,7 +22,7 @@ namespace NX_Session
                 nx_session.Get_IMU_AccX_RAW(ref xData_IMU_Time, ref yData_IMU_RAW);
                 nx_session.NX_Get_LPF_DataArray(_lowPassCutOff_IMU, nx_session.sampleTimePeriod_IMU_100Hz, yData_IMU_RAW, ref yData_IMU);
 
-                nx_session.NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(gnssSamplePeriod_NX, gnssSamplePeriod_CubicSpline_100HZ, ref xData_GNSS_Time_100HZ, ref yData_GNSS_Speed_100HZ);
+                nx_session.NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(gnssSamplePeriod_NX, gnssSamplePeriod_CubicSpline_100HZ, out xData_GNSS_Time_100HZ, out yData_GNSS_Speed_100HZ);
             }
 
             //  V I R T U A L  D E F I N I T I O N S
@@ -40,7 +40,7 @@ namespace NX_Session
             /// and 390 give gaps of 150 and 140, so the sum is 290 and the mean is 145. With fewer
             /// than two events the mean is 0.
             /// </summary>
-            protected void NX_Get_MeanSampleCount_Between_Events(ref List<NX_Stroke_EventDetector_Item> strokeEventList, ref int meanSampleCount)
+            protected void NX_Get_MeanSampleCount_Between_Events(ref List<NX_Stroke_EventDetector_Item> strokeEventList, out int meanSampleCount)
             {
                 int eventCount = 0;
 
@@ -73,7 +73,7 @@ namespace NX_Session
 
 
                 int meanSampleCount = 0;
-                NX_Get_MeanSampleCount_Between_Events(ref strokeEventList, ref meanSampleCount);
+                NX_Get_MeanSampleCount_Between_Events(ref strokeEventList, out meanSampleCount);
 
                 // Example: a mean of 145 samples gives a 36-sample window. A mean of 0 gives an
                 // empty window, and the start stays unchanged.
@@ -306,7 +306,7 @@ namespace NX_Session
                     currentItem.TemporalEventNo = ii;
 
                     int index_gnss_closest = 0;
-                    nx_session.NX_FindClosest(currentItem.time_IMU_Start, xData_GNSS_Time_100HZ, ref index_gnss_closest);
+                    nx_session.NX_FindClosest(currentItem.time_IMU_Start, xData_GNSS_Time_100HZ, out index_gnss_closest);
                     currentItem.closestIndex_GNSS_Start_100HZ = index_gnss_closest;
 
                 }

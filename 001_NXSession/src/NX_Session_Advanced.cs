@@ -1,4 +1,3 @@
-using NXDataBase;
 using NXDatabase_MsgStreamDecoder;
 using NXMathTools;
 using System;
@@ -163,12 +162,12 @@ namespace NX_Session
 
             int idx_Last = nxSplineItemList.Count - 1;
 
-            // The final chunk is appended from its own start, up to the count recorded when it was
-            // built. Chunks not built through the remainder branch keep whatever count their
-            // constructor gave.
+            // The final chunk is appended from idx4, where the previous chunk stopped, up to the
+            // count recorded when it was built. Chunks not built through the remainder branch keep
+            // whatever count their constructor gave.
             NXSplineRegionItem K = nxSplineItemList[idx_Last];
 
-            for (int k = 0; k < K.howManyLeft_100HZ_Count; k++)
+            for (int k = idx4; k < K.howManyLeft_100HZ_Count; k++)
             {
                 xValues_Completed.Add(K.xData_To_SplineInterpolate[k]);
                 yValues_Completed.Add(K.yData_SplineInterpolated[k]);
@@ -182,7 +181,7 @@ namespace NX_Session
         /// Same chunk-and-stitch scheme as the corrected Doppler method, but it reads uncorrected
         /// Doppler speed. It has no guard for short inputs or for a single chunk.
         /// </summary>
-        public void NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(double originalSamplePeriod, double newSamplePeriod, ref double[] yData_GNSS_Time_Interpolated, ref double[] yData_GNSS_Vel_Interpolated)
+        public void NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(double originalSamplePeriod, double newSamplePeriod, out double[] yData_GNSS_Time_Interpolated, out double[] yData_GNSS_Vel_Interpolated)
         {
             double[] yDataSpeedArray = null;
             double[] xTimeTags = null;
@@ -303,7 +302,7 @@ namespace NX_Session
 
             NXSplineRegionItem K = nxSplineItemList[idx_Last];
 
-            for (int k = 0; k < K.howManyLeft_100HZ_Count; k++)
+            for (int k = idx4; k < K.howManyLeft_100HZ_Count; k++)
             {
                 xValues_Completed.Add(K.xData_To_SplineInterpolate[k]);
                 yValues_Completed.Add(K.yData_SplineInterpolated[k]);

@@ -343,27 +343,11 @@ namespace NXDeviceStandIn
         }
 
         /// <summary>
-        /// Writes the receiver's raw UBX log of the stream (.ubx): the UBX bytes its GNSS packets
-        /// carry, in order.
+        /// Writes the raw log of the device's byte stream (.ubx), the same bytes as the .nxdb holds.
         /// </summary>
         public static void NXSave_UBX(string ubxPath, byte[] stream)
         {
-            using (FileStream outS = new FileStream(ubxPath, FileMode.Create))
-            {
-                int i = 0;
-                while (i + 8 <= stream.Length)
-                {
-                    if (stream[i] != 0xB5 || stream[i + 1] != 0x6E)
-                    {
-                        i++;
-                        continue;
-                    }
-                    int length = stream[i + 4] + stream[i + 5] * 256;
-                    if (stream[i + 3] == 0xD3)
-                        outS.Write(stream, i + 6, length);
-                    i += length + 8;
-                }
-            }
+            File.WriteAllBytes(ubxPath, stream);
         }
     }
 }

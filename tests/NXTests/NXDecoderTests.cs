@@ -75,30 +75,19 @@ namespace NXTests
             Assert.True(pvt.gSpeed > 3.0);
 
             string firmware = "none";
-            if (ext == ".nxdb")
-            {
-                Assert.Equal(NXSessionRecorder.nxIMU_FIFO_FrameCount, session.nxGet_IMU_Msg_Count());
-                Assert.Equal(NXSessionRecorder.nxIMU_FIFO_FrameCount, session.nxGet_IMU_TS_SYNC_Msg_Count());
-                Assert.Equal(NXSessionRecorder.nxTMS_Count, session.nxGet_TMS_Msg_Count());
-                Assert.Equal(NXSessionRecorder.nxGNSS_PacketCount, session.nxBSDecoder.nxGet_NX_GNSS_Msg_Count());
-                Assert.Equal(NXSessionRecorder.nxIMU_FIFO_SampleCount, ((NX_MSG_NX_IMU_FIFO_ACC_GYR)session.nxGet_IMUMsg_Item(0)).dataList.Count);
-                NX_IMU_ISR_TS_SYNC_TEMP_MSG sync = (NX_IMU_ISR_TS_SYNC_TEMP_MSG)session.nxGet_NX_IMU_TS_SYNC_Msg_Item(1);
-                Assert.Equal((uint)(2 * NXSessionRecorder.nxIMU_FIFO_SampleCount), sync.tsSampleCount);
-                Assert.True(((NX_MSG_TMS_REF)session.nxGet_TMS_Msg_Item(0)).isPPSMsg);
-                Assert.True(session.nxGet_NXDevice_NX_FIRMWARE_VERSION(ref firmware));
-                Assert.Equal(NXSessionRecorder.nxFirmwareVersion, firmware);
-                string accScale = "";
-                Assert.True(session.nxBSDecoder.NXN_Get_NXDevice_SessionPropertyValue_WithName_NX_IMU_ACC_SCALE_G(ref accScale));
-                Assert.Equal(NXSessionRecorder.nxIMU_AccScale_G, double.Parse(accScale, System.Globalization.CultureInfo.InvariantCulture));
-            }
-            else
-            {
-                // A raw log holds the GNSS messages only.
-                Assert.Equal(0, session.nxGet_IMU_Msg_Count());
-                Assert.Equal(0, session.nxGet_TMS_Msg_Count());
-                Assert.False(session.nxGet_NXDevice_NX_FIRMWARE_VERSION(ref firmware));
-                Assert.Equal("none", firmware);
-            }
+            Assert.Equal(NXSessionRecorder.nxIMU_FIFO_FrameCount, session.nxGet_IMU_Msg_Count());
+            Assert.Equal(NXSessionRecorder.nxIMU_FIFO_FrameCount, session.nxGet_IMU_TS_SYNC_Msg_Count());
+            Assert.Equal(NXSessionRecorder.nxTMS_Count, session.nxGet_TMS_Msg_Count());
+            Assert.Equal(NXSessionRecorder.nxGNSS_PacketCount, session.nxBSDecoder.nxGet_NX_GNSS_Msg_Count());
+            Assert.Equal(NXSessionRecorder.nxIMU_FIFO_SampleCount, ((NX_MSG_NX_IMU_FIFO_ACC_GYR)session.nxGet_IMUMsg_Item(0)).dataList.Count);
+            NX_IMU_ISR_TS_SYNC_TEMP_MSG sync = (NX_IMU_ISR_TS_SYNC_TEMP_MSG)session.nxGet_NX_IMU_TS_SYNC_Msg_Item(1);
+            Assert.Equal((uint)(2 * NXSessionRecorder.nxIMU_FIFO_SampleCount), sync.tsSampleCount);
+            Assert.True(((NX_MSG_TMS_REF)session.nxGet_TMS_Msg_Item(0)).isPPSMsg);
+            Assert.True(session.nxGet_NXDevice_NX_FIRMWARE_VERSION(ref firmware));
+            Assert.Equal(NXSessionRecorder.nxFirmwareVersion, firmware);
+            string accScale = "";
+            Assert.True(session.nxBSDecoder.NXN_Get_NXDevice_SessionPropertyValue_WithName_NX_IMU_ACC_SCALE_G(ref accScale));
+            Assert.Equal(NXSessionRecorder.nxIMU_AccScale_G, double.Parse(accScale, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         [Fact]

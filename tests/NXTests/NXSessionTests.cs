@@ -1,0 +1,375 @@
+using NX_Session;
+using NXDeviceStandIn;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+using NXSession = NX_Session.NX_Session;
+
+namespace NXTests
+{
+    /// <summary>
+    /// One session recorded by the stand-in into a temp folder and loaded once (.nxdb) for all
+    /// NXSessionTests. Paths use the code's backslash joins: run with MONO_IOMAP=all.
+    /// </summary>
+    public class NXSessionFixture : IDisposable
+    {
+        public static readonly DateTime nxStartUtc = new DateTime(2024, 6, 4, 7, 30, 0, DateTimeKind.Utc);
+        public readonly string nxTempFolder = Path.Combine(Path.GetTempPath(), "NXSessionTests_" + Guid.NewGuid().ToString("N"));
+        public readonly byte[] nxStream;
+        public readonly NXSession nxSession;
+        /// <summary>
+        /// Time of week (s) of the session start.
+        /// </summary>
+        public readonly double nxTOW0;
+
+        public NXSessionFixture()
+        {
+            Directory.CreateDirectory(nxTempFolder);
+            nxStream = NXSessionRecorder.NXRecord_Session(nxStartUtc);
+            NXSessionRecorder.NXSave_NXDB(Path.Combine(nxTempFolder, "session.nxdb"), nxStream);
+            nxTOW0 = NXSessionRecorder.NXGet_TOW_ms(nxStartUtc, 0) / 1000.0;
+            nxSession = new NXSession(Path.Combine(nxTempFolder, "session.nxdb"), nxTempFolder);
+            nxSession.NX_LoadFile();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(nxTempFolder, true);
+        }
+
+        /// <summary>
+        /// Distance (m) the recording covers between two times of week, from its speed.
+        /// </summary>
+        public double NXGet_RecordedDistance(double towFrom, double towTo)
+        {
+            double distance = 0, lat, lon, speed;
+            for (double t = towFrom - nxTOW0; t < towTo - nxTOW0; t += 0.001)
+            {
+                NXSessionRecorder.NXGet_Course_At(t, out lat, out lon, out speed);
+                distance += speed * 0.001;
+            }
+            return distance;
+        }
+    }
+
+    /// <summary>
+    /// NX_Session (001) jobs on a session written by the recording stand-in, then the rules they
+    /// rest on.
+    /// </summary>
+    public class NXSessionTests : IClassFixture<NXSessionFixture>
+    {
+        readonly NXSessionFixture fx;
+        readonly NXSession nxSession;
+
+        public NXSessionTests(NXSessionFixture fixture)
+        {
+            fx = fixture;
+            nxSession = fixture.nxSession;
+        }
+
+        NXSession.NX_PaddleRegionItem Region1 { get { return nxSession.nxPaddleRegionList[0]; } }
+
+        /// <summary>
+        /// Lines between a section's begin and end markers.
+        /// </summary>
+        static List<string> NXGet_Section(string[] lines, string begin, string end)
+        {
+            int b = Array.IndexOf(lines, begin), e = Array.IndexOf(lines, end);
+            Assert.True(b >= 0 && e > b, begin + " .. " + end);
+            return lines.Skip(b + 1).Take(e - b - 1).ToList();
+        }
+
+        static object NXInvoke(object target, string method, params object[] args)
+        {
+            MethodInfo mi = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic);
+            return mi.Invoke(target, args);
+        }
+
+        static void NXSetField(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        [Fact]
+        public void Load_NXDB_And_UBX_GiveTheRecordedSamples()
+        {
+            double[] time = null, speed = null, imuTime = null, accX = null;
+            nxSession.NXGet_GNSS_Doppler_Speed_RAW(ref time, ref speed);
+            nxSession.Get_IMU_AccX_RAW(ref imuTime, ref accX);
+            // The PVT list leaves out the first 40 and last 20 GNSS messages (an ACK, then PVT and
+            // DOP alternate): PVT epochs 20 .. 3189.
+            Assert.Equal(NXSessionRecorder.nxGNSS_SampleCount - 30, time.Length);
+            Assert.Equal(fx.nxTOW0 + 1.0, time[0], 3);
+            Assert.InRange(imuTime.Length, NXSessionRecorder.nxIMU_SampleCount - 5, NXSessionRecorder.nxIMU_SampleCount + 5);
+
+            string ubxPath = Path.Combine(fx.nxTempFolder, "session.ubx");
+            NXSessionRecorder.NXSave_UBX(ubxPath, fx.nxStream);
+            NXSession ubxSession = new NXSession(ubxPath, fx.nxTempFolder);
+            ubxSession.NX_LoadFile();
+            double[] ubxTime = null, ubxSpeed = null;
+            ubxSession.NXGet_GNSS_Doppler_Speed_RAW(ref ubxTime, ref ubxSpeed);
+            Assert.Equal(time, ubxTime);
+            Assert.Equal(imuTime.Length, ubxSession.NXGet_IMU_RAW_Time_LAG_Corrected().Length);
+            Assert.Equal(nxSession.nxPaddleRegionList.Count, ubxSession.nxPaddleRegionList.Count);
+        }
+
+        [Fact]
+        public void GNSS_SpeedSeries_FollowTheRecordedSpeed()
+        {
+            double[] time = null, speed = null;
+            nxSession.NXGet_GNSS_Doppler_Speed_Corrected(ref time, ref speed);
+            Assert.Equal(time.Length, speed.Length);
+            double maxDiff = 0, recorded;
+            for (int i = 0; i < time.Length; i++)
+            {
+                NXSessionRecorder.NXGet_Course_At(time[i] - fx.nxTOW0, out double la, out double lo, out recorded);
+                maxDiff = Math.Max(maxDiff, Math.Abs(speed[i] - recorded));
+            }
+            Assert.InRange(maxDiff, 0, 0.01);
+
+            // The 100 Hz spline of the speed: five points per 20 Hz sample, in time order to the end.
+            double[] time100, speed100;
+            nxSession.NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(0.05, 0.01, out time100, out speed100);
+            Assert.Equal(5 * time.Length, time100.Length);
+            for (int i = 1; i < time100.Length; i++)
+                Assert.True(time100[i] > time100[i - 1], "100 Hz time goes back at " + i);
+            Assert.Equal(time[time.Length - 1], time100[time100.Length - 5], 3);
+
+            // Ramp to 4 m/s over 5 s: 0.8 m/s^2 in its middle.
+            double[] accTime = null, acc = null;
+            nxSession.NXGet_GNSS_Doppler_Acceleration(ref accTime, ref acc);
+            int idx;
+            nxSession.NX_FindClosest(fx.nxTOW0 + NXSessionRecorder.nxRegion1_Start_s + 2.5, accTime, out idx);
+            Assert.Equal(NXSessionRecorder.nxRegion1_Speed_mps / NXSessionRecorder.nxRamp_s, acc[idx], 1);
+        }
+
+        [Fact]
+        public void IMU_Series_ScaledToTheRecordedAcceleration()
+        {
+            double[] time = null, accX = null, accZTime = null, accZ = null;
+            nxSession.NXGet_IMU_AccX(ref time, ref accX);
+            nxSession.Get_IMU_AccZ_RAW(ref accZTime, ref accZ);
+            Assert.Equal(time.Length, accX.Length);
+            Assert.Equal(0.01, time[1] - time[0], 6);
+            // AccZ holds 1 g at the recorded 4 g scale read from the session properties.
+            Assert.Equal(9.80665, Math.Abs(accZ.Average()), 1);
+
+            int idx;
+            nxSession.NX_FindClosest(fx.nxTOW0 + NXSessionRecorder.nxRegion1_Start_s + 2.5, time, out idx);
+            Assert.Equal(NXSessionRecorder.nxRegion1_Speed_mps / NXSessionRecorder.nxRamp_s, accX[idx], 1);
+            nxSession.NX_FindClosest(fx.nxTOW0 + 85.0, time, out idx);
+            Assert.Equal(0.0, accX[idx], 1);
+        }
+
+        [Fact]
+        public void Regions_FoundWhereTheRecordingPaddles_WithoutLag()
+        {
+            double[][] recorded =
+            {
+                new[] { NXSessionRecorder.nxRegion1_Start_s, NXSessionRecorder.nxRegion1_End_s },
+                new[] { NXSessionRecorder.nxRegion2_Start_s, NXSessionRecorder.nxRegion2_End_s },
+            };
+            Assert.Equal(2, nxSession.nxPaddleRegionList.Count);
+            for (int i = 0; i < 2; i++)
+            {
+                NXSession.NX_PaddleRegionItem region = nxSession.nxPaddleRegionList[i];
+                Assert.InRange(region.towStart - fx.nxTOW0, recorded[i][0], recorded[i][0] + NXSessionRecorder.nxRamp_s);
+                Assert.InRange(region.towEnd - fx.nxTOW0, recorded[i][1] - NXSessionRecorder.nxRamp_s, recorded[i][1]);
+                Assert.Equal(NXSession.RegionStateType.RS_MetabolicEffort, region.RegionState);
+                // IMU and GNSS are recorded on the same clock.
+                Assert.InRange(region._lagPeriodCorrection, -0.02, 0.02);
+            }
+        }
+
+        [Fact]
+        public void StrokeEvents_AtTheRecordedStrokeRate()
+        {
+            List<NX_Stroke_EventDetector_Item> kayak = null, rowing = null;
+            nxSession.NX_GetStrokeEvents_From_AccX_For_Kayaking(Region1.towStart, Region1.towEnd, ref kayak);
+            nxSession.NX_GetStrokeEvents_From_Rowing_Analysis(Region1.towStart, Region1.towEnd, ref rowing);
+            // 50 s of 1 Hz strokes between the ramps.
+            foreach (List<NX_Stroke_EventDetector_Item> strokes in new[] { kayak, rowing })
+            {
+                Assert.InRange(strokes.Count, 47, 51);
+                double rate = (strokes.Count - 1) / (strokes.Last().time_IMU_Start - strokes[0].time_IMU_Start);
+                Assert.Equal(NXSessionRecorder.nxStrokeRate_Hz, rate, 2);
+            }
+        }
+
+        [Fact]
+        public void PositionVectors_AndOdometer_GiveTheRecordedDistance()
+        {
+            double expected = fx.NXGet_RecordedDistance(Region1.towStart, Region1.towEnd);
+            double[] time = null, speed = null;
+            nxSession.NXGet_GNSS_Doppler_Speed_RAW(ref time, ref speed);
+            int idxStart, idxEnd;
+            nxSession.NX_FindClosest(Region1.towStart, time, out idxStart);
+            nxSession.NX_FindClosest(Region1.towEnd, time, out idxEnd);
+
+            List<double> northSouth, eastWest, fromOrigin;
+            nxSession.NX_Build_PositionVectos_X_Y_XY_VINCENTY_ELLIPSOID(Region1.towStart, Region1.towEnd, out northSouth, out eastWest, out fromOrigin);
+            double[] odometer;
+            nxSession.NX_Get_Builds_Odometer_From_XYData_Arrays(idxStart, idxEnd + 1, eastWest.ToArray(), northSouth.ToArray(), out odometer);
+            Assert.InRange(odometer[idxEnd], expected - 1.0, expected + 1.0);
+            // Heading 60 degrees: east over north is tan(60).
+            Assert.Equal(Math.Tan(Math.PI / 3), eastWest[idxEnd] / northSouth[idxEnd], 2);
+
+            double[] haversine = null;
+            nxSession.NX_Get_LatLon_Odometer_RAW_HAV(Region1.towStart, Region1.towEnd, ref haversine);
+            Assert.InRange(haversine[idxEnd - 1], expected * 0.99, expected * 1.01);
+
+            double lat = 0, lon = 0, hamsl = 0, hae = 0;
+            nxSession.NX_Find_LatLon_AtTime_From_StatsMean(Region1.towStart, ref lat, ref lon, ref hamsl, ref hae);
+            List<double> ecefNS = null, ecefEW = null, ecefPV = null;
+            nxSession.NX_Build_PositionVectos_X_Y_XY_ECEF_HIGH_PRECISION_CONVERTER(Region1.towStart, Region1.towEnd, lat, lon, hamsl, ref ecefNS, ref ecefEW, ref ecefPV);
+            Assert.InRange(ecefPV[idxEnd], expected, expected + 3.0);
+        }
+
+        [Fact]
+        public void LIF_File_HasEverySectionFilled()
+        {
+            nxSession.NX_LIF_Export_LIF_File();
+            string[] lines = File.ReadAllLines(nxSession.nxGet_Logan_Import_FilenamePath());
+            double[] time = null, speed = null;
+            nxSession.NXGet_GNSS_Doppler_Speed_Corrected(ref time, ref speed);
+
+            Assert.Contains("Serial-No,NX-0", NXGet_Section(lines, "[NX_FILE_METADATA_START]", "[NX_FILE_METADATA_END]"));
+            Assert.Contains("NX_Session_Filename,session.nxdb", NXGet_Section(lines, "[NX_SESSION_METADATA_START]", "[NX_SESSION_METADATA_END]"));
+            List<string> pvt = NXGet_Section(lines, "[NX_GNSS_PVT_START]", "[NX_GNSS_PVT_END]");
+            Assert.Equal(time.Length + 1, pvt.Count);
+            Assert.DoesNotContain(pvt, l => l.Contains("MISSING_PVT"));
+            Assert.Equal(nxSession.NXGet_IMU_RAW_Time_LAG_Corrected().Length + 1, NXGet_Section(lines, "[NX_IMU_DATA_START]", "[NX_IMU_DATA_END]").Count);
+            Assert.InRange(NXGet_Section(lines, "[NX_GNSS_NAV_DOP_START]", "[NX_GNSS_NAV_DOP_END]").Count, NXSessionRecorder.nxGNSS_SampleCount - 30, NXSessionRecorder.nxGNSS_SampleCount + 1);
+        }
+
+        [Fact]
+        public void DAT_File_HasEverySectionFilled()
+        {
+            List<NX_Stroke_EventDetector_Item> strokes = null;
+            nxSession.NX_GetStrokeEvents_From_AccX_For_Kayaking(Region1.towStart, Region1.towEnd, ref strokes);
+            List<NX_Termporal_Event_Item> events = strokes.Select(s => new NX_Termporal_Event_Item { EventTime = s.time_IMU_Start, Label = "StokeStart" }).ToList();
+
+            NX_Dat_Region datRegion = new NX_Dat_Region(nxSession);
+            datRegion.Setup(fx.nxTempFolder, Region1.towStart, Region1.towEnd, events);
+            datRegion.NX_DAT_Export_DAT_File();
+            string[] lines = File.ReadAllLines(datRegion.nxDat_FilenamePath);
+
+            string[][] sections =
+            {
+                new[] { "[NX_BEGIN_FILE_METADATA]", "[NX_END_FILE_METADATA]" },
+                new[] { "[NX_BEGIN_REGION_METADATA]", "[NX_END_REGION_METADATA]" },
+                new[] { "[NX_BEGIN_TEMPORAL_EVENTS]", "[NX_END_TEMPORAL_EVENTS]" },
+                new[] { "[NX_BEGIN_GNSS_NAV_PVT]", "[NX_END_GNSS_NAV_PVT]" },
+                new[] { "[NX_BEGIN_IMU_VECTORS]", "[NX_END_IMU_VECTORS]" },
+                new[] { "[NX_BEGIN_GNSS_NAV_DOP]", "[NX_END_GNSS_NAV_DOP]" },
+                new[] { "[NX_BEGIN_GNSS_POSITION_VECTORS]", "[NX_END_GNSS_POSITION_VECTORS]" },
+                new[] { "[NX_BEGIN_100HZ_ARRAYS]", "[NX_END_100HZ_ARRAYS]" },
+            };
+            foreach (string[] s in sections)
+                Assert.True(NXGet_Section(lines, s[0], s[1]).Count > 3, s[0]);
+            Assert.Equal(events.Count + 1, NXGet_Section(lines, "[NX_BEGIN_TEMPORAL_EVENTS]", "[NX_END_TEMPORAL_EVENTS]").Count);
+            Assert.DoesNotContain(NXGet_Section(lines, "[NX_BEGIN_GNSS_NAV_PVT]", "[NX_END_GNSS_NAV_PVT]"), l => l.Contains("MISSING_PVT"));
+
+            // The odometer at the finish line: FINISH_TIME;tow;elapsed;x;y;fromOrigin;odometer
+            string finish = lines.First(l => l.StartsWith("FINISH_TIME") && l.Split(';').Length == 7);
+            double expected = fx.NXGet_RecordedDistance(Region1.towStart, Region1.towEnd);
+            Assert.InRange(double.Parse(finish.Split(';')[6]), expected - 1.0, expected + 1.0);
+        }
+
+        /// <summary>
+        /// The DAT position-vector columns: veX is the east-west vector, veY the north-south one.
+        /// </summary>
+        [Fact]
+        public void DAT_PositionVectorColumns_XIsEastWest()
+        {
+            NX_Dat_Region datRegion = new NX_Dat_Region(nxSession);
+            string path;
+            datRegion.NX_DAT_Export_DAT_File(fx.nxTempFolder, Region1.towStart, Region1.towEnd, 3.0, new List<NX_Termporal_Event_Item>(), out path);
+            List<string> rows = NXGet_Section(File.ReadAllLines(path), "[NX_BEGIN_GNSS_POSITION_VECTORS]", "[NX_END_GNSS_POSITION_VECTORS]");
+            // Row 0 is the title; the finish lies 3 s (60 rows) before the last row.
+            string[] finish = rows[rows.Count - 61].Split(';');
+            double veX = double.Parse(finish[2].Replace("veX:", ""));
+            double veY = double.Parse(finish[3].Replace("veY:", ""));
+            Assert.Equal(Math.Tan(Math.PI / 3), veX / veY, 2);
+        }
+
+        [Fact]
+        public void FindClosest_TiesGoLater_EndsClamp_OrThrowPastTheEnd()
+        {
+            double[] data = { 1.0, 2.0, 3.0, 4.0 };
+            int idx;
+            nxSession.NX_FindClosest(2.5, data, out idx);
+            Assert.Equal(2, idx);
+            nxSession.NX_FindClosest(2.4, data, out idx);
+            Assert.Equal(1, idx);
+            nxSession.NX_FindClosest(0.0, data, out idx);
+            Assert.Equal(0, idx);
+            nxSession.NX_FindClosest(4.0, data, out idx);
+            Assert.Equal(3, idx);
+            Assert.Throws<InvalidOperationException>(() => nxSession.NX_FindClosest(4.1, data, out idx));
+
+            nxSession.NX_FindClosestBefore(2.0, data, out idx);
+            Assert.Equal(0, idx);
+            nxSession.NX_FindClosestBefore(1.0, data, out idx);
+            Assert.Equal(-1, idx);
+            nxSession.NX_FindClosestAfter(2.5, data, out idx);
+            Assert.Equal(2, idx);
+        }
+
+        /// <summary>
+        /// A positive lag inserts samples inside the region and deletes as many at its other end:
+        /// the series keeps its length and everything outside the region keeps its index.
+        /// </summary>
+        [Fact]
+        public void LagInsertDelete_KeepsTheSeriesLength_AndTheDataOutsideTheRegion()
+        {
+            List<double> original = Enumerable.Range(0, 200).Select(i => (double)i).ToList();
+            NXSession session = new NXSession("lag.nxdb");
+            foreach (string method in new[] { "NX_AdjustSyncLAG_Of_Speed_Region_With_INS_DEL", "NX_AdjustSyncLAG_Of_Region_With_INS_DEL" })
+            {
+                object[] args = { new List<double>(original), 50, 150, 3, 0.03 };
+                NXInvoke(session, method, args);
+                List<double> list = (List<double>)args[0];
+                Assert.Equal(original.Count, list.Count);
+                Assert.Equal(original.Take(40), list.Take(40));
+                Assert.Equal(original.Skip(151), list.Skip(151));
+                for (int i = 1; i < list.Count; i++)
+                    Assert.True(list[i] >= list[i - 1], method + " out of order at " + i);
+            }
+        }
+
+        /// <summary>
+        /// The AccX baseline is the mean AccX of the gaps between regions in which the speed falls
+        /// by more than 0.65 m/s per second; a gap that is only drifting slower does not count.
+        /// </summary>
+        [Fact]
+        public void BaselineGate_TakesOnlyGapsWithASteepSlowdown()
+        {
+            // 20 Hz speed and 100 Hz AccX over 40 s: regions 0-10 s, 13-23 s, 28-40 s at 4 m/s;
+            // gap A (10-13 s) slows 1 m/s per s with AccX 0.3, gap B (23-28 s) 0.2 m/s per s with AccX 0.9.
+            double[] gnssTime = Enumerable.Range(0, 800).Select(i => 1000.0 + i * 0.05).ToArray();
+            double[] speed = gnssTime.Select(t => t >= 1010 && t < 1013 ? 4.0 - (t - 1010) : t >= 1023 && t < 1028 ? 4.0 - 0.2 * (t - 1023) : 4.0).ToArray();
+            double[] imuTime = Enumerable.Range(0, 4000).Select(i => 1000.0 + i * 0.01).ToArray();
+            double[] accX = imuTime.Select(t => t >= 1010 && t < 1013 ? 0.3 : t >= 1023 && t < 1028 ? 0.9 : 0.0).ToArray();
+
+            NXSession session = new NXSession("baseline.nxdb");
+            NXSetField(session, "xData_GNSS_Time_RAW_Resampled", gnssTime);
+            NXSetField(session, "yData_GNSS_Doppler_Speed_RAW_Resampled", speed);
+            NXSetField(session, "xData_IMU_Time_RAW_FixedPeriod_LAG_Offset_Corrected", imuTime);
+            NXSetField(session, "yData_IMU_AccX_RAW_FixedPeriod_Corrected", accX);
+            foreach (int[] r in new[] { new[] { 0, 200 }, new[] { 260, 460 }, new[] { 560, 799 } })
+                session.nxPaddleRegionList.Add(new NXSession.NX_PaddleRegionItem
+                {
+                    idxEvent_RegionStart_GNSS = r[0], idxEvent_RegionEnd_GNSS = r[1],
+                    idxEvent_Region_Start_IMU = r[0] * 5, idxEvent_Region_End_IMU = r[1] * 5
+                });
+
+            object[] args = { 0.0 };
+            Assert.True((bool)NXInvoke(session, "NX_Determine_IMU_AccX_BaseLineOffset", args));
+            Assert.Equal(0.3, (double)args[0], 1);
+        }
+    }
+}
