@@ -484,7 +484,7 @@ namespace NX_AppTemplate
 
             fileName += "." + mtxdbFileExt;
             NXDisplayMessage_TimeStamp_Println(nxHostname + ": " + fileName);
-            string dataSessionFilePath = NX_IndividualSession_NXDB_FolderPath + "\\" + fileName + " ";
+            string dataSessionFilePath = NX_IndividualSession_NXDB_FolderPath + "\\" + fileName;
             current_NXDB_FilePath = dataSessionFilePath;
             nxDBFile_Export_To_LIF_List.Add(current_NXDB_FilePath);
             // Any earlier file with the same name is removed, so the tables below start from this

@@ -140,13 +140,13 @@ namespace NX_AppTemplate
             // *** NX_ArpTableScanner *** We Define & Get list of ALL dynamicAddress (from ARP) List of found ARP Items  
             nxScannerListOf_Dynamic_ArpTableItems = new List<NX_NetLan_WiFiItem>();
 
-            // *** BlockingCollections: NX Producers & Consumers *** List of found NXDevice (from PING) in subnet 192.168.8.0/24
+            // *** BlockingCollections: NX Producers & Consumers *** List of found NXDevice (from PING) in the NXScan_Subnet /24
             bcNXDeviceItem_List = new BlockingCollection<NX_NetLan_WiFiItem>();
 
             // *** NX_NxNetDevice_Scanner *** We Define & Get list of ALL found NX Devices  
             nxScannerListOf_NXDevices = new List<NX_NetLan_WiFiItem>();
 
-            // *** BlockingCollections: NX Producers & Consumers *** List of found ARP Items in subnet 192.168.8.0/24
+            // *** BlockingCollections: NX Producers & Consumers *** List of found ARP Items in the NXScan_Subnet /24
             bcArpItem_List = new BlockingCollection<NX_NetLan_WiFiItem>();
 
 
@@ -159,7 +159,7 @@ namespace NX_AppTemplate
 
             int from = 0;
             int to = 255;
-            string currentIp = "192.168.8";
+            string currentIp = System.Configuration.ConfigurationManager.AppSettings["NXScan_Subnet"];
             ipAddress_SearchList = NX_GetListOfSubnetIps(currentIp, from, to);
             // The consumer starts first so it is already waiting on the device queue when the
             // producer begins adding.

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using NX_AppTemplate;
+using Xunit;
+
+namespace NXTests
+{
+    /// <summary>
+    /// The scan connects to port 80 of every 127.0.0.x: it does not run beside the download tests'
+    /// device stand-ins (same collection).
+    /// </summary>
+    [Collection("NX loopback port 80")]
+    public class NXScannerTests
+    {
+        static string NXWinCommands_Folder([CallerFilePath] string thisFile = "")
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "stubs", "WinCommands"));
+        }
+
+        /// <summary>
+        /// A scan of the NXScan_Subnet setting (127.0.0, tests/NXTests/App.config) with the Windows
+        /// command stand-ins of stubs/WinCommands first on PATH: of the three addresses that answer,
+        /// the two that the hosts file names NX-… are reported, the third (LAPTOP-0020) is not.
+        /// Stop ends the scan with the shutdown event.
+        /// </summary>
+        [Fact]
+        public void Scan_ReportsTheNXHostsOnly_AndStopEndsIt()
+        {
+            Environment.SetEnvironmentVariable("PATH", NXWinCommands_Folder() + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
+            TcpListener[] devices = new[] { "127.0.0.20", "127.0.0.21", "127.0.0.22" }.Select(ip => new TcpListener(IPAddress.Parse(ip), 80)).ToArray();
+            ConcurrentQueue<NX_NetLan_WiFiItem> found = new ConcurrentQueue<NX_NetLan_WiFiItem>();
+            ManualResetEventSlim shutdown = new ManualResetEventSlim();
+            NX_NxNet_Scanner nxScanner = new NX_NxNet_Scanner();
+            nxScanner.NXScan_NXDeviceItem_FoundEvent += (s, e) => found.Enqueue(e);
+            nxScanner.NXScan_ThreadShutdwon_CompleteEvent += (s, e) => shutdown.Set();
+            try
+            {
+                foreach (TcpListener device in devices)
+                {
+                    device.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                    device.Start();
+                }
+                nxScanner.NXScanningTasks_Start();
+                SpinWait.SpinUntil(() => found.Count >= 2, 20000);
+                nxScanner.NXScanningTasks_Stop();
+                Assert.True(shutdown.Wait(20000), "no shutdown event after Stop");
+            }
+            finally
+            {
+                nxScanner.NXScanningTasks_Stop();
+                foreach (TcpListener device in devices)
+                    device.Stop();
+            }
+
+            Assert.Equal(new[] { "127.0.0.21 NX-0021", "127.0.0.22 NX-0022" }, found.Select(x => x.nxIPAddress + " " + x.nxHostname).OrderBy(x => x));
+            Assert.All(found, x => Assert.Matches("^([0-9a-f]{2}-){5}[0-9a-f]{2}$", x.nxMacAddress));
+        }
+    }
+}
