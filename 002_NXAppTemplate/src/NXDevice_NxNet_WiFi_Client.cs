@@ -43,7 +43,6 @@ namespace NX_WirelessCommsLIB
 
         Queue<NXMultiBlockParameterItem> nxDownloadQueue = new Queue<NXMultiBlockParameterItem>();
         AutoResetEvent nxDownloadQueued = new AutoResetEvent(false);
-        Thread nxStreamingThread = null;
         volatile bool isStop_StreamingThread = false;
 
         public NXDevice_NxNet_WiFi_Client()
@@ -134,8 +133,7 @@ namespace NX_WirelessCommsLIB
         public void nxMultiBlock_StartThreads()
         {
             isStop_StreamingThread = false;
-            nxStreamingThread = new Thread(nxStreamingThread_Run) { IsBackground = true, Name = "NXDeviceStreaming" };
-            nxStreamingThread.Start();
+            new Thread(nxStreamingThread_Run) { IsBackground = true, Name = "NXDeviceStreaming" }.Start();
         }
 
         /// <summary>

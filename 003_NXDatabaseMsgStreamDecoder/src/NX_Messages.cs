@@ -8,15 +8,13 @@ namespace NXDatabase_MsgStreamDecoder
     // of NXDatabase_StreamDecoder_Base.cs.
 
     /// <summary>
-    /// Message kinds. The enNautilusMsgDATA_ names are the same kinds under the names older code
-    /// uses, so each carries the value of its twin.
+    /// Message kinds. enNautilusMsgDATA_UBX_NAV_PVT / _UBX_NAV_DOP are the same kinds under the
+    /// names older code uses, so they carry their twins' values.
     /// </summary>
     public enum enNautilusMsgType
     {
         UBX_NAV_PVT = 1,
         UBX_NAV_DOP = 2,
-        NX_NAV_PPS_TS = 3,
-        UBX_ACK = 4,
         NAX9_MSG_TMS_REF = 5,
         NAX9_ISR_TS_SYNC = 6,
         NAX9_ISR_TS_SYNC_TEMP = 7,
@@ -28,8 +26,8 @@ namespace NXDatabase_MsgStreamDecoder
 
         enNautilusMsgDATA_UBX_NAV_PVT = UBX_NAV_PVT,
         enNautilusMsgDATA_UBX_NAV_DOP = UBX_NAV_DOP,
-        enNautilusMsgDATA_NX_NAV_PPS_TS = NX_NAV_PPS_TS,
-        enNautilusMsgDATA_UBX_ACK = UBX_ACK,
+        enNautilusMsgDATA_NX_NAV_PPS_TS = 3,
+        enNautilusMsgDATA_UBX_ACK = 4,
     }
 
     /// <summary>
@@ -216,7 +214,7 @@ namespace NXDatabase_MsgStreamDecoder
     {
         public NX_MSG_UBX_ACK()
         {
-            nxMsgType = enNautilusMsgType.UBX_ACK;
+            nxMsgType = enNautilusMsgType.enNautilusMsgDATA_UBX_ACK;
         }
     }
 
@@ -227,7 +225,7 @@ namespace NXDatabase_MsgStreamDecoder
     {
         public NX_MSG_NX_NAV_PPS_TS()
         {
-            nxMsgType = enNautilusMsgType.NX_NAV_PPS_TS;
+            nxMsgType = enNautilusMsgType.enNautilusMsgDATA_NX_NAV_PPS_TS;
         }
     }
 

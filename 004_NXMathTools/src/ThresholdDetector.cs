@@ -141,7 +141,7 @@ namespace NXMathTools
             }
             retVal = false;
             // Output arrays are only assigned when at least one crossing is found; otherwise the
-            // caller's arrays are left as they were.
+            // caller's arrays are left as they were (null from the out overload).
             if ( crossings.Count > 0)
             {
                 retVal = true;

@@ -37,7 +37,6 @@ namespace NXDeviceStandIn
         public const int nxBlockSize = 512;
 
         public string nxIPAddress;
-        public int nxPort;
         public string nxSerialNo;
         public bool isStall;
         public volatile bool isNXPowerOff_Received = false;
@@ -53,10 +52,9 @@ namespace NXDeviceStandIn
         Thread nxServerThread = null;
         volatile bool isStopping = false;
 
-        public NXDeviceServer(string ipAddress, string serialNo, bool stall = false, int port = 80)
+        public NXDeviceServer(string ipAddress, string serialNo, bool stall = false)
         {
             nxIPAddress = ipAddress;
-            nxPort = port;
             nxSerialNo = serialNo;
             isStall = stall;
             nxMemory = NXBuild_Memory();
@@ -104,7 +102,7 @@ namespace NXDeviceStandIn
 
         public void NXStart()
         {
-            nxListener = new TcpListener(IPAddress.Parse(nxIPAddress), nxPort);
+            nxListener = new TcpListener(IPAddress.Parse(nxIPAddress), 80);
             nxListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             nxListener.Start();
             nxServerThread = new Thread(NXServe) { IsBackground = true, Name = "NXDeviceServer " + nxSerialNo };

@@ -65,13 +65,11 @@ namespace NXDeviceStandIn
         public const double nxRegion1_End_s = 75.0;
         public const double nxRegion1_Speed_mps = 4.0;
         public const double nxRegion1_Heading_deg = 60.0;
-        public const double nxRegion1_Distance_m = 220.0;
 
         public const double nxRegion2_Start_s = 95.0;
         public const double nxRegion2_End_s = 145.0;
         public const double nxRegion2_Speed_mps = 3.5;
         public const double nxRegion2_Heading_deg = 240.0;
-        public const double nxRegion2_Distance_m = 157.5;
 
         public const double nxStart_Lat_deg = 47.2100000;
         public const double nxStart_Lon_deg = 8.5300000;

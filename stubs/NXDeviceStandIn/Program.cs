@@ -1,4 +1,4 @@
-// Command line of the NX device stand-in (see NXSessionRecorder.cs for what it stands in for):
+// Stands in for the NX device (hardware) that records sessions and serves them. Command line:
 //   NXDeviceStandIn.exe record <path.nxdb|path.ubx> [startUtc ISO]   writes one recorded session
 //   NXDeviceStandIn.exe serve <ip> <serialNo> [stall]                 serves the device on ip:80 until
 //                                                                     power-off (see NXDeviceServer.cs)

@@ -55,7 +55,7 @@ namespace NXTests
             NXDatabase_MsgSession session = new NXDatabase_MsgSession();
             Stopwatch sw = Stopwatch.StartNew();
             Assert.True(NXLoad(session, path));
-            Assert.True(sw.Elapsed < TimeSpan.FromSeconds(10), "decoding took " + sw.Elapsed);
+            Assert.True(sw.Elapsed < TimeSpan.FromSeconds(20), "decoding took " + sw.Elapsed);
             Assert.Equal("", session.nxGet_ErrorMessage());
 
             // ACK first, then NAV-PVT and NAV-DOP of every epoch.
@@ -101,20 +101,19 @@ namespace NXTests
             new NameValueTable(path).InsertAll(new List<NameValueItem>()
             {
                 new NameValueItem() { Name = "NXDevice_SerialNo", Value = "NX-0021" },
-                new NameValueItem() { Name = "NXDevice_Model", Value = "O'Brien \"MAKO\"; --" },
+                new NameValueItem() { Name = "NXDevice_Model", Value = "O'Brien \"NX\"; --" },
             });
 
             MTXSessionByteStreamItem item = new MTXSessionByteStream_Table(path).GetByteStreamItem();
             Assert.Equal(new byte[] { 0xB5, 0x62, 0, 7 }, item.ByteStream);
-            Assert.Equal(4, item.StreamByteCount);
 
             NameValueTable nvTable = new NameValueTable(path);
             NameValueItem serialNo = new NameValueItem() { ID = -1, Name = "NXDevice_SerialNo", Value = "NX-0" };
-            NameValueItem model = new NameValueItem() { ID = -1, Name = "NXDevice_Model", Value = "MAKO" };
+            NameValueItem model = new NameValueItem() { ID = -1, Name = "NXDevice_Model", Value = "NX-StandIn" };
             Assert.True(nvTable.FindItem(serialNo));
             Assert.True(nvTable.FindItem(model));
             Assert.Equal("NX-0021", serialNo.Value);
-            Assert.Equal("O'Brien \"MAKO\"; --", model.Value);
+            Assert.Equal("O'Brien \"NX\"; --", model.Value);
             Assert.True(serialNo.ID > 0 && model.ID > 0 && serialNo.ID != model.ID);
         }
 

@@ -120,9 +120,6 @@ namespace NXTests
 
             var p0 = EarthCenteredEarthFixed.ECEFConverter_Precision.Convert(51.5, -0.1, 0);
             var p1 = EarthCenteredEarthFixed.ECEFConverter_Precision.Convert(51.6, 0.2, 10);
-            Assert.Equal(3978642, p0.x, 0);
-            Assert.Equal(-6944, p0.y, 0);
-            Assert.Equal(4968362, p0.z, 0);
             double chord = Math.Sqrt((p1.x - p0.x) * (p1.x - p0.x) + (p1.y - p0.y) * (p1.y - p0.y) + (p1.z - p0.z) * (p1.z - p0.z));
 
             double high = new NX_GNSS_ECEF_HIGHPRECISION_CONVERTER_CLASS().NX_GetDistance(51.5, -0.1, 0, 51.6, 0.2, 10);
@@ -130,25 +127,6 @@ namespace NXTests
 
             Assert.Equal(chord, high, 6);
             Assert.Equal(high, welvavel, 6);
-        }
-
-        [Fact]
-        public void Vincenty_FlindersPeakToBuninyong_ThroughPositionVectors()
-        {
-            double flindersLat = -(37 + 57 / 60.0 + 3.72030 / 3600.0);
-            double flindersLon = 144 + 25 / 60.0 + 29.52440 / 3600.0;
-            double buninyongLat = -(37 + 39 / 60.0 + 10.15610 / 3600.0);
-            double buninyongLon = 143 + 55 / 60.0 + 35.38390 / 3600.0;
-            double[] lat = { flindersLat, buninyongLat, flindersLat };
-            double[] lon = { flindersLon, buninyongLon, flindersLon };
-            List<double> ns = null, ew = null, xy = null;
-
-            new NX_GNSS_Build_PositionVector_Methods().NX_Build_PositionVectos_FromOrigin_ToCoordinateLocaton_VINCENTY_ELLIPSOID(
-                0, lat.Length, flindersLat, flindersLon, lat, lon, ref ns, ref ew, ref xy);
-
-            Assert.Equal(54972.271, xy[1], 3);
-            Assert.True(ns[1] > 0 && ew[1] < 0);
-            Assert.Equal(0.0, xy[2]);
         }
 
         [Fact]

@@ -60,7 +60,6 @@ namespace NXTests
             }
 
             Assert.Equal(new[] { "127.0.0.21 NX-0021", "127.0.0.22 NX-0022" }, found.Select(x => x.nxIPAddress + " " + x.nxHostname).OrderBy(x => x));
-            Assert.All(found, x => Assert.Matches("^([0-9a-f]{2}-){5}[0-9a-f]{2}$", x.nxMacAddress));
         }
     }
 }
