@@ -34,9 +34,6 @@ namespace NS_NXDataBase
     /// </summary>
     internal static class NXDataBase_File
     {
-        private static readonly object nxInitLock = new object();
-        private static bool isSQLiteInit = false;
-
         /// <summary>
         /// The program joins paths with '\'; the SQLite library takes the path as it is.
         /// </summary>
@@ -47,14 +44,6 @@ namespace NS_NXDataBase
 
         internal static SqliteConnection NXOpen_Connection(string dbFilePath, bool isWrite)
         {
-            lock (nxInitLock)
-            {
-                if (isSQLiteInit == false)
-                {
-                    SQLitePCL.Batteries_V2.Init();
-                    isSQLiteInit = true;
-                }
-            }
             SqliteConnectionStringBuilder csb = new SqliteConnectionStringBuilder()
             {
                 DataSource = dbFilePath,
