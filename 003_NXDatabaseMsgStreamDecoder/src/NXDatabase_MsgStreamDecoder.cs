@@ -40,8 +40,12 @@ namespace NXDatabase_MsgStreamDecoder
       return G0;
     }
 
+    /// <summary>
+    /// A b shorter than T maps as if padded with zeros to the size of T.
+    /// </summary>
     public static T ByteArrayToObject(byte[] b)
     {
+      if (b.Length < Marshal.SizeOf(typeof(T))) Array.Resize(ref b, Marshal.SizeOf(typeof(T)));
       var handle = System.Runtime.InteropServices.GCHandle.Alloc(b, System.Runtime.InteropServices.GCHandleType.Pinned);
       T stuff;
       stuff = default(T);
@@ -273,8 +277,6 @@ namespace NXDatabase_MsgStreamDecoder
                 msgBytes = msgByteList.ToArray()
               });
               NX_MSG_UBX_NAV_PVT nxpvt = new NX_MSG_UBX_NAV_PVT(Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.ByteArrayToObject(msgByteList.ToArray()));
-              // Parsing runs for every valid frame, not only NAV-PVT, so short frames are
-              // marshalled past their own bytes.
               if (nxpvt.TOW == 479634100)
               {
                 val = nxpvt.TOW;

@@ -229,8 +229,6 @@ namespace NXDatabase_MsgStreamDecoder
                             msgBytes = msgByteList.ToArray()
                         });
 
-                        // Each frame is also parsed as a NAV-PVT struct whatever its type, so a
-                        // frame shorter than that struct is marshalled past its own bytes.
                         NX_MSG_UBX_NAV_PVT nxpvt = new NX_MSG_UBX_NAV_PVT(Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.ByteArrayToObject(msgByteList.ToArray()));
                         if (nxpvt.TOW == 479634100)
                         {

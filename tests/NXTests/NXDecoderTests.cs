@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -139,6 +140,21 @@ namespace NXTests
             Assert.IsType<NX_MSG_UBX_ACK>(session.nxGet_GNSSMsg_Item(0));
             Assert.Equal(NXSessionRecorder.NXGet_TOW_ms(nxStartUtc, 0), ((NX_MSG_UBX_NAV_DOP)session.nxGet_GNSSMsg_Item(1)).iTOW);
             Assert.Equal(NXSessionRecorder.NXGet_TOW_ms(nxStartUtc, 0.05), ((NX_MSG_UBX_NAV_PVT)session.nxGet_GNSSMsg_Item(2)).TOW);
+        }
+
+        /// <summary>
+        /// Both decoders map every valid frame onto the NAV-PVT struct: a shorter frame maps as if
+        /// padded with zeros.
+        /// </summary>
+        [Fact]
+        public void ByteArrayToObject_ShortFrame_KeepsItsBytes_AndReadsZerosBeyond()
+        {
+            byte[] ack = { 0xB5, 0x62, 0x05, 0x01, 0x02, 0x00, 0x06, 0x01, 0x0F, 0x38 };
+            NX_MSG_STRUCT_UBX_NAV_PVT pvt = Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.ByteArrayToObject(ack);
+            byte[] mapped = Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.ObjectToByteArray(pvt);
+
+            Assert.Equal(ack, mapped.Take(ack.Length));
+            Assert.Equal(new byte[mapped.Length - ack.Length], mapped.Skip(ack.Length));
         }
 
         [Fact]
