@@ -136,12 +136,11 @@ namespace NXMathTools
                     CosTheta = Math.Cos(angleRadians);
                     SinTheta = Math.Sin(angleRadians);
 
-                    // Only magnitudes are used, so coefficient signs and phase are dropped when
-                    // rebuilding.
-                    mag = (Math.Abs(IMX[fBin]));
+                    // DFT stores IMX from -v * sin, so the sine term takes -IMX.
+                    mag = -IMX[fBin];
                     Y[k] = Y[k] + (mag * SinTheta );
                     
-                    mag =( Math.Abs(REX[fBin]));
+                    mag = REX[fBin];
                     Y[k] = Y[k] + (mag * CosTheta);
                 }
 

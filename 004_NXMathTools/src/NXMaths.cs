@@ -224,9 +224,7 @@ namespace NXMathTools
                 {
                     f = f + pData[i];       // ODDs
                 }
-                // With FBin = 3 the factor 2*period/3 is twice the usual period/3 Simpson weight,
-                // so results read double the 1/3 rule total.
-                accumulator = accumulator + ( (( 2.0 * SamplePeriod) / FBin) * ( (a) + (b) + (2 * (0.0d) ) + (4 * f)));
+                accumulator = accumulator + ( (SamplePeriod / 3.0) * ( (a) + (b) + (2 * (0.0d) ) + (4 * f)));
                 // Write the cumulative sums to an array.                    
                 for (int x=0; x < FBin; x++ ) pResData[z + x] = accumulator;
             }

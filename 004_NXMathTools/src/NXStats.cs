@@ -162,13 +162,12 @@ namespace NXMathTools
         }
 
         /// <summary>
-        /// Stop is exclusive here. The search starts from data[0] at index 0, so data[0] also
-        /// competes when Start is above zero.
+        /// Stop is exclusive here.
         /// </summary>
         public double Min(int Start, int Stop, double[] data, out int index)
         {
-            index = 0;
-            double min = data[0];
+            index = Start;
+            double min = data[Start];
             for (int i = Start; i < Stop; i++)
                 if (min > data[i])
                 {

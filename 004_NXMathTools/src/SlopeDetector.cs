@@ -160,9 +160,8 @@ namespace NXMathTools
 
                     if (retVal)
                     {
-                        // Adds half a window to i though the window ends at i, so idx can fall
-                        // past the window end.
-                        idx = i + nPoints / 2;
+                        // Window start plus half a window, as in the forward search.
+                        idx = i - (nPoints - 1) + nPoints / 2;
                         Slope = slope;
                         Intercept = intercept;
                         R = rsquared;

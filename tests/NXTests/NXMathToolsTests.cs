@@ -8,7 +8,8 @@ namespace NXTests
 {
     /// <summary>
     /// 004_NXMathTools: one test per job with the check values of the notes, then the mended slips
-    /// (zero-phase edges, inverse DFT scale, Geo2Ecef lat/lon) and the branches the jobs rest on.
+    /// (zero-phase edges, inverse DFT scale and signs, Geo2Ecef lat/lon, NXStats.Min's range,
+    /// DspIntegrate's weight, SlopeDetector's backward index) and the branches the jobs rest on.
     /// </summary>
     public class NXMathToolsTests
     {
@@ -97,17 +98,18 @@ namespace NXTests
         }
 
         [Fact]
-        public void InverseDFT_RebuildsTheUnitSine()
+        public void InverseDFT_RebuildsASignalOfTheDFTsOwnBins_WithSignsAndPhase()
         {
-            double[] sine = NXSine(1, 2, 100);
+            double[] signal = Enumerable.Range(0, 200).Select(k => k * 0.01)
+                .Select(t => 0.8 * Math.Sin(2 * Math.PI * 5 * t) - 0.5 * Math.Cos(2 * Math.PI * 12 * t) + 0.3 * Math.Sin(2 * Math.PI * 7 * t + 1)).ToArray();
             DFTCorrelation dft = new DFTCorrelation();
-            dft.DFT(sine, 2.0, 100);
+            dft.DFT(signal, 2.0, 100);
 
             double[] rebuilt = dft.InverseDFT();
 
             Assert.Equal(200, rebuilt.Length);
-            Assert.Equal(1.0, rebuilt.Max(), 3);
-            Assert.Equal(sine[25], rebuilt[25], 3);
+            for (int k = 0; k < 200; k++)
+                Assert.Equal(signal[k], rebuilt[k], 6);
         }
 
         [Fact]
@@ -174,6 +176,9 @@ namespace NXTests
             Assert.Equal(Math.Sqrt(10.0), nxs.Std(data), 9);
             Assert.Equal((9.0, 1), (max, maxIdx));
             Assert.Equal((1.0, 2), (min, minIdx));
+            // A value before Start does not compete.
+            min = nxs.Min(2, 5, new double[] { -5, 3, 2, 1, 4, 6 }, out minIdx);
+            Assert.Equal((1.0, 3), (min, minIdx));
         }
 
         [Fact]
@@ -210,6 +215,15 @@ namespace NXTests
 
             Assert.True(found);
             Assert.Equal(31, idx);
+
+            // Backwards, each window ends at i: a rise that ends at sample 100 is found there.
+            double[] rise = Enumerable.Range(0, 200).Select(i => (double)Math.Min(i, 100)).ToArray();
+            sd.DataPeriod = 1.0;
+            sd.SlopeThreshold = 0.5;
+            found = sd.Detect(rise, 150, ref idx, enTDSlope.TDRising, enTDDirection.Backwards);
+
+            Assert.True(found);
+            Assert.Equal(100, idx);
         }
 
         [Fact]
@@ -222,10 +236,16 @@ namespace NXTests
             double a01 = 0, a12 = 0, a23 = 0;
             nxm.Integrate_Composite_Simpsons_Rule(1.0, 0, 1, 4, 9, ref a01, ref a12, ref a23);
 
+            // A constant 2 over 1 s.
+            double dspTotal = 0;
+            double[] dspRunning = null;
+            nxm.DspIntegrate(Enumerable.Repeat(2.0, 101).ToArray(), 0, 100, 0.01, ref dspTotal, ref dspRunning);
+
             Assert.Equal(21.333, result, 3);
             Assert.Equal(1 / 3.0, a01, 9);
             Assert.Equal(7 / 3.0, a12, 9);
             Assert.Equal(19 / 3.0, a23, 9);
+            Assert.Equal(2.0, dspTotal, 9);
         }
     }
 }
