@@ -1420,11 +1420,18 @@ namespace NX_Session
 
             // The Haversine variant skips NX_Build_PositionVectos and fills the lists directly
             // from the least-squares origin. Note that the north-south list is the first out
-            // argument.
+            // argument. Its lists run over the whole recording; the region's part is kept, so
+            // they share the region's indexes with the other builders.
             nxSession.NX_Build_PositionVectos_X_Y_XY_RAW_Haversine(posVectorItem.region_TOW_time_Begin, posVectorItem.region_TOW_time_End, posVectorItem.lsfLAT, posVectorItem.lsfLON, 
                             out posVectorItem.yAxisPositionVector_NorthSouth_List, 
                             out posVectorItem.xAxisPositionVector_EastWest_List,
                             out posVectorItem.PositionVector_FromOrigin_ToLocation_List);
+            int idxRegionBegin;
+            nxSession.NX_FindClosest(posVectorItem.region_TOW_time_Begin, nxSession.xData_GNSS_Time_RAW, out idxRegionBegin);
+            int regionCount = posVectorItem.pvtLatArray.Length;
+            posVectorItem.yAxisPositionVector_NorthSouth_List = posVectorItem.yAxisPositionVector_NorthSouth_List.GetRange(idxRegionBegin, regionCount);
+            posVectorItem.xAxisPositionVector_EastWest_List = posVectorItem.xAxisPositionVector_EastWest_List.GetRange(idxRegionBegin, regionCount);
+            posVectorItem.PositionVector_FromOrigin_ToLocation_List = posVectorItem.PositionVector_FromOrigin_ToLocation_List.GetRange(idxRegionBegin, regionCount);
 
             nxPositionVector_Step_THREE(ref posVectorItem);
 

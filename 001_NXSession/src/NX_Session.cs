@@ -436,7 +436,7 @@ namespace NX_Session
             {
                 // This is more complicated. We need to take out first and 
                 // insert the new later
-                for (int i = 0; i < lagCountCorrection; i++)
+                for (int i = 0; i < -lagCountCorrection; i++)
                 {
                     idxNew = idx + (i * 2);
                     theDataList.Insert(idxNew, 0.0);
@@ -447,7 +447,7 @@ namespace NX_Session
                     //**************************************************************
                 }
 
-                for (int i = 0; i < lagCountCorrection; i++)
+                for (int i = 0; i < -lagCountCorrection; i++)
                 {
                     theDataList.RemoveAt(idxEventEnd);            // i should remove first element from end Region
                     //*************************************

@@ -296,6 +296,28 @@ namespace NXTests
             Assert.Equal(Math.Tan(Math.PI / 3), veX / veY, 2);
         }
 
+        /// <summary>
+        /// The Haversine builder of a DAT region reads its lists with the region's own indexes,
+        /// as the WELVAVEL builder does: both give the same finish distance and odometer.
+        /// </summary>
+        [Fact]
+        public void DAT_HaversinePositionVectors_AgreeWithWELVAVEL()
+        {
+            NX_Dat_Region datRegion = new NX_Dat_Region(nxSession);
+            datRegion.Setup(fx.nxTempFolder, Region1.towStart, Region1.towEnd, new List<NX_Termporal_Event_Item>());
+            datRegion.nxBuild_PositionVectors_ECEF_WELVAVEL();
+            datRegion.nxBuild_PositionVectors_Haversine();
+            List<string> welvavel = null, haversine = null;
+            datRegion.nxCSV_Get_ListOf_PositionVectors_ECEF_WELVAVEL(ref welvavel);
+            datRegion.nxCSV_Get_ListOf_PositionVectors_Haversine(ref haversine);
+
+            // FINISH_TIME;tow;elapsed;x;y;fromOrigin;odometer
+            string[] w = welvavel.First(l => l.StartsWith("FINISH_TIME") && l.Split(';').Length == 7).Split(';');
+            string[] h = haversine.First(l => l.StartsWith("FINISH_TIME") && l.Split(';').Length == 7).Split(';');
+            Assert.InRange(double.Parse(h[5]) - double.Parse(w[5]), -1.0, 1.0);
+            Assert.InRange(double.Parse(h[6]) - double.Parse(w[6]), -1.0, 1.0);
+        }
+
         [Fact]
         public void FindClosest_TiesGoLater_EndsClamp_OrThrowPastTheEnd()
         {
@@ -320,25 +342,27 @@ namespace NXTests
         }
 
         /// <summary>
-        /// A positive lag inserts samples inside the region and deletes as many at its other end:
-        /// the series keeps its length and everything outside the region keeps its index.
+        /// A lag inserts samples inside the region and deletes as many at its other end, on the
+        /// sides its sign chooses: the series keeps its length, the region's data move by the lag
+        /// count and everything outside the region keeps its index.
         /// </summary>
-        [Fact]
-        public void LagInsertDelete_KeepsTheSeriesLength_AndTheDataOutsideTheRegion()
+        [Theory]
+        [InlineData("NX_AdjustSyncLAG_Of_Speed_Region_With_INS_DEL", 3, 103)]
+        [InlineData("NX_AdjustSyncLAG_Of_Speed_Region_With_INS_DEL", -3, 97)]
+        [InlineData("NX_AdjustSyncLAG_Of_Region_With_INS_DEL", 3, 97)]
+        public void LagInsertDelete_KeepsTheSeriesLength_AndTheDataOutsideTheRegion(string method, int lagCount, double valueAt100)
         {
             List<double> original = Enumerable.Range(0, 200).Select(i => (double)i).ToList();
             NXSession session = new NXSession("lag.nxdb");
-            foreach (string method in new[] { "NX_AdjustSyncLAG_Of_Speed_Region_With_INS_DEL", "NX_AdjustSyncLAG_Of_Region_With_INS_DEL" })
-            {
-                object[] args = { new List<double>(original), 50, 150, 3, 0.03 };
-                NXInvoke(session, method, args);
-                List<double> list = (List<double>)args[0];
-                Assert.Equal(original.Count, list.Count);
-                Assert.Equal(original.Take(40), list.Take(40));
-                Assert.Equal(original.Skip(151), list.Skip(151));
-                for (int i = 1; i < list.Count; i++)
-                    Assert.True(list[i] >= list[i - 1], method + " out of order at " + i);
-            }
+            object[] args = { new List<double>(original), 50, 150, lagCount, lagCount * 0.01 };
+            NXInvoke(session, method, args);
+            List<double> list = (List<double>)args[0];
+            Assert.Equal(original.Count, list.Count);
+            Assert.Equal(valueAt100, list[100]);
+            Assert.Equal(original.Take(40), list.Take(40));
+            Assert.Equal(original.Skip(151), list.Skip(151));
+            for (int i = 1; i < list.Count; i++)
+                Assert.True(list[i] >= list[i - 1], method + " out of order at " + i);
         }
 
         /// <summary>
