@@ -40,8 +40,8 @@ namespace NXMathTools
         private double[] CoEff = new double[6];
         private double[] fltPostPad = new double[pad];
         /// <summary>
-        /// AvSlope extrapolates the point before d[0] from the opening slope. Any other value
-        /// places that point at d[0] itself.
+        /// AvSlope extrapolates the points before d[0] from the opening slope. Any other value
+        /// places those points at d[0] itself.
         /// </summary>
         public enPrePaddingType PrePaddingState = enPrePaddingType.AvSlope;
 
@@ -150,13 +150,12 @@ namespace NXMathTools
             int n = 5;
             double dif = 0;
 
-            // Sums the first four differences but divides by n = 5. For d = 0, 1, 2, 3, 4 this
-            // gives 4 / 5 = 0.8.
+            // Averages the first four differences. For d = 0, 1, 2, 3, 4 this gives 4 / 4 = 1.
             if (PrePaddingState == enPrePaddingType.AvSlope)
             {
                 for (i = 0; i < n - 1; i++)
                     dif += d[i + 1] - d[i];
-                dif /= n;
+                dif /= n - 1;
             }
             else
             {
@@ -169,20 +168,19 @@ namespace NXMathTools
 
             // pre-padd filter
             fltPrePad[19] = d[0] - dif;
-            // Only index 19, the point just before d[0], is non-zero; the rest of the pre-pad is
-            // 0.
+            // Index 19 is the point just before d[0]; each earlier point lies dif below the next.
             for (i = 18; i >= 0; i--)
-                fltPrePad[i] = 0;
+                fltPrePad[i] = fltPrePad[i + 1] - dif;
 
             dif = 0;
-            // Uses the four differences ending at d[nsamples - 2], divided by 5. Each post-pad
-            // point lies dif below the previous one, starting from the last sample.
+            // Averages the four differences ending at d[nsamples - 2]. Each post-pad point lies
+            // dif beyond the previous one, starting from the last sample.
             for (i = n; i > 1; i--)
                 dif += d[nsamples - 1 - i + 1] - d[nsamples - 1 - i];
-            dif = dif / n;
-            fltPostPadData[0] = d[nsamples - 1] - dif;
+            dif = dif / (n - 1);
+            fltPostPadData[0] = d[nsamples - 1] + dif;
             for (i = 1; i < pad; i++)
-                fltPostPadData[i] = fltPostPadData[i - 1] - dif;
+                fltPostPadData[i] = fltPostPadData[i - 1] + dif;
 
             // pre-Pad
             double[] fltPreFiltered = new double[pad];

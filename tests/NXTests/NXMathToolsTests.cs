@@ -46,17 +46,29 @@ namespace NXTests
         [Fact]
         public void Filter_ZeroPhased_EdgesAreForwardPlusBackwardPass()
         {
-            // Reference values from a separate forward pass (same pads) followed by a backward pass
-            // over the forward output and its post-pad.
+            // The pads continue the ramp, so forward plus backward pass give it back nearly as it is,
+            // edges included.
             double[] ramp = Enumerable.Range(0, 60).Select(i => 10 + 0.5 * i).ToArray();
             double[] flt;
             new ButterworthFilter().Filter(ramp, out flt, 0.01, 5, enDigFlt.LPZeroPhasedBW);
 
-            Assert.Equal(7.3633, flt[0], 3);
-            Assert.Equal(8.7572, flt[1], 3);
-            Assert.Equal(25.0009, flt[30], 3);
-            Assert.Equal(38.5892, flt[58], 3);
-            Assert.Equal(38.6987, flt[59], 3);
+            Assert.Equal(10.0030, flt[0], 3);
+            Assert.Equal(10.5028, flt[1], 3);
+            Assert.Equal(25.0000, flt[30], 3);
+            Assert.Equal(38.9971, flt[58], 3);
+            Assert.Equal(39.4993, flt[59], 3);
+        }
+
+        [Theory]
+        [InlineData(enDigFlt.LPZeroPhasedBW, 0.01, 5.0)]
+        [InlineData(enDigFlt.LPZeroPhasedCD, 0.01, 5.0)]
+        [InlineData(enDigFlt.LPZeroPhasedBW, 0.05, 0.1)]
+        public void Filter_ZeroPhased_ConstantOffsetPassesUnchangedFromTheFirstSample(enDigFlt type, double samplePeriod, double cutOff)
+        {
+            double[] flt;
+            new ButterworthFilter().Filter(Enumerable.Repeat(100.0, 200).ToArray(), out flt, samplePeriod, cutOff, type);
+
+            Assert.All(flt, v => Assert.Equal(100.0, v, 6));
         }
 
         [Fact]
