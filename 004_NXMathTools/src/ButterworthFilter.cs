@@ -348,10 +348,10 @@ namespace NXMathTools
         }
 
         /// <summary>
-        /// SamplePeriod is in seconds. High-pass types skip the ratio check and design at 1 / (2.5
-        /// * SamplePeriod) - CutOffFreq; for example T = 0.01 s with 5 Hz gives 40 - 5 = 35 Hz.
-        /// Every other type, including None, gets critically damped low-pass coefficients. If the
-        /// ratio check fails, flt is null.
+        /// SamplePeriod is in seconds. High-pass types design at 1 / (2.5 * SamplePeriod) -
+        /// CutOffFreq; for example T = 0.01 s with 5 Hz gives 40 - 5 = 35 Hz, and the ratio check
+        /// runs on that design frequency. Every other type, including None, gets critically damped
+        /// low-pass coefficients. If the ratio check fails, flt is null.
         /// </summary>
         public void Filter(double[] data, out double[] flt,
             double SamplePeriod, double CutOffFreq,
@@ -373,7 +373,8 @@ namespace NXMathTools
                     _Freq = 1 / SamplePeriod;
                     _CutOffFreq = 1 / (2.5 * SamplePeriod) - CutOffFreq;
 
-                    InternalFilter(data, ref flt, _Freq, _CutOffFreq);
+                    if (IsRatioOK(_Freq, _CutOffFreq))
+                        InternalFilter(data, ref flt, _Freq, _CutOffFreq);
                     break;
 
                 default:

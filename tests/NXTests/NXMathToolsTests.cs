@@ -43,6 +43,20 @@ namespace NXTests
             Assert.Equal(speed.Length, fltBW.Length);
         }
 
+        [Theory]
+        [InlineData(5.0, false)]
+        [InlineData(30.0, true)]
+        public void Filter_RatioCheck_HighPassZeroPhasedCDRunsOnItsDesignFrequency(double cutOff, bool passes)
+        {
+            // At 100 Hz the high-pass designs at 40 Hz - cutOff, raised by 1 / .435 for zero phase.
+            double[] flt;
+            new ButterworthFilter().Filter(NXSine(20, 2, 100), out flt, 0.01, cutOff, enDigFlt.HPZeroPhasedCD);
+
+            Assert.Equal(passes, flt != null);
+            if (passes)
+                Assert.All(flt, v => Assert.InRange(v, -2.0, 2.0));
+        }
+
         [Fact]
         public void Filter_ZeroPhased_EdgesAreForwardPlusBackwardPass()
         {
