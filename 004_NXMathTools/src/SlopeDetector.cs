@@ -114,7 +114,7 @@ namespace NXMathTools
                 }
                 cf.LeastSquaresFit(lsDataX, lsDataY, ref slope, ref intercept, ref rsquared);
                 if ((tds == enTDSlope.TDFalling) &&
-                    (slope < slopeThreshold)) retVal = true;
+                    (slope < -slopeThreshold)) retVal = true;
                 else if ((tds == enTDSlope.TDRising) &&
                     (slope > slopeThreshold)) retVal = true;
                
@@ -151,10 +151,10 @@ namespace NXMathTools
 
                     }
                     cf.LeastSquaresFit(lsDataX, lsDataY, ref slope, ref intercept, ref rsquared);
-                    // Backward search treats a slope equal to the threshold as a match, unlike the
-                    // forward search.
+                    // Backward search treats a slope equal to the threshold (minus the threshold
+                    // when falling) as a match, unlike the forward search.
                     if ((tds == enTDSlope.TDFalling) &&
-                        (slope <= slopeThreshold)) retVal = true;
+                        (slope <= -slopeThreshold)) retVal = true;
                     else if ((tds == enTDSlope.TDRising) &&
                         (slope >= slopeThreshold)) retVal = true;
 

@@ -252,6 +252,23 @@ namespace NXTests
             Assert.Equal(100, idx);
         }
 
+        [Theory]
+        [InlineData(enTDDirection.Forwards, 0.0, false)]
+        [InlineData(enTDDirection.Backwards, 0.0, false)]
+        [InlineData(enTDDirection.Forwards, 0.5, false)]
+        [InlineData(enTDDirection.Backwards, 0.5, false)]
+        [InlineData(enTDDirection.Forwards, -2.0, true)]
+        [InlineData(enTDDirection.Backwards, -2.0, true)]
+        public void SlopeDetector_Falling_NeedsASlopeBelowMinusTheThreshold(enTDDirection direction, double step, bool falling)
+        {
+            // Default settings: 8 points, period 1, threshold 1.
+            double[] data = Enumerable.Range(0, 40).Select(i => 5 + step * i).ToArray();
+            int idx = -1;
+            bool found = new SlopeDetector().Detect(data, direction == enTDDirection.Forwards ? 0 : 39, ref idx, enTDSlope.TDFalling, direction);
+
+            Assert.Equal(falling, found);
+        }
+
         [Fact]
         public void Integration_Simpson_XSquared()
         {
