@@ -104,7 +104,7 @@ namespace NXMathTools
             bool retVal = false;
             // retVal is never reset inside the loop, but the method returns as soon as it becomes
             // true.
-            for (int i = From; i < To; i++)
+            for (int i = From; i <= To; i++)
             {
                 for (int j = 0; j < nPoints; j++ )
                 {
@@ -140,9 +140,8 @@ namespace NXMathTools
             // 1.
             for (int i = From; i >=To; i--)
             {
-                // Skips windows that would start before index 1; i equal to nPoints is also
-                // skipped.
-                if (i > nPoints)
+                // Skips windows that would start before index 0.
+                if (i >= nPoints - 1)
                 {
                     for (int j = 0; j < nPoints; j++)
                     {
