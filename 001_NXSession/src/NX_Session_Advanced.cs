@@ -123,10 +123,12 @@ namespace NX_Session
             int idx4 = idx_start_of_new_links * newChunkLength;
             int idx5 = lengthOfWholeArray_Spline_100HZ - idx4;
 
-            // guard..incase there is only one array
+            // guard..incase there is only one array: the first loop takes it whole and the final
+            // chunk loop below adds nothing more
             if (nxSplineItemList.Count == 1)
             {
                 idx5 = nxSplineItemList[0].xData_To_SplineInterpolate.Length;
+                idx4 = idx5;
             }
                 
 
@@ -179,7 +181,7 @@ namespace NX_Session
 
         /// <summary>
         /// Same chunk-and-stitch scheme as the corrected Doppler method, but it reads uncorrected
-        /// Doppler speed. It has no guard for short inputs or for a single chunk.
+        /// Doppler speed.
         /// </summary>
         public void NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(double originalSamplePeriod, double newSamplePeriod, out double[] yData_GNSS_Time_Interpolated, out double[] yData_GNSS_Vel_Interpolated)
         {
@@ -277,8 +279,14 @@ namespace NX_Session
             int idx4 = idx_start_of_new_links * newChunkLength;
             int idx5 = lengthOfWholeArray_Spline_100HZ - idx4;
 
-            // The first chunk is read up to idx5 unconditionally. This assumes it is a full
-            // 3250-point chunk, so the input must hold more than 650 samples.
+            // guard..incase there is only one array: the first loop takes it whole and the final
+            // chunk loop below adds nothing more
+            if (nxSplineItemList.Count == 1)
+            {
+                idx5 = nxSplineItemList[0].xData_To_SplineInterpolate.Length;
+                idx4 = idx5;
+            }
+
             for (int k = 0; k < idx5; k++)
             {
                 xValues_Completed.Add(nxSplineItemList[0].xData_To_SplineInterpolate[k]);
@@ -330,8 +338,8 @@ namespace NX_Session
             int chunkNew = chunkOrig + chunkExtra;
             int newChunkLength = (int)(originalSamplePeriod / newSamplePeriod);
 
-            // Chunks are only started while at least 600 samples remain ahead of i.
-            int lengthOfArray1 = xTimeTags.Length - chunkOrig;
+            // Chunks are only started while more than 650 samples remain ahead of i.
+            int lengthOfArray1 = xTimeTags.Length - chunkNew;
 
             int lengthOfArray3 = chunkNew - 1;
             int lengthOfArray4 = lengthOfArray3 * newChunkLength;
@@ -373,7 +381,8 @@ namespace NX_Session
             int idx4 = idx_start_of_new_links * newChunkLength;
             int idx5 = lengthOfArray4 - idx4;
 
-            for (int k = idx4; k < idx5; k++)
+            // A session too short for one full chunk returns no points.
+            for (int k = idx4; k < idx5 && nxSplineItemList.Count > 0; k++)
             {
                 xValues2.Add(nxSplineItemList[0].xData_To_SplineInterpolate[k]);
                 yValues2.Add(nxSplineItemList[0].yData_SplineInterpolated[k]);
@@ -483,9 +492,7 @@ namespace NX_Session
 
                 nxItem.idxOrigDataArray = i;
 
-                // chunkOrig (600) samples are copied into an item sized for chunkNew (80). This
-                // loop relies on the item's arrays being at least 600 long.
-                for (int j = 0; j < chunkOrig; j++)
+                for (int j = 0; j < chunkNew; j++)
                 {
                     nxItem.xDataOrig[j] = xTimeTags[i + j];
                     nxItem.yDataOrig[j] = yDataSpeedArray[i + j];
