@@ -158,7 +158,7 @@ namespace NX_Session
                     double y2 = 0.0;
 
 
-                    while (yData_IMU[idx] >= 0)
+                    while (idx > 0 && yData_IMU[idx] >= 0)
                     {
                         idx--;
                     }
@@ -203,11 +203,12 @@ namespace NX_Session
                 foreach (NX_Stroke_EventDetector_Item item in strokeEventList)
                 {
                     minAccelerationValue = 0.0;
+                    minAccelerartionValueIndex = -1;
 
 
                     int idx = item.closestIndex_IMU_FirstApprox;
 
-                    while (true)
+                    while (idx > 0)
                     {
                         double y1 = yData_IMU[idx];
                         double y2 = yData_IMU[idx - 1];
@@ -268,7 +269,7 @@ namespace NX_Session
                     int startIndex = item.closestIndex_GNSS_Start_100HZ;
 
                     int nSamples = 20;
-                    for (int jj = startIndex; jj < startIndex + nSamples; jj++)
+                    for (int jj = startIndex; jj < System.Math.Min(startIndex + nSamples, xData_GNSS_Time_100HZ.Length); jj++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[jj]);
                         yData.Add(yData_GNSS_Speed_100HZ[jj]);
@@ -285,7 +286,7 @@ namespace NX_Session
                     xData.Clear();
                     yData.Clear();
 
-                    for (int jj = startIndex - nSamples; jj < startIndex; jj++)
+                    for (int jj = System.Math.Max(startIndex - nSamples, 0); jj < startIndex; jj++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[jj]);
                         yData.Add(yData_GNSS_Speed_100HZ[jj]);
@@ -310,7 +311,7 @@ namespace NX_Session
                     int startIndex = item.closestIndex_GNSS_Start_100HZ;
 
                     int nSamples = 20;
-                    for (int ii = startIndex; ii < startIndex + nSamples; ii++)
+                    for (int ii = startIndex; ii < System.Math.Min(startIndex + nSamples, xData_GNSS_Time_100HZ.Length); ii++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[ii]);
                         yData.Add(yData_GNSS_Speed_100HZ[ii]);
@@ -327,7 +328,7 @@ namespace NX_Session
                     xData.Clear();
                     yData.Clear();
 
-                    for (int ii = startIndex - nSamples; ii < startIndex; ii++)
+                    for (int ii = System.Math.Max(startIndex - nSamples, 0); ii < startIndex; ii++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[ii]);
                         yData.Add(yData_GNSS_Speed_100HZ[ii]);
@@ -402,7 +403,7 @@ namespace NX_Session
                     List<double> xData = new List<double>();
                     List<double> yData = new List<double>();
 
-                    for (int jj = currentItem.closestIndex_GNSS_Start_100HZ - nSamples; jj < currentItem.closestIndex_GNSS_Start_100HZ; jj++)
+                    for (int jj = System.Math.Max(currentItem.closestIndex_GNSS_Start_100HZ - nSamples, 0); jj < currentItem.closestIndex_GNSS_Start_100HZ; jj++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[jj]);
                         yData.Add(yData_GNSS_Speed_100HZ[jj]);
@@ -418,7 +419,7 @@ namespace NX_Session
                     List<double> x2Data = new List<double>();
                     List<double> y2Data = new List<double>();
 
-                    for (int jj = currentItem.closestIndex_GNSS_Start_100HZ; jj < currentItem.closestIndex_GNSS_Start_100HZ + nSamples; jj++)
+                    for (int jj = currentItem.closestIndex_GNSS_Start_100HZ; jj < System.Math.Min(currentItem.closestIndex_GNSS_Start_100HZ + nSamples, xData_GNSS_Time_100HZ.Length); jj++)
                     {
                         x2Data.Add(xData_GNSS_Time_100HZ[jj]);
                         y2Data.Add(yData_GNSS_Speed_100HZ[jj]);

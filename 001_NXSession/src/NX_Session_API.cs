@@ -95,14 +95,14 @@ namespace NX_Session
                     double y2 = 0.0;
 
 
-                    // Steps back to the last negative sample, so the upward crossing is always
-                    // searched from below zero.
-                    while (yData_IMU[idx] >= 0)
+                    // Steps back to the last negative sample, so the upward crossing is searched
+                    // from below zero, or from the first sample when none lies before it.
+                    while (idx > 0 && yData_IMU[idx] >= 0)
                     {
                         idx--;
                     }
 
-                    int limit = idx + searchWidth;
+                    int limit = System.Math.Min(idx + searchWidth, yData_IMU.Length - 1);
 
                     for (int jj = idx; jj < limit; jj++)
                     {
@@ -146,7 +146,8 @@ namespace NX_Session
             /// <summary>
             /// For each event, walks backward from the rough start to the nearest falling crossing
             /// (non-negative sample before a non-positive one). On the way it records the most
-            /// negative acceleration.
+            /// negative acceleration. An event with no such crossing after the first sample keeps
+            /// its values.
             /// </summary>
             protected void NX_StrokeEvent_Tune_Backward_To_Zero(ref List<NX_Stroke_EventDetector_Item> strokeEventList)
             {
@@ -157,11 +158,12 @@ namespace NX_Session
                 {
                     // The minimum starts at 0, so only negative samples are ever recorded.
                     minAccelerationValue = 0.0;
+                    minAccelerartionValueIndex = -1;
 
 
                     int idx = item.closestIndex_IMU_FirstApprox;
 
-                    while (true)
+                    while (idx > 0)
                     {
                         double y1 = yData_IMU[idx];
                         double y2 = yData_IMU[idx - 1];
@@ -208,7 +210,7 @@ namespace NX_Session
             /// <summary>
             /// Fits a line to nSamples of 100 Hz speed after the GNSS start and to nSamples before
             /// it, and stores coefficient a of each fit as the slope. Example: 20 samples cover 0.2
-            /// s on each side. The GNSS start index needs nSamples of data on both sides.
+            /// s on each side. Near either end of the arrays a fit takes the samples there are.
             /// </summary>
             protected virtual void NX_StrokeEvent_Speed_VSlope_AtCatch(int nSamples, ref List<NX_Stroke_EventDetector_Item> strokeEventList)
             {
@@ -226,7 +228,7 @@ namespace NX_Session
                     // Set by NX_StrokeEvent_UpdateItem_Parameters, which must run first.
                     int startIndex = item.closestIndex_GNSS_Start_100HZ;
 
-                    for (int jj = startIndex; jj < startIndex + nSamples; jj++)
+                    for (int jj = startIndex; jj < System.Math.Min(startIndex + nSamples, xData_GNSS_Time_100HZ.Length); jj++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[jj]);
                         yData.Add(yData_GNSS_Speed_100HZ[jj]);
@@ -241,7 +243,7 @@ namespace NX_Session
                     xData.Clear();
                     yData.Clear();
 
-                    for (int jj = startIndex - nSamples; jj < startIndex; jj++)
+                    for (int jj = System.Math.Max(startIndex - nSamples, 0); jj < startIndex; jj++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[jj]);
                         yData.Add(yData_GNSS_Speed_100HZ[jj]);
@@ -266,7 +268,7 @@ namespace NX_Session
                     int startIndex = item.closestIndex_GNSS_Start_100HZ;
 
                     int nSamples = 20;
-                    for (int ii = startIndex; ii < startIndex + nSamples; ii++)
+                    for (int ii = startIndex; ii < System.Math.Min(startIndex + nSamples, xData_GNSS_Time_100HZ.Length); ii++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[ii]);
                         yData.Add(yData_GNSS_Speed_100HZ[ii]);
@@ -281,7 +283,7 @@ namespace NX_Session
                     xData.Clear();
                     yData.Clear();
 
-                    for (int ii = startIndex - nSamples; ii < startIndex; ii++)
+                    for (int ii = System.Math.Max(startIndex - nSamples, 0); ii < startIndex; ii++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[ii]);
                         yData.Add(yData_GNSS_Speed_100HZ[ii]);
@@ -345,7 +347,7 @@ namespace NX_Session
                     List<double> xData = new List<double>();
                     List<double> yData = new List<double>();
 
-                    for (int jj = currentItem.closestIndex_GNSS_Start_100HZ - nSamples; jj < currentItem.closestIndex_GNSS_Start_100HZ; jj++)
+                    for (int jj = System.Math.Max(currentItem.closestIndex_GNSS_Start_100HZ - nSamples, 0); jj < currentItem.closestIndex_GNSS_Start_100HZ; jj++)
                     {
                         xData.Add(xData_GNSS_Time_100HZ[jj]);
                         yData.Add(yData_GNSS_Speed_100HZ[jj]);
@@ -361,7 +363,7 @@ namespace NX_Session
                     List<double> x2Data = new List<double>();
                     List<double> y2Data = new List<double>();
 
-                    for (int jj = currentItem.closestIndex_GNSS_Start_100HZ; jj < currentItem.closestIndex_GNSS_Start_100HZ + nSamples; jj++)
+                    for (int jj = currentItem.closestIndex_GNSS_Start_100HZ; jj < System.Math.Min(currentItem.closestIndex_GNSS_Start_100HZ + nSamples, xData_GNSS_Time_100HZ.Length); jj++)
                     {
                         x2Data.Add(xData_GNSS_Time_100HZ[jj]);
                         y2Data.Add(yData_GNSS_Speed_100HZ[jj]);
