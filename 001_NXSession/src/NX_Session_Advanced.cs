@@ -877,10 +877,11 @@ namespace NX_Session
 
                     // Every earlier message gets a TOW 50 below its successor, walking backwards.
                     // For example, a first valid TOW of 1000 gives 950, 900 … to index 0. This
-                    // overwrites whatever those messages recorded.
+                    // overwrites whatever those messages recorded. Below 0 it wraps to the end of
+                    // the previous week, which the rollover step below then joins up.
                     for (int k = idxFirstValid_Resolved_PVTMessage - 1; k >= 0; k--)
                     {
-                        nxNAV_PVT_List[k].TOW = nxNAV_PVT_List[k + 1].TOW - 50;
+                        nxNAV_PVT_List[k].TOW = (nxNAV_PVT_List[k + 1].TOW + UBX_GNSS_TOW_ROLLOVER_VALUE - 50) % UBX_GNSS_TOW_ROLLOVER_VALUE;
                     }
                 }
                 catch (Exception)
@@ -1117,8 +1118,8 @@ namespace NX_Session
 
 
 
-                // Each message lands in exactly one PDOP counter, split at 1.0.
-                if (nxNAV_PVT_List[t].pDOP < 1.0)
+                // Each message lands in exactly one PDOP counter, split at 2.0.
+                if (nxNAV_PVT_List[t].pDOP < 2.0)
                     gvi.countPDOP_LT_2++;
                 else
                     gvi.countPDOP_GTEQ_2_LT_10++;
