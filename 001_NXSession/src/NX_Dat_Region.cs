@@ -836,8 +836,10 @@ namespace NX_Session
             nxSession.NX_FindClosest(region_time_End, xData_GNSS_Time_Corrected, out finish);
 
             // Times are rounded to 2 decimals so the PVT time can be compared for exact equality
-            // with the corrected time grid.
-            var iTOWPVT = Math.Round(PVT_List[start].dTOW, 2);
+            // with the corrected time grid. The PVT cursor starts at the first message, as the
+            // grid and the PVT list need not share indexes.
+            int pvt = 0;
+            var iTOWPVT = Math.Round(PVT_List[pvt].dTOW, 2);
 
             int iTOW_idx = 0;
             // The loop bound is exclusive, so the sample closest to region_time_End is not
@@ -846,12 +848,12 @@ namespace NX_Session
             {
                 double ttw = xData_GNSS_Time_Corrected[j];
                 // The PVT cursor only moves forward until its time reaches the current corrected
-                // time. This relies on both series ascending. A PVT list that ends before ttw runs
-                // the cursor past its last index.
-                while (iTOWPVT < ttw)
+                // time. This relies on both series ascending. A PVT list that ends before ttw
+                // leaves the cursor at its last message.
+                while (iTOWPVT < ttw && pvt < PVT_List.Count - 1)
                 {
-                            start += 1;
-                            iTOWPVT = Math.Round(PVT_List[start].dTOW, 2);
+                            pvt += 1;
+                            iTOWPVT = Math.Round(PVT_List[pvt].dTOW, 2);
                 }
 
                 // An exact match writes the PVT row. Otherwise the grid time has no PVT message,
@@ -860,10 +862,10 @@ namespace NX_Session
                 if(ttw == iTOWPVT)
                 {
                     var gSpeed = Math.Round(yData_GNSS_Speed_Corrected[j], 3);
-                    double tow = PVT_List[start].dTOW;
-                    double lat = PVT_List[start].Lat;
-                    double lon = PVT_List[start].Lon;
-                    byte satNumber = PVT_List[start].numSV;
+                    double tow = PVT_List[pvt].dTOW;
+                    double lat = PVT_List[pvt].Lat;
+                    double lon = PVT_List[pvt].Lon;
+                    byte satNumber = PVT_List[pvt].numSV;
 
                     csvList.Add(string.Format(
                         "{0}{1}{2:0.000}{3}{4:0.0000000}{5}{6:0.0000000}{7}{8}{9}{10:0.000}"
@@ -1234,18 +1236,19 @@ namespace NX_Session
             int finish = 0;
             nxSession.NX_FindClosest(region_time_End, xData_GNSS_Time_Corrected, out finish);
 
-            var iTOWPVT = Math.Round(PVT_List[start].dTOW, 2);
+            int pvt = 0;
+            var iTOWPVT = Math.Round(PVT_List[pvt].dTOW, 2);
 
             int iTOW_idx = 0;
             for (int j = start; j < finish; j++)
             {
                 double ttw = xData_GNSS_Time_Corrected[j];
                 // The cursor rule here is the same as in nxCSV_Get_ListOf_GNSS_PVT. The PVT times
-                // must ascend, and one must exist at or after each grid time.
-                while (iTOWPVT < ttw)
+                // must ascend; the cursor stops at the last message.
+                while (iTOWPVT < ttw && pvt < PVT_List.Count - 1)
                 {
-                    start += 1;
-                    iTOWPVT = Math.Round(PVT_List[start].dTOW, 2);
+                    pvt += 1;
+                    iTOWPVT = Math.Round(PVT_List[pvt].dTOW, 2);
                 }
 
                 // Rows without an exact PVT time match are written with zeroed position fields and
@@ -1253,10 +1256,10 @@ namespace NX_Session
                 if (ttw == iTOWPVT)
                 {
                     var gSpeed = Math.Round(yData_GNSS_Speed_Corrected[j], 3);
-                    double tow = PVT_List[start].dTOW;
-                    double lat = PVT_List[start].Lat;
-                    double lon = PVT_List[start].Lon;
-                    byte satNumber = PVT_List[start].numSV;
+                    double tow = PVT_List[pvt].dTOW;
+                    double lat = PVT_List[pvt].Lat;
+                    double lon = PVT_List[pvt].Lon;
+                    byte satNumber = PVT_List[pvt].numSV;
 
                     csvItemsList.Add(string.Format(
                         "{0}{1}{2:0.000}{3}{4:0.0000000}{5}{6:0.0000000}{7}{8}{9}{10:0.000}"

@@ -136,8 +136,8 @@ namespace NX_Session
                 double locatedTime_ALL = gnss_time_Array[idx];
                 // Both time series must be ascending for this two-pointer walk to work. The PVT
                 // pointer only moves forward, stopping at the first PVT time that is not earlier
-                // than the current GNSS time.
-                while (locatedTime_PVT < locatedTime_ALL)
+                // than the current GNSS time, or at the last PVT message.
+                while (locatedTime_PVT < locatedTime_ALL && idxGNSS_PVT < array_MSG_Pvt.Count - 1)
                 {
                     idxGNSS_PVT++;
                     locatedTime_PVT = Math.Round(array_MSG_Pvt[idxGNSS_PVT].dTOW, 2);
@@ -326,25 +326,26 @@ namespace NX_Session
             csvItemsList.Add("[NX_BEGIN_GNSS_NAV_PVT]");
             csvItemsList.Add("ItemNo" + nx_Delimiter + "TOW" + nx_Delimiter + "Lat" + nx_Delimiter + "Lon" + nx_Delimiter + "numSV" + nx_Delimiter + "gSpeed");
 
-            int idxGNSS_PVT = 0;
-            // The start and end indexes are looked up in gnss_time_Array but are also used to
-            // start the PVT pointer. Rows run from the start index up to, but not including, the
-            // end index.
-            NX_FindClosest(region_time_Begin, gnss_time_Array, out idxGNSS_PVT);
+            int idxGNSS_Begin = 0;
+            // The start and end indexes are looked up in gnss_time_Array. Rows run from the start
+            // index up to, but not including, the end index. The PVT pointer walks from the first
+            // message, as the two lists need not share indexes.
+            NX_FindClosest(region_time_Begin, gnss_time_Array, out idxGNSS_Begin);
 
             int idxGNSS_END = 0;
             NX_FindClosest(region_time_End, gnss_time_Array, out idxGNSS_END);
 
+            int idxGNSS_PVT = 0;
             // This uses the same two-decimal rounding as the whole-session merge, so the equality
             // test below can succeed.
             double locatedTime_PVT = Math.Round(array_MSG_Pvt[idxGNSS_PVT].dTOW, 2);
 
             int number = 0;
-            for (int idx = idxGNSS_PVT; idx < idxGNSS_END; idx++)
+            for (int idx = idxGNSS_Begin; idx < idxGNSS_END; idx++)
             {
 
                 double locatedTime_ALL = gnss_time_Array[idx];
-                while (locatedTime_PVT < locatedTime_ALL)
+                while (locatedTime_PVT < locatedTime_ALL && idxGNSS_PVT < array_MSG_Pvt.Count - 1)
                 {
                     idxGNSS_PVT++;
                     locatedTime_PVT = Math.Round(array_MSG_Pvt[idxGNSS_PVT].dTOW, 2);
@@ -554,22 +555,23 @@ namespace NX_Session
             csvItemsList.Add("[NX_BEGIN_GNSS_NAV_PVT]");
             csvItemsList.Add("ItemNo" + nx_Delimiter + "TOW" + nx_Delimiter + "Lat" + nx_Delimiter + "Lon" + nx_Delimiter + "numSV" + nx_Delimiter + "gSpeed");
 
-            int idxGNSS_PVT = 0;
+            int idxGNSS_Begin = 0;
             // The row range is half-open, starting at the index nearest timeStart and stopping
-            // before the index nearest timeEnd.
-            NX_FindClosest(timeStart, gnss_time_Array, out idxGNSS_PVT);
+            // before the index nearest timeEnd. The PVT pointer walks from the first message.
+            NX_FindClosest(timeStart, gnss_time_Array, out idxGNSS_Begin);
 
             int idxGNSS_END = 0;
             NX_FindClosest(timeEnd, gnss_time_Array, out idxGNSS_END);
 
+            int idxGNSS_PVT = 0;
             double locatedTime_PVT = Math.Round(array_MSG_Pvt[idxGNSS_PVT].dTOW, 2);
 
             int number = 0;
-            for (int idx = idxGNSS_PVT; idx < idxGNSS_END; idx++)
+            for (int idx = idxGNSS_Begin; idx < idxGNSS_END; idx++)
             {
 
                 double locatedTime_ALL = gnss_time_Array[idx];
-                while (locatedTime_PVT < locatedTime_ALL)
+                while (locatedTime_PVT < locatedTime_ALL && idxGNSS_PVT < array_MSG_Pvt.Count - 1)
                 {
                     idxGNSS_PVT++;
                     locatedTime_PVT = Math.Round(array_MSG_Pvt[idxGNSS_PVT].dTOW, 2);

@@ -1,0 +1,97 @@
+using NX_Session;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+using NXSession = NX_Session.NX_Session;
+
+namespace NXTests
+{
+    /// <summary>
+    /// NX_Session exports (LIF, DAT) and the DAT region's start and finish estimates, on the
+    /// session the recording stand-in writes.
+    /// </summary>
+    public class NXSessionExportTests : IClassFixture<NXSessionFixture>
+    {
+        readonly NXSessionFixture fx;
+        readonly NXSession nxSession;
+
+        public NXSessionExportTests(NXSessionFixture fixture)
+        {
+            fx = fixture;
+            nxSession = fixture.nxSession;
+        }
+
+        NXSession.NX_PaddleRegionItem Region1 { get { return nxSession.nxPaddleRegionList[0]; } }
+
+        static List<string> NXGet_Section(IList<string> lines, string begin, string end)
+        {
+            int b = lines.IndexOf(begin), e = lines.IndexOf(end);
+            Assert.True(b >= 0 && e > b, begin + " .. " + end);
+            return lines.Skip(b + 1).Take(e - b - 1).ToList();
+        }
+
+        static FieldInfo NXGet_Field(string field)
+        {
+            return typeof(NXSession).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
+        }
+
+        string NXGet_NewFolder()
+        {
+            string folder = Path.Combine(fx.nxTempFolder, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// The GNSS time grid starts 10 samples before the first PVT message and ends 2 after the
+        /// last: the PVT rows still pair with their own times, and the grid times with no PVT
+        /// message are written as missing, in the whole-session LIF and in each DAT export.
+        /// </summary>
+        [Theory]
+        [InlineData("LIF", false, 12)]
+        [InlineData("SessionDAT", false, 0)]
+        [InlineData("SessionDAT", true, 1)]
+        [InlineData("RegionDAT", false, 0)]
+        [InlineData("RegionPVT", false, 0)]
+        [InlineData("RegionPVT", true, 1)]
+        public void PVT_Rows_PairByTime_WhenTheGridOutrunsThePVTList(string export, bool toTheEnd, int missing)
+        {
+            string folder = NXGet_NewFolder();
+            NXSession session = new NXSession(Path.Combine(fx.nxTempFolder, "session.nxdb"), folder);
+            session.NX_LoadFile();
+            double[] time = null, speed = null;
+            session.NXGet_GNSS_Doppler_Speed_Corrected(ref time, ref speed);
+            double[] gridTime = Enumerable.Range(-10, 10).Select(i => Math.Round(time[0] + i * 0.05, 3))
+                .Concat(time).Concat(new[] { 1, 2 }.Select(i => Math.Round(time[time.Length - 1] + i * 0.05, 3))).ToArray();
+            NXGet_Field("xData_GNSS_Time_RAW_Resampled").SetValue(session, gridTime);
+            NXGet_Field("yData_GNSS_Doppler_Speed_RAW_Resampled").SetValue(session, new double[10].Concat(speed).Concat(new double[2]).ToArray());
+
+            // To the end: the region's end zone (3 s) reaches the last grid time.
+            double start = Region1.towStart, finish = toTheEnd ? gridTime[gridTime.Length - 1] - 3.01 : Region1.towEnd;
+            List<string> lines = null;
+            string path = null;
+            NX_Dat_Region datRegion = new NX_Dat_Region(session);
+            if (export == "LIF")
+            {
+                session.NX_LIF_Export_LIF_File();
+                lines = NXGet_Section(File.ReadAllLines(session.nxGet_Logan_Import_FilenamePath()), "[NX_GNSS_PVT_START]", "[NX_GNSS_PVT_END]");
+                Assert.Equal(gridTime.Length + 1, lines.Count);
+            }
+            else if (export == "SessionDAT")
+                session.NX_DAT_Export_DAT_File(folder, start, finish, 3.0, new List<NX_Termporal_Event_Item>(), ref lines, ref path);
+            else if (export == "RegionDAT")
+                lines = File.ReadAllLines(datRegion.NX_DAT_Export_DAT_File(folder, start, finish, 3.0, new List<NX_Termporal_Event_Item>(), out path)).ToList();
+            else
+            {
+                datRegion.Setup(folder, start, finish, new List<NX_Termporal_Event_Item>());
+                datRegion.nxCSV_Get_ListOf_GNSS_PVT(ref lines);
+            }
+            if (export != "LIF")
+                lines = NXGet_Section(lines, "[NX_BEGIN_GNSS_NAV_PVT]", "[NX_END_GNSS_NAV_PVT]");
+            Assert.Equal(missing, lines.Count(l => l.Contains("MISSING_PVT")));
+        }
+    }
+}
