@@ -384,11 +384,12 @@ namespace NX_Session
         private void NX_DAT_WriteCSV_PositionVectors_ToList(ref List<string> csvItemsList, double startTime, double finishTime, double timeEndZone)
         {
             double[] gnss_time_Array = xData_GNSS_Time_RAW;
-            List<double> sparseLat = null;
-            List<double> sparseLon = null;
+            List<double> sparseLat = new List<double>(yData_GNSS_Lat_RAW);
+            List<double> sparseLon = new List<double>(yData_GNSS_Lon_RAW);
             List<double> sparseHaversine = null;
             double[] lat_lon_Haversine_RAW = null;
             NX_Get_LatLon_Odometer_RAW_HAV(startTime, finishTime, ref lat_lon_Haversine_RAW); //May be better to get directly form - DAT
+            sparseHaversine = new List<double>(lat_lon_Haversine_RAW);
 
             double[] Lat = sparseLat.ToArray();
             double[] Lon = sparseLon.ToArray();
@@ -473,12 +474,13 @@ namespace NX_Session
         {
             double[] gnss_time_Array = xData_GNSS_Time_RAW;
 
-            List<double> sparseLat = null;
-            List<double> sparseLon = null;
+            List<double> sparseLat = new List<double>(yData_GNSS_Lat_RAW);
+            List<double> sparseLon = new List<double>(yData_GNSS_Lon_RAW);
             List<double> sparseHaversine = null;
 
             double[] lat_lon_Haversine_RAW = null;
             NX_Get_LatLon_Odometer_RAW_HAV(timeBegin, timeEnd, ref lat_lon_Haversine_RAW); //May be better to get directly form - DAT
+            sparseHaversine = new List<double>(lat_lon_Haversine_RAW);
 
 
             double[] Lat = sparseLat.ToArray();

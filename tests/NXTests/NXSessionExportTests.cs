@@ -93,5 +93,28 @@ namespace NXTests
                 lines = NXGet_Section(lines, "[NX_BEGIN_GNSS_NAV_PVT]", "[NX_END_GNSS_NAV_PVT]");
             Assert.Equal(missing, lines.Count(l => l.Contains("MISSING_PVT")));
         }
+
+        /// <summary>
+        /// The session's position-vector sections write one row per GNSS sample of the region.
+        /// </summary>
+        [Theory]
+        [InlineData("NX_DAT_WriteCSV_PositionVectors_ToList")]
+        [InlineData("PRE_VE_NX_DAT_WriteCSV_PositionVectors_ToList")]
+        public void DAT_PositionVectorSections_WriteTheRegionRows(string method)
+        {
+            MethodInfo mi = typeof(NXSession).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic);
+            object[] args = mi.GetParameters().Length == 4
+                ? new object[] { new List<string>(), Region1.towStart, Region1.towEnd, 0.0 }
+                : new object[] { new List<string>(), Region1.towStart, Region1.towEnd };
+            mi.Invoke(nxSession, args);
+
+            double[] time = null, speed = null;
+            nxSession.NXGet_GNSS_Doppler_Speed_RAW(ref time, ref speed);
+            int idxStart, idxEnd;
+            nxSession.NX_FindClosest(Region1.towStart, time, out idxStart);
+            nxSession.NX_FindClosest(Region1.towEnd, time, out idxEnd);
+            List<string> rows = NXGet_Section((List<string>)args[0], "[NX_BEGIN_GNSS_POSITION_VECTORS]", "[NX_END_GNSS_POSITION_VECTORS]");
+            Assert.InRange(rows.Count - 1, idxEnd - idxStart, idxEnd - idxStart + 1);
+        }
     }
 }
