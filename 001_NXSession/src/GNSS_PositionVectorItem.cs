@@ -574,8 +574,8 @@ namespace NX_Session
         /// <summary>
         /// This walks forward from the sample before _startTOWTime until the distance from the
         /// origin exceeds reference_distance. It then interpolates the time at which that distance
-        /// was reached. The data must reach reference_distance, otherwise idxAfter stays -1 and the
-        /// list lookups throw.
+        /// was reached. If the data never reach reference_distance, idxAfter stays -1 and the
+        /// finish mark is NaN.
         /// </summary>
         public void NX_Get_FinishTime_ForTheDistance(double _startTOWTime, double reference_distance, ref double finish_time_mark)
         {
@@ -632,6 +632,11 @@ namespace NX_Session
                     idxAfter = xTimeDistanceList.Count - 1;
                     break;
                 }
+            }
+            if (idxAfter < 0)
+            {
+                finish_time_mark = double.NaN;
+                return;
             }
 
             int idxBefore = idxAfter - 1;

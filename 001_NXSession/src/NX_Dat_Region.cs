@@ -1477,7 +1477,7 @@ namespace NX_Session
         /// This estimates when a straight-line distance from a start point is first reached. The
         /// start point is the trimmed mean of latitude, longitude and ellipsoid height around
         /// startTOWTime. TOW_List is built locally and is not returned; only finish_time_mark
-        /// leaves the method.
+        /// leaves the method, NaN when the session never reaches the distance.
         /// </summary>
         public void NX_Get_FinishTime_ForTheDistance(double startTOWTime, double reference_distance, ref double finish_time_mark)
         {
@@ -1540,13 +1540,18 @@ namespace NX_Session
                 }
 
                 // The scan stops at the first sample whose distance strictly exceeds the
-                // reference. If no sample ever does, afterFinishTOWIndex stays -1, and the lookups
-                // below use -2 and -1 as list indexes, which throws.
+                // reference. If no sample ever does, afterFinishTOWIndex stays -1, and the finish
+                // mark is NaN.
                 if (reference_distance < distance)
                 {
                     afterFinishTOWIndex = TOW_List.Count - 1;
                     break;
                 }
+            }
+            if (afterFinishTOWIndex < 0)
+            {
+                finish_time_mark = double.NaN;
+                return;
             }
 
             #region Find Finish Marker 

@@ -95,6 +95,23 @@ namespace NXTests
         }
 
         /// <summary>
+        /// The finish time of a distance the session never reaches is not a number; a distance it
+        /// reaches lies inside the first region.
+        /// </summary>
+        [Theory]
+        [InlineData(100.0, true)]
+        [InlineData(1.0e6, false)]
+        public void DAT_FinishTimeForTheDistance_NaNWhenNeverReached(double distance, bool reached)
+        {
+            double finish = 0;
+            new NX_Dat_Region(nxSession).NX_Get_FinishTime_ForTheDistance(Region1.towStart, distance, ref finish);
+            if (reached)
+                Assert.InRange(finish, Region1.towStart, Region1.towEnd);
+            else
+                Assert.True(double.IsNaN(finish), "finish " + finish);
+        }
+
+        /// <summary>
         /// The session's position-vector sections write one row per GNSS sample of the region.
         /// </summary>
         [Theory]
