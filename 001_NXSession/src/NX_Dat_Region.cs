@@ -1022,12 +1022,15 @@ namespace NX_Session
                 var fpath = Path.GetDirectoryName(filenamePath);
                 var fnameWoExt = Path.GetFileNameWithoutExtension(filenamePath);
 
-                // The suffix is the count of files in the folder whose names begin with the base
-                // name. For example, with run.dat and run_1.dat present, the new file is
-                // run_2.dat. Unrelated files sharing that prefix also raise the count.
+                // The suffix starts at the count of files in the folder whose names begin with the
+                // base name and is raised past any name already taken. For example, with run.dat
+                // and run_1.dat present, the new file is run_2.dat. Unrelated files sharing that
+                // prefix also raise the count.
                 var filesX = Directory.GetFiles(fpath, fnameWoExt + "*");
-                filenamePath = string.Format("{0}\\{1}_{2}{3}",
-                        fpath, fnameWoExt, filesX.Length, Path.GetExtension(filenamePath));
+                var extension = Path.GetExtension(filenamePath);
+                for (int number = filesX.Length; File.Exists(filenamePath); number++)
+                    filenamePath = string.Format("{0}\\{1}_{2}{3}",
+                        fpath, fnameWoExt, number, extension);
             }
 
             nxDat_FilenamePath = filenamePath;
@@ -1105,11 +1108,13 @@ namespace NX_Session
                 var fpath = Path.GetDirectoryName(filenamePath);
                 var fnameWoExt = Path.GetFileNameWithoutExtension(filenamePath);
 
-                // This uses the same suffix rule as Setup: the suffix is the number of existing
-                // files whose names start with the base name.
+                // This uses the same suffix rule as Setup: the suffix starts at the number of
+                // existing files whose names start with the base name, raised past any name taken.
                 var filesX =  Directory.GetFiles(fpath, fnameWoExt + "*");
-                filenamePath = string.Format("{0}\\{1}_{2}{3}",
-                        fpath, fnameWoExt, filesX.Length,  Path.GetExtension(filenamePath));
+                var extension = Path.GetExtension(filenamePath);
+                for (int number = filesX.Length; File.Exists(filenamePath); number++)
+                    filenamePath = string.Format("{0}\\{1}_{2}{3}",
+                        fpath, fnameWoExt, number,  extension);
             }
             _filenamePath = filenamePath;
             nxDat_FilenamePath = filenamePath;

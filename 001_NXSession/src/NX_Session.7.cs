@@ -263,18 +263,20 @@ namespace NX_Session
             csvItemsList.Add("[NX_END_FILE]");
 
             string filenamePath = nxGet_NXDAT_FilenamePath(NX_DAT_DataFolderPath);
-            // An existing file is never overwritten. The new name adds a suffix equal to the
-            // number of files in the folder that start with the base name. For example, if
-            // "run.dat" and "run_1.dat" already exist, the count is 2 and the new file is
-            // "run_2.dat".
+            // An existing file is never overwritten. The new name adds a suffix starting at the
+            // number of files in the folder that start with the base name, raised past any name
+            // already taken. For example, if "run.dat" and "run_1.dat" already exist, the count
+            // is 2 and the new file is "run_2.dat".
             if (File.Exists(filenamePath))
             {
                 string dir = Path.GetDirectoryName(filenamePath);
                 string fileName = Path.GetFileNameWithoutExtension(filenamePath);
                 string[] accessFilePath = Directory.GetFiles(dir, fileName + "*");
+                string extension = Path.GetExtension(filenamePath);
 
                 // The backslash joins the directory and file name with the Windows path separator.
-                filenamePath = dir + "\\" + fileName + "_" + accessFilePath.Length + Path.GetExtension(filenamePath);
+                for (int number = accessFilePath.Length; File.Exists(filenamePath); number++)
+                    filenamePath = dir + "\\" + fileName + "_" + number + extension;
             }
             // The ref output and the return value both carry the final path, including any
             // collision suffix.

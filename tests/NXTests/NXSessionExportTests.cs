@@ -95,6 +95,40 @@ namespace NXTests
         }
 
         /// <summary>
+        /// A DAT export into a folder that holds the base file and a numbered copy past a gap
+        /// (session_1 deleted) takes a new name and leaves both files as they were.
+        /// </summary>
+        [Theory]
+        [InlineData("Setup")]
+        [InlineData("SessionDAT")]
+        [InlineData("RegionDAT")]
+        public void DAT_Export_KeepsEveryEarlierExport(string export)
+        {
+            string folder = NXGet_NewFolder();
+            string[] kept = { Path.Combine(folder, "session.nxdat"), Path.Combine(folder, "session_2.nxdat") };
+            foreach (string file in kept)
+                File.WriteAllText(file, "kept");
+
+            List<NX_Termporal_Event_Item> events = new List<NX_Termporal_Event_Item>();
+            NX_Dat_Region datRegion = new NX_Dat_Region(nxSession);
+            List<string> lines = null;
+            string path = null;
+            if (export == "Setup")
+            {
+                datRegion.Setup(folder, Region1.towStart, Region1.towEnd, events);
+                datRegion.NX_DAT_Export_DAT_File();
+            }
+            else if (export == "SessionDAT")
+                nxSession.NX_DAT_Export_DAT_File(folder, Region1.towStart, Region1.towEnd, 3.0, events, ref lines, ref path);
+            else
+                datRegion.NX_DAT_Export_DAT_File(folder, Region1.towStart, Region1.towEnd, 3.0, events, out path);
+
+            foreach (string file in kept)
+                Assert.Equal("kept", File.ReadAllText(file));
+            Assert.Equal(3, Directory.GetFiles(folder, "*.nxdat").Length);
+        }
+
+        /// <summary>
         /// The finish time of a distance the session never reaches is not a number; a distance it
         /// reaches lies inside the first region.
         /// </summary>
