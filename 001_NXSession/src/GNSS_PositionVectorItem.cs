@@ -328,9 +328,9 @@ namespace NX_Session
         }
 
         /// <summary>
-        /// The average is taken over the samples from the one closest to the start time up to the
-        /// one closest to half a second after it. The sample half a second before only sizes the
-        /// trim. At 20 Hz that is about 20 samples, which gives outlyerIdx = 20 / 5 = 4.
+        /// The average is taken over the samples from the one closest to half a second before the
+        /// start time up to the one closest to half a second after it. At 20 Hz that is about 20
+        /// samples, which gives outlyerIdx = 20 / 5 = 4.
         /// </summary>
         public void NX_Find_LatLon_AtStartTime_From_StatsMean()
         {
@@ -358,7 +358,7 @@ namespace NX_Session
 
             // Latitude and longitude are rounded to 7 decimals before sorting, so the trimmed
             // means work on the same precision that meanLAT and meanLON are stored at.
-            for (int x = idxBeforeStartTOW; x <= seedIdx_2; x++)
+            for (int x = seedIdx_1; x <= seedIdx_2; x++)
             {
                 xList_Lat.Add(System.Math.Round(pvtLatArray[x], 7));
                 xList_Lon.Add(System.Math.Round(pvtLonArray[x], 7));
@@ -371,12 +371,12 @@ namespace NX_Session
             xList_Ham.Sort();
             xList_Hae.Sort();
 
-            // After sorting, these calls remove entries from the upper end of each list only. The
+            // After sorting, these calls remove the outlyerIdx largest entries of each list. The
             // lowest values stay in the mean.
-            xList_Lat.RemoveRange((xList_Lat.Count - (outlyerIdx + 1)), outlyerIdx);
-            xList_Lon.RemoveRange((xList_Lon.Count - (outlyerIdx + 1)), (outlyerIdx + 1));
-            xList_Ham.RemoveRange((xList_Ham.Count - (outlyerIdx + 1)), outlyerIdx);
-            xList_Hae.RemoveRange((xList_Hae.Count - (outlyerIdx + 1)), outlyerIdx);
+            xList_Lat.RemoveRange((xList_Lat.Count - outlyerIdx), outlyerIdx);
+            xList_Lon.RemoveRange((xList_Lon.Count - outlyerIdx), outlyerIdx);
+            xList_Ham.RemoveRange((xList_Ham.Count - outlyerIdx), outlyerIdx);
+            xList_Hae.RemoveRange((xList_Hae.Count - outlyerIdx), outlyerIdx);
 
             meanLAT = System.Math.Round(nxStats.Mean(xList_Lat.ToArray()), 7);
             meanLON = System.Math.Round(nxStats.Mean(xList_Lon.ToArray()), 7);

@@ -1447,9 +1447,9 @@ namespace NX_Session
         }
 
         /// <summary>
-        /// This averages dataArray over the samples from the one closest to atTime up to the one
-        /// closest to atTime + 0.5 s. Before averaging, the sorted values are trimmed by a fifth of
-        /// the ±0.5 s window count.
+        /// This averages dataArray over the samples from the one closest to atTime - 0.5 s up to
+        /// the one closest to atTime + 0.5 s. Before averaging, the largest sorted values are
+        /// trimmed by a fifth of the window count.
         /// </summary>
         public void NX_Find_meanValue_AtStartTime_From_StatsMean(double atTime, double[] pvtTOWArray, double[] dataArray, ref double meanValue)
         {
@@ -1462,19 +1462,18 @@ namespace NX_Session
             int countIdx = finishIdx - startIdx;
 
             // Worked numbers at 20 Hz: the ±0.5 s window spans about 20 indexes, so pcnt is 4. The
-            // half-window from tSWIdx to finishIdx holds about 11 values.
+            // window from startIdx to finishIdx holds about 21 values.
             int pcnt = countIdx / 5;
 
             NXStats nxStats = new NXStats();
             List<double> bs = new List<double>();
-            for (int i = tSWIdx; i <= finishIdx; i++)
+            for (int i = startIdx; i <= finishIdx; i++)
                 bs.Add(Math.Round(dataArray[i], 7));
             bs.Sort();
 
-            // With 11 sorted values and pcnt 4, RemoveRange starts at 11 - 5 = 6 and removes
-            // indexes 6 to 9. The six smallest values and the single largest value remain. A list
-            // shorter than pcnt + 1 makes the start index negative, and the call throws.
-            bs.RemoveRange(bs.Count - (pcnt + 1), pcnt);
+            // With 21 sorted values and pcnt 4, RemoveRange starts at 21 - 4 = 17 and removes
+            // indexes 17 to 20, the four largest values.
+            bs.RemoveRange(bs.Count - pcnt, pcnt);
             meanValue = nxStats.Mean(bs.ToArray());
         }
 

@@ -146,6 +146,23 @@ namespace NXTests
         }
 
         /// <summary>
+        /// The start-point mean over the ±0.5 s window drops its largest values, so a single
+        /// outlier on either side of the start does not reach the mean.
+        /// </summary>
+        [Theory]
+        [InlineData(25)]
+        [InlineData(35)]
+        public void DAT_StartPointMean_DropsTheOutlier(int outlierIdx)
+        {
+            double[] tow = Enumerable.Range(0, 61).Select(i => 1000.0 + i * 0.05).ToArray();
+            double[] data = tow.Select(t => 1.0).ToArray();
+            data[outlierIdx] = 100.0;
+            double mean = 0;
+            new NX_Dat_Region(nxSession).NX_Find_meanValue_AtStartTime_From_StatsMean(1001.5, tow, data, ref mean);
+            Assert.Equal(1.0, mean, 6);
+        }
+
+        /// <summary>
         /// The session's position-vector sections write one row per GNSS sample of the region.
         /// </summary>
         [Theory]
