@@ -28,10 +28,6 @@ namespace NX_Session
         public int idxBefore_StartTOW_Time = 0;
         public int idxAfter_FinishTOW_Time = 0;
         public int idxBeginZone = 0;
-        /// <summary>
-        /// The 20 Hz period is also the time step NX_Get_FinishTime_ForTheDistance assumes between
-        /// neighbouring samples when it interpolates the finish time.
-        /// </summary>
         public double samplePeriod_20hz = 0.05;  // 20 hz;
         public double samplePeriod_100hz = 0.01;  // 100 hz;
         public int idxGNSS_100hz_Before_StartTOW_Time = 0;
@@ -649,8 +645,9 @@ namespace NX_Session
             double divDist = sampleDistance / diffDist;
 
             // For example, with 98 m before, 100.5 m after and a reference of 100 m, divDist = 2 /
-            // 2.5 = 0.8. The finish is then 0.8 × 0.05 = 0.04 s after towTimeBefore.
-            finish_time_mark = ((divDist) * NX_GetGNSS_SamplePeriod_20hz()) + towTimeBefore;
+            // 2.5 = 0.8. With the samples 0.05 s apart, the finish is 0.8 × 0.05 = 0.04 s after
+            // towTimeBefore.
+            finish_time_mark = ((divDist) * (towTimeAfter - towTimeBefore)) + towTimeBefore;
             double elapsedTowTime_Finish = finish_time_mark - _startTOWTime;
 
 
@@ -660,7 +657,7 @@ namespace NX_Session
             {
                 towTime = finish_time_mark,
                 distance = reference_distance,
-                elapsedTime = elapasedTowTimeAfter,
+                elapsedTime = elapsedTowTime_Finish,
                 label = "FinishTime"
             });
 
@@ -676,10 +673,11 @@ namespace NX_Session
                 double altitude = haeArray[x];
                 double Lat = pvtLatArray[x];
                 double Lon = pvtLonArray[x];
-                double xyDistance = NX_GNSS_ECEF_HIGH.NX_GetDistance(originLAT, originLON, originAltitude, Lat, Lon, altitude);
+                double xyDistance = NX_GNSS_ECEF_HIGH.NX_GetDistance(originLAT, originLON, originAltitude, Lat, Lon, originAltitude);
                 xTimeDistanceList.Add(new NX_Dat_Region.TimeDistanceItem
                 {
-                    elapsedTime = pvtGNSS_TOWArray[x],
+                    towTime = pvtGNSS_TOWArray[x],
+                    elapsedTime = pvtGNSS_TOWArray[x] - _startTOWTime,
                     distance = xyDistance
                 });
 

@@ -1519,8 +1519,7 @@ namespace NX_Session
 
                 // The current sample's latitude and longitude are paired with the start's mean
                 // height rather than the sample's own height. Height changes therefore do not add
-                // to this distance. The post-finish loop below uses each sample's own height
-                // instead.
+                // to this distance, here or in the post-finish loop below.
                 double distance = ecef_Converter.NX_GetDistance(meanValue1, meanValue2, meanValue3, a, b, meanValue3);
                 double timeX = pvtTOWArray[i];
                 double elapsedTime = timeX - startTOWTime;
@@ -1568,8 +1567,6 @@ namespace NX_Session
             var ddX1 = before.towTime;
             var after = TOW_List[afterFinishTOWIndex];
             var ddX2 = after.towTime;
-            // This elapsed time is measured to the after sample, not to the interpolated finish
-            // mark, and it is what the FinishTime entry carries.
             var ddXElapsed = ddX2 - startTOWTime;
 
             var dderivX1 = before.distance;
@@ -1580,11 +1577,11 @@ namespace NX_Session
             var fract = dis / ddd;  // 5 / 10 = 0.5
 
             // The finish mark is interpolated linearly between the two samples that bracket the
-            // reference distance. It assumes those samples are exactly one 20 Hz period apart.
-            // Worked numbers: the before sample is at 30.0 s and 350 m, the after sample is at 360
-            // m, and the reference is 355 m. Then fract is 0.5, and the mark is 0.5 * 0.05 + 30.0
-            // = 30.025 s.
-            finish_time_mark = (fract * NX_GetGNSS_SamplePeriod_20hz() + ddX1);  // 30.0 + 0.5 = 30.5
+            // reference distance, over their own time gap.
+            // Worked numbers: the before sample is at 30.0 s and 350 m, the after sample is at
+            // 30.05 s and 360 m, and the reference is 355 m. Then fract is 0.5, and the mark is
+            // 0.5 * 0.05 + 30.0 = 30.025 s.
+            finish_time_mark = (fract * (ddX2 - ddX1) + ddX1);
             var finish_time_markElapsedTime = finish_time_mark - startTOWTime;
 
             // Inserting at Count - 1 places the FinishTime entry between the before and after
@@ -1592,7 +1589,7 @@ namespace NX_Session
             TOW_List.Insert(TOW_List.Count - 1, new TimeDistanceItem()
             {
                 towTime = finish_time_mark,
-                distance = reference_distance, elapsedTime = ddXElapsed,
+                distance = reference_distance, elapsedTime = finish_time_markElapsedTime,
                 label = "FinishTime"
             });
             #endregion
@@ -1605,19 +1602,19 @@ namespace NX_Session
             nxSession.NX_FindClosest(ddX2 + SStartTOWPadding, pvtTOWArray, out LA_entTimeIdxOut);
 
             // Samples start one past the first sample after the crossing time and stop short of
-            // the sample closest to one second later. Only elapsedTime, filled with the raw TOW,
-            // and distance are set on these entries.
+            // the sample closest to one second later. Only towTime, elapsedTime and distance are
+            // set on these entries.
             for (int i = afterTOW_Finish_Idx + 1; i < LA_entTimeIdxOut; i++)
             {
                 var tempX1 = pvtLatArray[i];
                 var tempX2 = pvtLonArray[i];
                 var tempX3 = pvtHaeArray[i];
 
-                double distance = ecef_Converter.NX_GetDistance(meanValue1, meanValue2, meanValue3, tempX1, tempX2, tempX3);
+                double distance = ecef_Converter.NX_GetDistance(meanValue1, meanValue2, meanValue3, tempX1, tempX2, meanValue3);
 
                 TOW_List.Add(new TimeDistanceItem()
                 {
-                    elapsedTime = pvtTOWArray[i], distance = distance
+                    towTime = pvtTOWArray[i], elapsedTime = pvtTOWArray[i] - startTOWTime, distance = distance
                 });
             }
 
