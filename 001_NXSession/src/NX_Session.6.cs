@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NXDatabase_MsgStreamDecoder;
@@ -774,9 +775,9 @@ namespace NX_Session
                 double gSpeed = msgList[i].gSpeed;
                 double headMnt = msgList[i].headMot;
 
-                // Values use the current culture's number format, so a comma decimal separator
-                // would clash with the comma delimiters.
-                csvItemsList.Add(String.Format("{0},{1},{2},{3},{4},{5}", TOW, Lat, Lon, nSats, gSpeed, headMnt));
+                // Values use the invariant number format, so a culture's comma decimal separator
+                // cannot clash with the comma delimiters.
+                csvItemsList.Add(String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", TOW, Lat, Lon, nSats, gSpeed, headMnt));
             }
 
             csvItemsList.Add("[NX_GNSS_PVT_END]");
@@ -813,7 +814,7 @@ namespace NX_Session
                 double gyrY = imu_GyrY[i];
                 double gyrZ = imu_GyrZ[i];
 
-                csvItemsList.Add(String.Format("{0},{1:0.000},{2:0.000},{3:0.000},{4:0.000},{5:0.000},{6:0.000}", tow, accX, accY, accZ, gyrX, gyrY, gyrZ));
+                csvItemsList.Add(String.Format(CultureInfo.InvariantCulture, "{0},{1:0.000},{2:0.000},{3:0.000},{4:0.000},{5:0.000},{6:0.000}", tow, accX, accY, accZ, gyrX, gyrY, gyrZ));
             }
 
             csvItemsList.Add("[NX_IMU_DATA_END]");
@@ -835,7 +836,7 @@ namespace NX_Session
                 double pDOP = Math.Round(dopList[i].pDOP, 3);
                 double vDOP = Math.Round(dopList[i].vDOP, 3);
 
-                csvItemsList.Add(String.Format("{0},{1},{2},{3}", TOW, pDOP, hDOP, vDOP));
+                csvItemsList.Add(String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", TOW, pDOP, hDOP, vDOP));
             }
 
             csvItemsList.Add("[NX_GNSS_NAV_DOP_END]");
@@ -854,7 +855,7 @@ namespace NX_Session
                 double TOW = dopList[i].iTOW / 1000.0;
                 double hDOP = Math.Round(dopList[i].hDOP, 3);
 
-                csvItemsList.Add(String.Format("{0},{1}", TOW, hDOP));
+                csvItemsList.Add(String.Format(CultureInfo.InvariantCulture, "{0},{1}", TOW, hDOP));
             }
 
             csvItemsList.Add("[NX_GNSS_NAV_DOP_END]");

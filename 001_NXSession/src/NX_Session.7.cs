@@ -2,6 +2,7 @@ using NXDatabase_MsgStreamDecoder;
 using NXMathTools;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -154,7 +155,7 @@ namespace NX_Session
                     Byte numSV = array_MSG_Pvt[idxGNSS_PVT].numSV;
                     double headMot = array_MSG_Pvt[idxGNSS_PVT].headMot;
 
-                    csvItemsList.Add(string.Format("{0},{1},{2},{3},{4},{5}", tow, lat, lon, numSV, v_speed, headMot));
+                    csvItemsList.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", tow, lat, lon, numSV, v_speed, headMot));
                 }
                 else
                 {
@@ -164,7 +165,7 @@ namespace NX_Session
                     double lon = 0;
                     byte numSV = 0;
                     double headMot = 0;
-                    csvItemsList.Add(string.Format("{0},{1},{2},{3},{4},{5}, MISSING_PVT", tow, lat, lon, numSV, v_speed, headMot));
+                    csvItemsList.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}, MISSING_PVT", tow, lat, lon, numSV, v_speed, headMot));
                 }
             }
             csvItemsList.Add("[NX_GNSS_PVT_END]");
