@@ -800,10 +800,11 @@ namespace NX_Session
                 List<double> yValues = new List<double>();
                 int idx = stroke.closestIndex_GNSS_Start_100HZ;
                 // At 100 Hz, 20 samples span 0.2 seconds. The forward window includes the catch
-                // sample, and the backward window covers the 20 samples before it.
+                // sample, and the backward window covers the 20 samples before it; both end at the
+                // ends of the series.
                 int offset = 20;
 
-                for (int i = idx; i < idx + offset; i++)
+                for (int i = idx; i < Math.Min(idx + offset, gnss_time_100HZ_RAW.Length); i++)
                 {
                     xTimes.Add(gnss_time_100HZ_RAW[i]);
                     yValues.Add(gnss_speed_100HZ_DelayCorrected[i]);
@@ -820,7 +821,7 @@ namespace NX_Session
                 xTimes.Clear();
                 yValues.Clear();
 
-                for (int i = idx - offset; i < idx; i++)
+                for (int i = Math.Max(idx - offset, 0); i < idx; i++)
                 {
                     xTimes.Add(gnss_time_100HZ_RAW[i]);
                     yValues.Add(gnss_speed_100HZ_DelayCorrected[i]);
@@ -853,8 +854,8 @@ namespace NX_Session
                 double yLast = imu_accX_Array_Raw[idx2];
                 double yFirst = 0;
                 // Steps backward while acceleration is not negative, so the scan below begins at a
-                // negative sample and can find an upward crossing.
-                while (imu_accX_Array_Raw[idx2] >= 0)
+                // negative sample and can find an upward crossing; it stops at the first sample.
+                while (idx2 > 0 && imu_accX_Array_Raw[idx2] >= 0)
                 {
                     idx2--;
                 }
