@@ -864,7 +864,11 @@ namespace NX_AppTemplate
             }
             else
             {
+                NXSet_DownloadState(enDownloadStateType.enError);
                 NXDisplayMessage_TimeStamp_Println("Connection ERROR to " + nxHostname);
+                NXSet_Status("Connection ERROR");
+                NXSet_ToDo(false);
+                NX_Device_Download_Completed_EventHandle();
             }
         }
     }

@@ -103,7 +103,7 @@ namespace NXTests
         }
 
         [Fact]
-        public void Download_EndStates_NoSessionsInRange_ConfigReadFails_DeviceStalls()
+        public void Download_EndStates_NoSessionsInRange_Unreachable_ConfigReadFails_DeviceStalls()
         {
             NXDeviceServer server = new NXDeviceServer("127.0.0.42", "NX0042");
             server.NXStart();
@@ -117,6 +117,11 @@ namespace NXTests
             {
                 server.NXStop();
             }
+
+            // Nothing listens on 127.0.0.46: the connection is refused.
+            NXDeviceItem unreachable = NXRun_Download("127.0.0.46", NXDeviceServer.nxRange_FromUtc, NXDeviceServer.nxRange_ToUtc);
+            Assert.Equal(NXDeviceItem.enDownloadStateType.enError, unreachable.NXGet_DownloadState());
+            Assert.False(unreachable.nxToDo);
 
             // A peer that accepts and closes at once: the config record never arrives.
             TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.43"), 80);
