@@ -330,9 +330,9 @@ namespace NX_AppTemplate
                     break;
             }
 
-            // Parallel.For treats its upper bound as exclusive, so index "to" itself is not
-            // visited. With 256 entries this visits 0 to 126, then 128 to 254.
-            Parallel.For(from, to, delegate (int i)
+            // Parallel.For treats its upper bound as exclusive, so it is given to + 1 and index
+            // "to" itself is visited. With 256 entries this visits 0 to 127, then 128 to 255.
+            Parallel.For(from, to + 1, delegate (int i)
             {
                 NX_ProcessCommand_Ping(_ipAddress_SearchList[i]);
             });

@@ -61,5 +61,50 @@ namespace NXTests
 
             Assert.Equal(new[] { "127.0.0.21 NX-0021", "127.0.0.22 NX-0022" }, found.Select(x => x.nxIPAddress + " " + x.nxHostname).OrderBy(x => x));
         }
+
+        /// <summary>
+        /// The only host that answers is 127.0.0.127, the last address of the lower half that a pass
+        /// pings: the command stand-ins are copied beside a hosts file naming it NX-0127, with their
+        /// own ARP cache (TMPDIR), so no earlier answer reaches the scan.
+        /// </summary>
+        [Fact]
+        public void Scan_ReportsAnNXHostAtTheLastAddressOfAHalf()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "NXScannerTests_" + Guid.NewGuid().ToString("N"))).FullName;
+            foreach (string cmd in new[] { "ping", "arp" })
+                File.Copy(Path.Combine(NXWinCommands_Folder(), cmd), Path.Combine(folder, cmd));
+            File.WriteAllText(Path.Combine(folder, "hosts"), "127.0.0.127    NX-0127\n");
+            string path = Environment.GetEnvironmentVariable("PATH"), tmpDir = Environment.GetEnvironmentVariable("TMPDIR");
+            Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
+            Environment.SetEnvironmentVariable("TMPDIR", folder);
+
+            TcpListener device = new TcpListener(IPAddress.Parse("127.0.0.127"), 80);
+            ConcurrentQueue<NX_NetLan_WiFiItem> found = new ConcurrentQueue<NX_NetLan_WiFiItem>();
+            ManualResetEventSlim shutdown = new ManualResetEventSlim();
+            NX_NxNet_Scanner nxScanner = new NX_NxNet_Scanner();
+            nxScanner.NXScan_NXDeviceItem_FoundEvent += (s, e) => found.Enqueue(e);
+            nxScanner.NXScan_ThreadShutdwon_CompleteEvent += (s, e) => shutdown.Set();
+            try
+            {
+                device.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                device.Start();
+                nxScanner.NXScanningTasks_Start();
+                SpinWait.SpinUntil(() => found.Count >= 1, 20000);
+                nxScanner.NXScanningTasks_Stop();
+                Assert.True(shutdown.Wait(20000), "no shutdown event after Stop");
+            }
+            finally
+            {
+                nxScanner.NXScanningTasks_Stop();
+                device.Stop();
+                Environment.SetEnvironmentVariable("PATH", path);
+                Environment.SetEnvironmentVariable("TMPDIR", tmpDir);
+            }
+            // The last pass's pings may still be writing the ARP cache.
+            Thread.Sleep(1000);
+            Directory.Delete(folder, true);
+
+            Assert.Equal(new[] { "127.0.0.127 NX-0127" }, found.Select(x => x.nxIPAddress + " " + x.nxHostname));
+        }
     }
 }
