@@ -220,14 +220,14 @@ namespace NXDatabase_MsgStreamDecoder
             // get Pvt list and count.
             int nGnssMsgCnt = nxGet_GNSS_Msg_Count();
 
-            // Never advanced, so every PVT search starts from the beginning of the list.
+            // Advanced past each match, so every PVT search starts after the item last matched.
             int nxNavPvtDataItemIdx = 0;
             // Count PVT's
             for (int i = 0; i < nGnssMsgCnt; i++)
             {
                 NX_MSG_BASE gnssMsg = nxGet_GNSSMsg_Item(i);
                 // Each matched NAV-PVT is expanded into up to 60 entries taken from consecutive
-                // data items; any other message is copied unchanged.
+                // data items; an unmatched NAV-PVT and any other message are copied unchanged.
                 if (gnssMsg.nxMsgType == enNautilusMsgType.UBX_NAV_PVT)
                 {
                     NX_MSG_UBX_NAV_PVT nxpvt = (NX_MSG_UBX_NAV_PVT)(gnssMsg);
@@ -235,6 +235,7 @@ namespace NXDatabase_MsgStreamDecoder
                     int newDataIdx = 0;
                     if (NXFind_NXNavPvtItem_WithValues(nxpvt, nxNavPvtDataItemIdx, ref newDataIdx))
                     {
+                        nxNavPvtDataItemIdx = newDataIdx + 1;
                         // Build 60 Messages 1 for each 20 ms
                         for (int x = 0; x < 60; x++)
                         {
@@ -279,14 +280,15 @@ namespace NXDatabase_MsgStreamDecoder
                             PvtList_NAV_PVT.Add(nxpvt_new);
                         }
                     }
+                    else
+                        PvtList_NAV_PVT.Add(gnssMsg);
                 }
                 else
                 {
-                    // PvtList_NAV_PVT is local and is never stored, so nothing here changes what
-                    // the session returns.
                     PvtList_NAV_PVT.Add(gnssMsg);
                 }
             }
+            nxBSDecoder.nx_UBX_GNSS_MsgList = PvtList_NAV_PVT;
         }
 
         /// <summary>

@@ -143,6 +143,40 @@ namespace NXTests
         }
 
         /// <summary>
+        /// A v1 session (firmware without "v0") with NAV-PVT data items: epoch 0's NAV-PVT matches the
+        /// first of the frame's 24 items and is replaced by one NAV-PVT per item, at the item's time offset.
+        /// </summary>
+        [Fact]
+        public void Decode_NavPvtDataItems_ExpandTheMatchingNavPvt()
+        {
+            double lat, lon, speed;
+            NXSessionRecorder.NXGet_Course_At(0, out lat, out lon, out speed);
+            List<byte> frame = new List<byte> { 0xB5, 0x6E, 0xDF, 0xC0, 0x68, 0x01 };
+            for (int k = 0; k < 24; k++)
+            {
+                frame.AddRange(BitConverter.GetBytes((int)Math.Round(lat * 1e7) + 10 * k));
+                frame.AddRange(BitConverter.GetBytes((int)Math.Round(lon * 1e7)));
+                frame.AddRange(BitConverter.GetBytes((int)Math.Round(speed * 1000.0)));
+                frame.AddRange(BitConverter.GetBytes((ushort)(20 * k)));
+                frame.Add(0xEF);
+            }
+            byte ckA = 0, ckB = 0;
+            for (int i = 2; i < frame.Count; i++)
+                ckB += ckA += frame[i];
+            frame.AddRange(new[] { ckA, ckB });
+            string path = Path.Combine(nxTempFolder, "navpvtdata.nxdb");
+            NXSessionRecorder.NXSave_NXDB(path, NXSessionRecorder.NXRecord_Session(nxStartUtc).Concat(frame).ToArray());
+
+            NXDatabase_MsgSession session = new NXDatabase_MsgSession();
+            Assert.True(NXLoad(session, path));
+
+            Assert.Equal(NXSessionRecorder.nxUBX_ACK_Count + 2 * NXSessionRecorder.nxGNSS_SampleCount + 23, session.nxGet_GNSS_Msg_Count());
+            uint tow = NXSessionRecorder.NXGet_TOW_ms(nxStartUtc, 0);
+            Assert.Equal(new uint[] { tow, tow + 20, tow + 40 }, Enumerable.Range(1, 3).Select(i => ((NX_MSG_UBX_NAV_PVT)session.nxGet_GNSSMsg_Item(i)).TOW));
+            Assert.IsType<NX_MSG_UBX_NAV_DOP>(session.nxGet_GNSSMsg_Item(25));
+        }
+
+        /// <summary>
         /// Both decoders map every valid frame onto the NAV-PVT struct: a shorter frame maps as if
         /// padded with zeros.
         /// </summary>
