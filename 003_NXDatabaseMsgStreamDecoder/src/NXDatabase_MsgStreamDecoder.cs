@@ -14,15 +14,14 @@ namespace NXDatabase_MsgStreamDecoder
   public class Helper<T> where T : struct
   {
     /// <summary>
-    /// Copies a payload that starts after 8 bytes and maps it onto T; the buffer must hold the
-    /// whole struct size from that point.
+    /// Copies a payload that starts after 8 bytes and maps it onto T; a payload shorter than T maps
+    /// as if padded with zeros.
     /// </summary>
     public static T BufferToObject(byte[] buffer)
     {
       int headerSize = 4;
-      // buffer[3] >> 8 is always 0 for a byte, so the size comes from buffer[2] alone.
-      int payloadSize = (UInt16)((buffer[3] >> 8) + buffer[2]);
-      byte[] o_payload = new byte[payloadSize];
+      int payloadSize = (UInt16)((buffer[3] << 8) + buffer[2]);
+      byte[] o_payload = new byte[Math.Max(payloadSize, Marshal.SizeOf(typeof(T)))];
       Buffer.BlockCopy(buffer, headerSize + 4, o_payload, 0, payloadSize);
       // Pinning keeps the array from moving while PtrToStructure reads from its address.
       var handle = GCHandle.Alloc(o_payload, GCHandleType.Pinned);
@@ -61,10 +60,12 @@ namespace NXDatabase_MsgStreamDecoder
     }
 
     /// <summary>
-    /// offset is an element index into b; the bytes from there must cover the size of T.
+    /// offset is an element index into b; bytes from there shorter than T map as if padded with
+    /// zeros.
     /// </summary>
     public static T ByteArrayToObject(byte[] b, int offset)
     {
+      if (b.Length - offset < Marshal.SizeOf(typeof(T))) Array.Resize(ref b, offset + Marshal.SizeOf(typeof(T)));
       var handle = System.Runtime.InteropServices.GCHandle.Alloc(b, System.Runtime.InteropServices.GCHandleType.Pinned);
       T stuff;
       stuff = default(T);

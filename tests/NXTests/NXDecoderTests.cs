@@ -191,6 +191,26 @@ namespace NXTests
             Assert.Equal(new byte[mapped.Length - ack.Length], mapped.Skip(ack.Length));
         }
 
+        /// <summary>
+        /// A payload after an 8-byte header (length in bytes 2-3) maps onto the struct from its own
+        /// bytes, padded with zeros when shorter, through both BufferToObject and ByteArrayToObject at 8.
+        /// </summary>
+        [Theory]
+        [InlineData(260)]
+        [InlineData(10)]
+        public void BufferToObject_PayloadLongerOrShorterThanStruct_MapsItsOwnBytes(int payloadLength)
+        {
+            byte[] buffer = new byte[8 + payloadLength];
+            buffer[2] = (byte)payloadLength;
+            buffer[3] = (byte)(payloadLength >> 8);
+            for (int i = 8; i < buffer.Length; i++)
+                buffer[i] = (byte)(i % 251 + 1);
+            byte[] expected = buffer.Skip(8).Concat(new byte[100]).Take(100).ToArray();
+
+            Assert.Equal(expected, Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.ObjectToByteArray(Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.BufferToObject(buffer)));
+            Assert.Equal(expected, Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.ObjectToByteArray(Helper<NX_MSG_STRUCT_UBX_NAV_PVT>.ByteArrayToObject(buffer, 8)));
+        }
+
         [Fact]
         public void NameValueTable_Miss_LeavesItemAndReturnsFalse()
         {
