@@ -45,9 +45,7 @@ namespace NXDatabase_MsgStreamDecoder
             {
                 MTXSessionByteStreamItem nxStreamItem = null;
 
-                // The extension test is case-sensitive, so ".UBX" is opened as a session database
-                // instead of a raw log.
-                if(System.IO.Path.GetExtension(nxDbFilePath) == ".ubx")
+                if(string.Equals(System.IO.Path.GetExtension(nxDbFilePath), ".ubx", StringComparison.OrdinalIgnoreCase))
                 {
                     using (System.IO.FileStream inS = new System.IO.FileStream(nxDbFilePath, System.IO.FileMode.Open))
                     {
