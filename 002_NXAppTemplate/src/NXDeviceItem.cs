@@ -845,7 +845,7 @@ namespace NX_AppTemplate
                     NXSet_DownloadState(enDownloadStateType.enNoSessions);
                     NXDisplayMessage_TimeStamp_Println(nxHostname + ": No Sessions within DateTime Range");
                     int nFileCount = fmiDownLoadList.Count;
-                    NXSet_Status($"Done: {idxCurrentSessionItem + 1}/{nFileCount}");
+                    NXSet_Status($"Done: 0/{nFileCount}");
                     NXSet_ToDo(false);
                     NXDevice_Client_SocketConnection_Close();
                     Thread.Sleep(100);
