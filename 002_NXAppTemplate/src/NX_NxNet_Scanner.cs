@@ -250,7 +250,8 @@ namespace NX_AppTemplate
                     if (NXPingHost(ndItem.nxIPAddress) == false) continue;
 
                     // -> Task 2] Get/Copy NXDevice Item ..
-                    nxScannerListOf_NXDevices.Add(ndItem);            // Add (NXDevices Item) to the list ..
+                    lock (NXDevices_LockObject)
+                        nxScannerListOf_NXDevices.Add(ndItem);            // Add (NXDevices Item) to the list ..
                     // Handlers run on the consumer task's thread, so anything touching Windows
                     // Forms controls has to marshal to the UI thread.
                     NXScan_NXDeviceItem_FoundEvent?.Invoke(this, ndItem);   // Fire event for listeners ..
@@ -279,6 +280,8 @@ namespace NX_AppTemplate
         readonly Object Tasks_KeepLooping_LockState_Object = new Object();
 
         readonly Object CanPingNowLock = new Object();
+
+        readonly Object NXDevices_LockObject = new Object();
 
 
         /// <summary>
@@ -457,7 +460,9 @@ namespace NX_AppTemplate
         void DoIsNXDeviceItem_EXT(NX_NetLan_WiFiItem arpItem)
         {
 
-            int foundAt_nd = nxScannerListOf_NXDevices.FindIndex(x => x.nxIPAddress == arpItem.nxIPAddress);
+            int foundAt_nd;
+            lock (NXDevices_LockObject)
+                foundAt_nd = nxScannerListOf_NXDevices.FindIndex(x => x.nxIPAddress == arpItem.nxIPAddress);
             if (foundAt_nd >= 0)
             {
                 return;
@@ -547,7 +552,9 @@ namespace NX_AppTemplate
 
 
                 // If ArpItem is not an existing KnownDevice, then ping it to see if it's an NXDevice ..
-                int foundAt_nd = nxScannerListOf_NXDevices.FindIndex(x => x.nxIPAddress == arpItem.nxIPAddress);
+                int foundAt_nd;
+                lock (NXDevices_LockObject)
+                    foundAt_nd = nxScannerListOf_NXDevices.FindIndex(x => x.nxIPAddress == arpItem.nxIPAddress);
 
                 if (foundAt_nd >= 0)
                 {
