@@ -355,9 +355,10 @@ namespace NX_AppTemplate
             cmdProcess.StartInfo.CreateNoWindow = true;
             cmdProcess.StartInfo.FileName = "ping";
             // Started and never awaited: one 8-byte echo with a 250 ms wait, sent only so the
-            // address gets an ARP cache entry.
+            // address gets an ARP cache entry. The process is disposed when it exits.
             cmdProcess.StartInfo.Arguments = "-n 1 -w 250 -l 8  " + ipAddress;
-
+            cmdProcess.EnableRaisingEvents = true;
+            cmdProcess.Exited += (s, e) => cmdProcess.Dispose();
 
             cmdProcess.Start();
 
@@ -375,6 +376,7 @@ namespace NX_AppTemplate
             cmdProcess.StartInfo.Arguments = "-a";
 
             cmdProcess.Start();
+            cmdProcess.Dispose();
         }
 
         void NX_ProcessRunCommand_ARP_With_Ouput_EXT()
@@ -391,6 +393,7 @@ namespace NX_AppTemplate
             cmdProcess.Start();
             string cmdResult = cmdProcess.StandardOutput.ReadToEnd();
             cmdProcess.WaitForExit();
+            cmdProcess.Dispose();
 
 
             // Splitting on both '\r' and '\n' leaves an empty string between every CR and LF pair.
@@ -487,6 +490,7 @@ namespace NX_AppTemplate
 
 
             cmdResult = cmdProcess.StandardOutput.ReadToEnd();
+            cmdProcess.Dispose();
             String[] resultArr = cmdResult.Split(new[] { '\r', '\n' });
             for (int idx = 0; idx < resultArr.Length; idx++)
             {
@@ -585,6 +589,7 @@ namespace NX_AppTemplate
                     }
 
                     cmdResult = cmdProcess.StandardOutput.ReadToEnd();
+                    cmdProcess.Dispose();
                     String[] resultArr = cmdResult.Split(new[] { '\r', '\n' });
                     for (int idx = 0; idx < resultArr.Length; idx++)
                     {
@@ -649,6 +654,7 @@ namespace NX_AppTemplate
             cmdProcess.Start();
             string cmdResult = cmdProcess.StandardOutput.ReadToEnd();
             cmdProcess.WaitForExit();
+            cmdProcess.Dispose();
 
 
             String[] resultArr = cmdResult.Split(new[] { '\r', '\n' });
@@ -743,11 +749,11 @@ namespace NX_AppTemplate
             pingIdx = pingIdx == 0 ? 1 : 0;
 
             int to = ipAddress_SearchList.Count - 1;
-            Parallel.For(pingIdx, to, delegate (int i)
+            Parallel.For(0, to, delegate (int i)
             {
-                // With k = i * 2, an index of about half the count already passes the last entry.
-                // Those iterations do nothing because of the k > to check.
-                int k = i * 2;   // Step by 2
+                // With k = i * 2 + pingIdx, an index of about half the count already passes the
+                // last entry. Those iterations do nothing because of the k > to check.
+                int k = i * 2 + pingIdx;   // Step by 2
 
                 if (k > to)
                 {
