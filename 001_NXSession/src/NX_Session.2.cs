@@ -50,9 +50,10 @@ namespace NX_Session
                 {
                     i++;
                 }
-                // DEC i AGAIN.
+                // DEC i AGAIN. When no such sample exists there is no anchor, and nothing is
+                // re-timed.
                 //
-                for(int x=i-1; x>=0; x--)
+                for(int x=i-1; x>=0 && i<nxNAV_PVT_List.Count; x--)
                 {
                    // Each earlier sample is rebuilt as the following sample's TOW minus 50 ms,
                    // walking backwards. For example, if the anchor TOW is 1000, the sample before

@@ -1,4 +1,5 @@
 using NX_Session;
+using NXDatabase_MsgStreamDecoder;
 using NXDeviceStandIn;
 using System;
 using System.Collections.Generic;
@@ -91,6 +92,11 @@ namespace NXTests
         static void NXSetField(object target, string field, object value)
         {
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        static object NXGetField(object target, string field)
+        {
+            return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         [Fact]
@@ -394,6 +400,21 @@ namespace NXTests
             object[] args = { 0.0 };
             Assert.True((bool)NXInvoke(session, "NX_Determine_IMU_AccX_BaseLineOffset", args));
             Assert.Equal(0.3, (double)args[0], 1);
+        }
+
+        /// <summary>
+        /// With no TOW that is a multiple of 10 after the first valid-time sample there is no
+        /// anchor to re-time from, and the TOWs stay as received.
+        /// </summary>
+        [Fact]
+        public void FixTOW_WithoutAnAnchor_LeavesTheTOWs()
+        {
+            List<NX_MSG_UBX_NAV_PVT> pvt = Enumerable.Range(0, 6).Select(k => new NX_MSG_UBX_NAV_PVT(
+                new NX_MSG_STRUCT_UBX_NAV_PVT { iTOW = (uint)(100005 + 50 * k), valid = (byte)(k == 0 ? 0 : 0x07) })).ToList();
+            NXSession session = new NXSession("tow.nxdb");
+            NXSetField(session, "nxNAV_PVT_List", pvt);
+            NXInvoke(session, "NXFix_TOW_For_ValidTimes");
+            Assert.Equal(Enumerable.Range(0, 6).Select(k => (uint)(100005 + 50 * k)), pvt.Select(p => p.TOW));
         }
     }
 }
