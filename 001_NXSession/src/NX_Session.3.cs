@@ -353,15 +353,12 @@ namespace NX_Session
             // found before.
             Build_Find_PaddlingEffort_Region_AboveThreshold(nxRegion_NSamplesMinimum, vti.velThreshold, vti.velThreshold, ref vti._nxPaddleRegionList);
 
-            //select the last region found
-            int idxLastRegion = nxThreshold_PaddleRegionList.Count - 1;
-
             //check here if the results is an increase in one that is already found
-            //go to next region on the list
-            if (nxThreshold_PaddleRegionList.Count > dbgCnt)
+            //go to next region on the list: every region this pass added is slope-adjusted once
+            while (nxThreshold_PaddleRegionList.Count > dbgCnt)
             {
+               NX_SlopeDetectRegion_StartEnd(nxThreshold_PaddleRegionList[dbgCnt]);
                dbgCnt++;
-               NX_SlopeDetectRegion_StartEnd(nxThreshold_PaddleRegionList[idxLastRegion]);
             }
 
          }
@@ -754,10 +751,12 @@ namespace NX_Session
          double towStart = -1.0;
          int idxRegionStart = -1;
          int idxRegionEnd = -1;
+         bool bEnclosesFound = false;
          for (int j = 0; j < arrGPS_Doppler_Speed_Filtered.Length; j++)
          {
             if (_searchType == nxRegionSearchType.nxRisingX)
             {
+               bEnclosesFound = false;
                if (arrGPS_Doppler_Speed_Filtered[j] > _risingThreshold)
                {
                   //check here to see if it has already been found
@@ -774,13 +773,16 @@ namespace NX_Session
             }
             else
             {
+               // A region whose rise lies before one already found and that runs into it is the
+               // same speed peak at a lower threshold, and it is not added again.
+               bEnclosesFound |= NX_Detect_If_AlreadyFound(j, ref idxRegionStart, ref idxRegionEnd);
                if (arrGPS_Doppler_Speed_Filtered[j] < _fallingThreshold) //sample N minimum
                {
                   idxEnd = j;
                   // The length is end index minus start index. For example, a start at 40 and an
                   // end at 100 gives 60 samples, about 3 s at 20 Hz.
                   int nSamples = idxEnd - idxStart;
-                  if (nSamples >= _min_of_NSamples)
+                  if (nSamples >= _min_of_NSamples && !bEnclosesFound)
                   {
                      NX_PaddleRegionItem nxRegionItem = new NX_PaddleRegionItem();
                      nxRegionItem.velocityThreshold = _risingThreshold;

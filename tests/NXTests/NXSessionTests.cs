@@ -403,6 +403,27 @@ namespace NXTests
         }
 
         /// <summary>
+        /// The all-thresholds region search finds each speed peak once, at the highest threshold
+        /// that reaches it, and moves the start of every region it finds by one slope step.
+        /// </summary>
+        [Fact]
+        public void AllVelocities_FindEachPeakOnce_AndSlopeAdjustEveryRegion()
+        {
+            NXSetField(nxSession, "nxThreshold_PaddleRegionList", new List<NXSession.NX_PaddleRegionItem>());
+            object[] args = { NXGetField(nxSession, "nxRegion_NSamplesMinimum"), 3.0, 3.0, null };
+            NXInvoke(nxSession, "Build_Find_PaddlingEffort_Region_AboveThreshold", args);
+            List<NXSession.NX_PaddleRegionItem> expected = (List<NXSession.NX_PaddleRegionItem>)args[3];
+            foreach (NXSession.NX_PaddleRegionItem region in expected)
+                NXInvoke(nxSession, "NX_SlopeDetectRegion_StartEnd", region);
+
+            NXInvoke(nxSession, "Build_Find_PaddlingEffort_Regions_AllVelocities");
+            List<NXSession.NX_PaddleRegionItem> found = (List<NXSession.NX_PaddleRegionItem>)NXGetField(nxSession, "nxThreshold_PaddleRegionList");
+            Assert.Equal(2, expected.Count);
+            Assert.Equal(expected.Select(r => r.idxEvent_RegionStart_GNSS), found.Select(r => r.idxEvent_RegionStart_GNSS));
+            Assert.Equal(expected.Select(r => r.idxEvent_RegionEnd_GNSS), found.Select(r => r.idxEvent_RegionEnd_GNSS));
+        }
+
+        /// <summary>
         /// With no TOW that is a multiple of 10 after the first valid-time sample there is no
         /// anchor to re-time from, and the TOWs stay as received.
         /// </summary>
