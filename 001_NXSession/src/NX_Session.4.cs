@@ -106,7 +106,8 @@ namespace NX_Session
                 double xpos = Math.Round(firsPoint_LessSytep__Rounded + ((double)n) * reSamplingPeriod, 2);
                 for (; x2 < x_LengthArrays; x2++)
                 {
-                    if (xData[x2] >= xpos)
+                    // A grid time past the last input sample takes the line through the last two.
+                    if (xData[x2] >= xpos || x2 == x_LengthArrays - 1)
                     {
                         double deltaX = xData[x2] - xData[x2 - 1];
                         double deltaY = yData[x2] - yData[x2 - 1];

@@ -424,6 +424,21 @@ namespace NXTests
         }
 
         /// <summary>
+        /// A grid time that falls after the last input sample is interpolated like the others,
+        /// not left at 0.
+        /// </summary>
+        [Fact]
+        public void Resample_LastGridPointPastTheInput_KeepsTheSeries()
+        {
+            double[] xData = { 10.00, 10.01, 10.02, 10.03, 10.035 };
+            double[] yData = { 2.0, 2.0, 2.0, 2.0, 2.0 };
+            object[] args = { 2, 0.01, xData, yData, null, null };
+            NXInvoke(new NXSession("resample.nxdb"), "Build_Resampled_DataArrays", args);
+            Assert.Equal(new[] { 10.00, 10.01, 10.02, 10.03, 10.04 }, (double[])args[4]);
+            Assert.Equal(new[] { 2.0, 2.0, 2.0, 2.0, 2.0 }, (double[])args[5]);
+        }
+
+        /// <summary>
         /// With no TOW that is a multiple of 10 after the first valid-time sample there is no
         /// anchor to re-time from, and the TOWs stay as received.
         /// </summary>
