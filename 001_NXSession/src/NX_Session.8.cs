@@ -26,8 +26,8 @@ namespace NX_Session
                 // only negative samples can become the minimum, and the index is updated only when
                 // a lower value is found.
                 minAccelerationValue = 0;
-                // The loop has no lower bound on i. It relies on a crossing existing before this
-                // index, with i-1 never going below 0.
+                // The walk stops at index 1, so i-1 never goes below 0; a stroke with no crossing
+                // before it keeps its fields unset.
                 int i = strokeEventItem.closestIndex_IMU_FirstApprox;
                 do
                 {
@@ -72,7 +72,7 @@ namespace NX_Session
                         break;
                     }
                     i--;
-                } while (true);
+                } while (i > 0);
             }
         }
 

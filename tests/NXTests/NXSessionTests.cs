@@ -452,5 +452,27 @@ namespace NXTests
             NXInvoke(session, "NXFix_TOW_For_ValidTimes");
             Assert.Equal(Enumerable.Range(0, 6).Select(k => (uint)(100005 + 50 * k)), pvt.Select(p => p.TOW));
         }
+
+        /// <summary>
+        /// A stroke with no downward zero crossing of AccX before it (the first stroke of the
+        /// data) keeps its backward fields unset; the next stroke gets its crossing.
+        /// </summary>
+        [Fact]
+        public void StrokeTuneBackward_FirstStrokeWithoutCrossing_NextStrokeFindsIt()
+        {
+            double[] time = Enumerable.Range(0, 500).Select(i => 1000.0 + i * 0.01).ToArray();
+            double[] accX = time.Select(t => -Math.Sin(2 * Math.PI * (t - 1000.0)) - 0.2).ToArray();
+            NXSession session = new NXSession("strokes.nxdb");
+            NXSetField(session, "xData_IMU_Time_RAW_FixedPeriod_LAG_Offset_Corrected", time);
+            NXSetField(session, "yData_IMU_AccX_RAW_FixedPeriod_Corrected", accX);
+            List<NX_Stroke_EventDetector_Item> strokes = new[] { 54, 154 }.Select(i => new NX_Stroke_EventDetector_Item
+            {
+                closestIndex_IMU_FirstApprox = i, time_IMU_Start = time[i]
+            }).ToList();
+
+            NXInvoke(session, "NX_StrokeEvent_Tune_Backward_To_Zero", strokes);
+            Assert.Equal(0, strokes[0].closestIndex_IMU_NegativeToZero_Bwd);
+            Assert.Equal(1000.968, strokes[1].time_IMU_NegativeToZero_Bwd, 2);
+        }
     }
 }
