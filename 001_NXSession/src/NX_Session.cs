@@ -245,11 +245,11 @@ namespace NX_Session
         {
             nxDBFile_Session1 = new NXDatabase_MsgStreamDecoder.NXDatabase_MsgSession();
 
-            // On a failed load the error text is read but nothing else is built, so all data
-            // arrays stay null.
+            // On a failed load nothing is built, and the error text goes to the caller.
             if (nxDBFile_Session1.nxGet_SessionData(mtxDBFilePath) == false)
             {
                 string errStr = nxDBFile_Session1.nxGet_ErrorMessage() + "\r\n";
+                throw new IOException(errStr);
             }
             else
             {
@@ -593,6 +593,7 @@ namespace NX_Session
             if (nxDBFile_Session1.nxGet_SessionData(mtxDBFilePath) == false)
             {
                 string errStr = nxDBFile_Session1.nxGet_ErrorMessage() + "\r\n";
+                throw new IOException(errStr);
             }
             else
             {

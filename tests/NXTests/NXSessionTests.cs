@@ -474,5 +474,13 @@ namespace NXTests
             Assert.Equal(0, strokes[0].closestIndex_IMU_NegativeToZero_Bwd);
             Assert.Equal(1000.968, strokes[1].time_IMU_NegativeToZero_Bwd, 2);
         }
+
+        [Fact]
+        public void LoadFile_ThatCannotBeRead_ThrowsWithTheDecoderError()
+        {
+            NXSession session = new NXSession(Path.Combine(fx.nxTempFolder, "missing.ubx"), fx.nxTempFolder);
+            IOException e = Assert.Throws<IOException>(() => session.NX_LoadFile());
+            Assert.Contains("nxGet_SessionData", e.Message);
+        }
     }
 }
