@@ -36,6 +36,7 @@ namespace NX_Session
             if (tmpSYNC_MsgBase.nxMsgType == enNautilusMsgType.NAX9_ISR_TS_SYNC_RTM)
             {
                 NX_IMU_ISR_TS_SYNC_RTM_MSG tmpMSG = tmpSYNC_MsgBase as NX_IMU_ISR_TS_SYNC_RTM_MSG;
+                tmpMSG.tsRow = tsRow++;
 
                 NX_IMU_ISR_TS_SYNC_TEMP_STRUCT tmpTS;
                 tmpTS = new NX_IMU_ISR_TS_SYNC_TEMP_STRUCT();
@@ -81,10 +82,11 @@ namespace NX_Session
                     }
                     else
                     {
-                        // On a backward step, the result works out to rolloverMillis + nowMillis.
-                        // For example, curMillis 4294000 and nowMillis 500 give 4294967 + 500 =
-                        // 4295467.
-                        long millAfterRollover = rolloverMillis - curMillis;
+                        // On a backward step, the normalized time advances by the rest of the
+                        // counter span after the previous raw value plus the new raw value. For
+                        // example, lastMillis 4294000, nowMillis 500 and curMillis 8589000 give
+                        // 8589000 + 967 + 500 = 8590467.
+                        long millAfterRollover = rolloverMillis - lastMillis;
                         tmpTS2.tsESP_ISR_TS_MILLIS = (uint)(curMillis + nowMillis + millAfterRollover);  // calculate normalized value
                         curMillis = (int)tmpTS2.tsESP_ISR_TS_MILLIS;
                     }
@@ -276,7 +278,7 @@ namespace NX_Session
             }
 
             // populate nxn_FIFO_SampleCount and sample times for IMU data
-            for (int i = 1; i < tsSYNC_TS_Total; i++)
+            for (int i = 1; i < this.nxIMU_TimeStamp_SYNC_MsgList.Count; i++)
             {
                 this.nxIMU_TimeStamp_SYNC_MsgList[i].milliDiff =
                     (uint)(this.nxIMU_TimeStamp_SYNC_MsgList[i].espMilliS - this.nxIMU_TimeStamp_SYNC_MsgList[i - 1].espMilliS);
@@ -359,8 +361,8 @@ namespace NX_Session
             int curImuSample = 0;
             NX_IMU_ISR_TS_SYNC_TEMP_MSG curBase = null;
 
-            // Reading index 1 requires at least two sync records.
-            int cnt = nxIMU_TimeStamp_SYNC_MsgList[1].nxn_FIFO_SampleCount;
+            // Index 1 is read only when there are at least two sync records.
+            int cnt = nxIMU_TimeStamp_SYNC_MsgList.Count > 1 ? nxIMU_TimeStamp_SYNC_MsgList[1].nxn_FIFO_SampleCount : 0;
             int index = 0;
 
             // calculate the deltas
@@ -612,8 +614,8 @@ namespace NX_Session
                 uint maxTOW = (uint)604000000;
                 uint prevTOW = nxGNSS_TimeStamp_SYNC_MsgList[0].tsUBX_TOW_ZeroRef;
                 uint currTOW = 0;
-                // This pass updates the stored TOW values but leaves the differences computed
-                // above as they were.
+                // This pass updates the stored TOW values and the difference of each entry it
+                // shifts.
                 for (int i = 1; i < nxGNSS_TimeStamp_SYNC_MsgList.Count; i++)
                 {
                     currTOW = nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef;
@@ -622,6 +624,8 @@ namespace NX_Session
                         // One week is added to the wrapped entry. For example, a TOW of 1000 after
                         // 604799000 becomes 604801000.
                         nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef += (uint)604800000;
+                        nxGNSS_TimeStamp_SYNC_MsgList[i].ts_TOW_Diff =
+                            (uint)(nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef - nxGNSS_TimeStamp_SYNC_MsgList[i - 1].tsUBX_TOW_ZeroRef);
                         // prevTOW takes the adjusted value, so a later entry that is also small
                         // stays below maxTOW while prevTOW is above it, and it gets shifted as
                         // well.
@@ -712,9 +716,13 @@ namespace NX_Session
                     // Removal goes by reference, so each queued mark drops its single list entry.
                     nxGNSS_TimeStamp_SYNC_MsgList.Remove(nxTMS_ToRemove);
                 }
-                // reset E-PPS and TOW raw to 0 - equiv start
-                nxGNSS_TimeStamp_SYNC_MsgList[0].ts_PPS_Diff = 0;
-                nxGNSS_TimeStamp_SYNC_MsgList[0].ts_TOW_Diff = 0;
+                // reset E-PPS and TOW raw to 0 - equiv start (no entry is left when every mark
+                // was removed)
+                if (nxGNSS_TimeStamp_SYNC_MsgList.Count > 0)
+                {
+                    nxGNSS_TimeStamp_SYNC_MsgList[0].ts_PPS_Diff = 0;
+                    nxGNSS_TimeStamp_SYNC_MsgList[0].ts_TOW_Diff = 0;
+                }
 
                 // recalc TOW and E-PPS
                 for (int i = 1; i < nxGNSS_TimeStamp_SYNC_MsgList.Count; i++)
@@ -755,7 +763,7 @@ namespace NX_Session
 
             //
             //  calculate the differences for TOW and ESP-PPS-micros 
-            for (int i = 1; i < tsTotal; i++)
+            for (int i = 1; i < nxGNSS_TimeStamp_SYNC_MsgList.Count; i++)
             {
                 nxGNSS_TimeStamp_SYNC_MsgList[i].ts_TOW_Diff =
                     (uint)(nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef - nxGNSS_TimeStamp_SYNC_MsgList[i - 1].tsUBX_TOW_ZeroRef);
@@ -775,6 +783,8 @@ namespace NX_Session
                     if (prevTOW > maxTOW && currTOW < maxTOW)
                     {
                         nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef += (uint)604800000;
+                        nxGNSS_TimeStamp_SYNC_MsgList[i].ts_TOW_Diff =
+                            (uint)(nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef - nxGNSS_TimeStamp_SYNC_MsgList[i - 1].tsUBX_TOW_ZeroRef);
                         prevTOW = nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef;
                     }
                     else

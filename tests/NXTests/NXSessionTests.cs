@@ -482,5 +482,52 @@ namespace NXTests
             IOException e = Assert.Throws<IOException>(() => session.NX_LoadFile());
             Assert.Contains("nxGet_SessionData", e.Message);
         }
+
+        /// <summary>
+        /// IMU sync records of the wrapped microsecond counter, one per 0.4 s over 2.5 hours: the
+        /// counter wraps twice and the millisecond times keep rising by 400 ms.
+        /// </summary>
+        [Fact]
+        public void IMUSync_CounterWrappingTwice_KeepsTheTimeRising()
+        {
+            NXDatabase_MsgSession db = new NXDatabase_MsgSession();
+            List<NX_MSG_BASE> syncs = Enumerable.Range(0, 22500).Select(k => (NX_MSG_BASE)new NX_IMU_ISR_TS_SYNC_RTM_MSG(
+                new NX_IMU_ISR_TS_SYNC_RTM_STRUCT { tsESP_ISR_TS_MICROS = (uint)(7250000L + k * 400000L), tsESP_TOTAL_SAMPLE_COUNT = (uint)(40 * (k + 1)) })).ToList();
+            db.nxBSDecoder.GetType().BaseType.GetField("nx_IMU_SYNC_MsgList", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(db.nxBSDecoder, syncs);
+            byte[] tms = new byte[20];
+            BitConverter.GetBytes(7250u).CopyTo(tms, 10);
+
+            NXSession session = new NXSession("wrap.nxdb");
+            NXSetField(session, "nxDBFile_Session1", db);
+            NXSetField(session, "nxGNSS_TimeStamp_SYNC_MsgList", new List<NX_MSG_TMS_REF> { new NX_MSG_TMS_REF(tms) });
+            NXInvoke(session, "NXN_Build_IMU_TimeStamp_SYNC_List");
+            List<NX_IMU_ISR_TS_SYNC_TEMP_MSG> list = (List<NX_IMU_ISR_TS_SYNC_TEMP_MSG>)NXGetField(session, "nxIMU_TimeStamp_SYNC_MsgList");
+            Assert.Equal(syncs.Count, list.Count);
+            for (int i = 1; i < list.Count; i++)
+                Assert.InRange((long)list[i].espMilliS - list[i - 1].espMilliS, 399, 401);
+        }
+
+        /// <summary>
+        /// A session without a time fix: every PPS mark is removed and the list is left empty.
+        /// </summary>
+        [Fact]
+        public void TimeMarks_NoneWithATimeFix_AllRemoved()
+        {
+            List<NX_MSG_UBX_NAV_PVT> pvt = Enumerable.Range(0, 40).Select(k => new NX_MSG_UBX_NAV_PVT(
+                new NX_MSG_STRUCT_UBX_NAV_PVT { iTOW = (uint)(100000 + 50 * k), tAcc = 50000 })).ToList();
+            List<NX_MSG_TMS_REF> marks = Enumerable.Range(0, 2).Select(k =>
+            {
+                byte[] b = new byte[20];
+                BitConverter.GetBytes((uint)(100000 + 1000 * k)).CopyTo(b, 6);
+                b[18] = 1;
+                return new NX_MSG_TMS_REF(b);
+            }).ToList();
+            NXSession session = new NXSession("nofix.nxdb");
+            NXSetField(session, "nxDBFile_Session1", new NXDatabase_MsgSession());
+            NXSetField(session, "nxNAV_PVT_List", pvt);
+            NXSetField(session, "nxGNSS_TimeStamp_SYNC_MsgList", marks);
+            NXInvoke(session, "NX_GNSS_Mark_FullyResolved_VALID_PVT_MSGS");
+            Assert.Empty(marks);
+        }
     }
 }
