@@ -22,7 +22,15 @@ namespace NXSessionExample
             Directory.CreateDirectory(outFolder);
 
             NX_Session.NX_Session nxSession = new NX_Session.NX_Session(Path.GetFullPath(args[0]), outFolder);
-            nxSession.NX_LoadFile();
+            try
+            {
+                nxSession.NX_LoadFile();
+            }
+            catch (IOException e)
+            {
+                Console.WriteLine("Session could not be loaded: " + args[0] + ": " + e.Message.Trim());
+                return 2;
+            }
 
             double[] gnssTime = null, gnssSpeed = null, imuTime = null, imuAccX = null;
             nxSession.NXGet_GNSS_Doppler_Speed_RAW(ref gnssTime, ref gnssSpeed);
