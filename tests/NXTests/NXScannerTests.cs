@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -24,17 +25,12 @@ namespace NXTests
         }
 
         /// <summary>
-        /// A scan of the NXScan_Subnet setting (127.0.0, tests/NXTests/App.config) with the Windows
-        /// command stand-ins of stubs/WinCommands first on PATH: of the three addresses that answer,
-        /// the two that the hosts file names NX-… are reported, the third (LAPTOP-0020) is not.
-        /// Stop ends the scan with the shutdown event.
+        /// Listens on port 80 of each address, scans until nFound NX devices are reported, then
+        /// stops the scan, which must end with the shutdown event: the devices found, as "IP host".
         /// </summary>
-        [Fact]
-        public void Scan_ReportsTheNXHostsOnly_AndStopEndsIt()
+        static List<string> NXScan_Until(string[] deviceIPs, int nFound)
         {
-            Environment.SetEnvironmentVariable("PATH", NXWinCommands_Folder() + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-
-            TcpListener[] devices = new[] { "127.0.0.20", "127.0.0.21", "127.0.0.22" }.Select(ip => new TcpListener(IPAddress.Parse(ip), 80)).ToArray();
+            TcpListener[] devices = deviceIPs.Select(ip => new TcpListener(IPAddress.Parse(ip), 80)).ToArray();
             ConcurrentQueue<NX_NetLan_WiFiItem> found = new ConcurrentQueue<NX_NetLan_WiFiItem>();
             ManualResetEventSlim shutdown = new ManualResetEventSlim();
             NX_NxNet_Scanner nxScanner = new NX_NxNet_Scanner();
@@ -48,7 +44,7 @@ namespace NXTests
                     device.Start();
                 }
                 nxScanner.NXScanningTasks_Start();
-                SpinWait.SpinUntil(() => found.Count >= 2, 20000);
+                SpinWait.SpinUntil(() => found.Count >= nFound, 20000);
                 nxScanner.NXScanningTasks_Stop();
                 Assert.True(shutdown.Wait(20000), "no shutdown event after Stop");
             }
@@ -58,8 +54,20 @@ namespace NXTests
                 foreach (TcpListener device in devices)
                     device.Stop();
             }
+            return found.Select(x => x.nxIPAddress + " " + x.nxHostname).OrderBy(x => x).ToList();
+        }
 
-            Assert.Equal(new[] { "127.0.0.21 NX-0021", "127.0.0.22 NX-0022" }, found.Select(x => x.nxIPAddress + " " + x.nxHostname).OrderBy(x => x));
+        /// <summary>
+        /// A scan of the NXScan_Subnet setting (127.0.0, tests/NXTests/App.config) with the Windows
+        /// command stand-ins of stubs/WinCommands first on PATH: of the three addresses that answer,
+        /// the two that the hosts file names NX-… are reported, the third (LAPTOP-0020) is not.
+        /// Stop ends the scan with the shutdown event.
+        /// </summary>
+        [Fact]
+        public void Scan_ReportsTheNXHostsOnly_AndStopEndsIt()
+        {
+            Environment.SetEnvironmentVariable("PATH", NXWinCommands_Folder() + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Assert.Equal(new[] { "127.0.0.21 NX-0021", "127.0.0.22 NX-0022" }, NXScan_Until(new[] { "127.0.0.20", "127.0.0.21", "127.0.0.22" }, 2));
         }
 
         /// <summary>
@@ -78,25 +86,13 @@ namespace NXTests
             Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
             Environment.SetEnvironmentVariable("TMPDIR", folder);
 
-            TcpListener device = new TcpListener(IPAddress.Parse("127.0.0.127"), 80);
-            ConcurrentQueue<NX_NetLan_WiFiItem> found = new ConcurrentQueue<NX_NetLan_WiFiItem>();
-            ManualResetEventSlim shutdown = new ManualResetEventSlim();
-            NX_NxNet_Scanner nxScanner = new NX_NxNet_Scanner();
-            nxScanner.NXScan_NXDeviceItem_FoundEvent += (s, e) => found.Enqueue(e);
-            nxScanner.NXScan_ThreadShutdwon_CompleteEvent += (s, e) => shutdown.Set();
+            List<string> found;
             try
             {
-                device.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                device.Start();
-                nxScanner.NXScanningTasks_Start();
-                SpinWait.SpinUntil(() => found.Count >= 1, 20000);
-                nxScanner.NXScanningTasks_Stop();
-                Assert.True(shutdown.Wait(20000), "no shutdown event after Stop");
+                found = NXScan_Until(new[] { "127.0.0.127" }, 1);
             }
             finally
             {
-                nxScanner.NXScanningTasks_Stop();
-                device.Stop();
                 Environment.SetEnvironmentVariable("PATH", path);
                 Environment.SetEnvironmentVariable("TMPDIR", tmpDir);
             }
@@ -104,7 +100,7 @@ namespace NXTests
             Thread.Sleep(1000);
             Directory.Delete(folder, true);
 
-            Assert.Equal(new[] { "127.0.0.127 NX-0127" }, found.Select(x => x.nxIPAddress + " " + x.nxHostname));
+            Assert.Equal(new[] { "127.0.0.127 NX-0127" }, found);
         }
     }
 }

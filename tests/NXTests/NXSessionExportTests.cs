@@ -13,31 +13,8 @@ namespace NXTests
     /// NX_Session exports (LIF, DAT) and the DAT region's start and finish estimates, on the
     /// session the recording stand-in writes.
     /// </summary>
-    public class NXSessionExportTests : IClassFixture<NXSessionFixture>
+    public partial class NXSessionTests
     {
-        readonly NXSessionFixture fx;
-        readonly NXSession nxSession;
-
-        public NXSessionExportTests(NXSessionFixture fixture)
-        {
-            fx = fixture;
-            nxSession = fixture.nxSession;
-        }
-
-        NXSession.NX_PaddleRegionItem Region1 { get { return nxSession.nxPaddleRegionList[0]; } }
-
-        static List<string> NXGet_Section(IList<string> lines, string begin, string end)
-        {
-            int b = lines.IndexOf(begin), e = lines.IndexOf(end);
-            Assert.True(b >= 0 && e > b, begin + " .. " + end);
-            return lines.Skip(b + 1).Take(e - b - 1).ToList();
-        }
-
-        static FieldInfo NXGet_Field(string field)
-        {
-            return typeof(NXSession).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
-        }
-
         string NXGet_NewFolder()
         {
             string folder = Path.Combine(fx.nxTempFolder, Guid.NewGuid().ToString("N"));
@@ -66,8 +43,8 @@ namespace NXTests
             session.NXGet_GNSS_Doppler_Speed_Corrected(ref time, ref speed);
             double[] gridTime = Enumerable.Range(-10, 10).Select(i => Math.Round(time[0] + i * 0.05, 3))
                 .Concat(time).Concat(new[] { 1, 2 }.Select(i => Math.Round(time[time.Length - 1] + i * 0.05, 3))).ToArray();
-            NXGet_Field("xData_GNSS_Time_RAW_Resampled").SetValue(session, gridTime);
-            NXGet_Field("yData_GNSS_Doppler_Speed_RAW_Resampled").SetValue(session, new double[10].Concat(speed).Concat(new double[2]).ToArray());
+            NXSetField(session, "xData_GNSS_Time_RAW_Resampled", gridTime);
+            NXSetField(session, "yData_GNSS_Doppler_Speed_RAW_Resampled", new double[10].Concat(speed).Concat(new double[2]).ToArray());
 
             // To the end: the region's end zone (3 s) reaches the last grid time.
             double start = Region1.towStart, finish = toTheEnd ? gridTime[gridTime.Length - 1] - 3.01 : Region1.towEnd;

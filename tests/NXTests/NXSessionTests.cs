@@ -60,7 +60,7 @@ namespace NXTests
     /// NX_Session (001) jobs on a session written by the recording stand-in, then the rules they
     /// rest on.
     /// </summary>
-    public class NXSessionTests : IClassFixture<NXSessionFixture>
+    public partial class NXSessionTests : IClassFixture<NXSessionFixture>
     {
         readonly NXSessionFixture fx;
         readonly NXSession nxSession;
@@ -76,9 +76,9 @@ namespace NXTests
         /// <summary>
         /// Lines between a section's begin and end markers.
         /// </summary>
-        static List<string> NXGet_Section(string[] lines, string begin, string end)
+        static List<string> NXGet_Section(IList<string> lines, string begin, string end)
         {
-            int b = Array.IndexOf(lines, begin), e = Array.IndexOf(lines, end);
+            int b = lines.IndexOf(begin), e = lines.IndexOf(end);
             Assert.True(b >= 0 && e > b, begin + " .. " + end);
             return lines.Skip(b + 1).Take(e - b - 1).ToList();
         }
