@@ -185,9 +185,11 @@ namespace NXMathTools
             // pre-Pad
             double[] fltPreFiltered = new double[pad];
             // Runs the filter over the pre-pad so that flt[0] and flt[1] start from settled
-            // history. The first two entries have no history of their own and are copied as-is.
-            fltPreFiltered[0] = fltPrePad[0];
-            fltPreFiltered[1] = fltPrePad[1];
+            // history. The first two entries have no history of their own and take the pad's
+            // level times the filter's gain at 0 Hz: 1 for low-pass, 0 for high-pass.
+            double gain = (CoEff[0] + CoEff[1] + CoEff[2]) / (1 - CoEff[3] - CoEff[4]);
+            fltPreFiltered[0] = gain * fltPrePad[0];
+            fltPreFiltered[1] = gain * fltPrePad[1];
 
             for (i = 2; i < pad; i++)
             {

@@ -74,15 +74,17 @@ namespace NXTests
         }
 
         [Theory]
-        [InlineData(enDigFlt.LPZeroPhasedBW, 0.01, 5.0)]
-        [InlineData(enDigFlt.LPZeroPhasedCD, 0.01, 5.0)]
-        [InlineData(enDigFlt.LPZeroPhasedBW, 0.05, 0.1)]
-        public void Filter_ZeroPhased_ConstantOffsetPassesUnchangedFromTheFirstSample(enDigFlt type, double samplePeriod, double cutOff)
+        [InlineData(enDigFlt.LPZeroPhasedBW, 0.01, 5.0, 100.0)]
+        [InlineData(enDigFlt.LPZeroPhasedCD, 0.01, 5.0, 100.0)]
+        [InlineData(enDigFlt.LPZeroPhasedBW, 0.05, 0.1, 100.0)]
+        [InlineData(enDigFlt.HPButterWorth, 0.01, 38.0, 0.0)]
+        [InlineData(enDigFlt.HPZeroPhasedBW, 0.01, 38.0, 0.0)]
+        public void Filter_ConstantOffset_SettledFromTheFirstSample(enDigFlt type, double samplePeriod, double cutOff, double expected)
         {
             double[] flt;
             new ButterworthFilter().Filter(Enumerable.Repeat(100.0, 200).ToArray(), out flt, samplePeriod, cutOff, type);
 
-            Assert.All(flt, v => Assert.Equal(100.0, v, 6));
+            Assert.All(flt, v => Assert.Equal(expected, v, 6));
         }
 
         [Fact]
