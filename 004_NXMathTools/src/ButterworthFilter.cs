@@ -84,23 +84,23 @@ namespace NXMathTools
                 case enDigFlt.LPZeroPhasedBW:
                 case enDigFlt.HPZeroPhasedBW:
                     // Damping term: sqrt(2) for Butterworth, 2 for critically damped.
-                    wa = Math.Sqrt((double)2) * Wd;
+                    wa = Math.Sqrt(2) * Wd;
                     break;
                 default:
-                    wa = (double)2 * Wd;
+                    wa = 2 * Wd;
                     break;
             }
 
             double wa2 = Wd * Wd;
             // CoEff[0..2] weight the current and two previous inputs, and CoEff[3..4] weight the
             // two previous outputs. The sixth slot is never set.
-            CoEff[0] = wa2 / ((double)1 + wa + wa2);
-            CoEff[1] = (double)2 * CoEff[0];
+            CoEff[0] = wa2 / (1 + wa + wa2);
+            CoEff[1] = 2 * CoEff[0];
             CoEff[2] = CoEff[0];
 
-            double d = (double)2 * CoEff[0] / wa2;
-            CoEff[3] = -(double)2 * CoEff[0] + d;
-            CoEff[4] = (double)1 - (double)2 * CoEff[0] - d;
+            double d = 2 * CoEff[0] / wa2;
+            CoEff[3] = -2 * CoEff[0] + d;
+            CoEff[4] = 1 - 2 * CoEff[0] - d;
 
             switch (FltType)
             {

@@ -68,7 +68,7 @@ namespace NXMathTools
         public void LeastSquaresFit(double[] X, double[] Y, ref double _Slope, ref double _Intercept, ref double _r)
         {
             int ct = X.Length;
-            double sum_x = 0, sum_y = 0, sum_xy = 0, x_bar = 0, y_bar = 0;
+            double sum_xx = 0, sum_yy = 0, sum_xy = 0, x_bar = 0, y_bar = 0;
             x_bar = Mean(X);
             y_bar = Mean(Y);
 
@@ -77,21 +77,21 @@ namespace NXMathTools
             {
                 x = X[i] - x_bar;
                 y = Y[i] - y_bar;
-                sum_x += x * x;
-                sum_y += y * y;
+                sum_xx += x * x;
+                sum_yy += y * y;
                 sum_xy += x * y;
             }
 
-            // Constant X makes sum_x zero, giving an infinite or NaN slope. Y must have at least
+            // Constant X makes sum_xx zero, giving an infinite or NaN slope. Y must have at least
             // X.Length entries.
-            _Slope = sum_xy / sum_x;
+            _Slope = sum_xy / sum_xx;
             slope = _Slope;
 
             _Intercept = y_bar - _Slope * x_bar;
             intercept = _Intercept;
 
             // Pearson r, from -1 to 1. It is NaN when X or Y is constant.
-            _r = sum_xy / Math.Sqrt(sum_x * sum_y);
+            _r = sum_xy / Math.Sqrt(sum_xx * sum_yy);
             r = _r;
         }
     }

@@ -50,15 +50,13 @@ namespace NXMathTools
             REX = new double[sizeOfOutputReals];
             IMX = new double[sizeOfOutputReals];
 
-            double phaseBaseAngle = 0;
-
-            double sin = phaseBaseAngle;
-                double rc = phaseBaseAngle;
-                double realFreq = phaseBaseAngle;
-                double angleRadians = phaseBaseAngle;
-                double omega = phaseBaseAngle;
-                double frequency = phaseBaseAngle;
-                double cos = phaseBaseAngle;
+            double sin = 0;
+                double rc = 0;
+                double realFreq = 0;
+                double angleRadians = 0;
+                double omega = 0;
+                double frequency = 0;
+                double cos = 0;
 
                 //  Zero out REX and IMX before getting started!
                 for (int j = 0; j < sizeOfOutputReals; j++)
@@ -116,18 +114,18 @@ namespace NXMathTools
            
             double rc = 0.0;
             double frequency = 0.0;
-            double otwo = 0.0;
+            double omega = 0.0;
             double realFreq = 0.0;
             double angleRadians = 0.0;
             double SinTheta = 0.0;
             double CosTheta = 0.0;
-            double mag = 1.0;
+            double coefficient = 0.0;
 
             for (int fBin=0; fBin < sizeOfOutputReals; fBin++ )
             {
                   frequency = (FF + fBin * FF);
-                  otwo = frequency * Two_PI_Radians_OR_360;
-                  realFreq = TotalSignalTime * otwo;
+                  omega = frequency * Two_PI_Radians_OR_360;
+                  realFreq = TotalSignalTime * omega;
                 for (int k = 0; k < N; k++)
                 {
                     rc = 1.0 * k / N;
@@ -137,11 +135,11 @@ namespace NXMathTools
                     SinTheta = Math.Sin(angleRadians);
 
                     // DFT stores IMX from -v * sin, so the sine term takes -IMX.
-                    mag = -IMX[fBin];
-                    Y[k] = Y[k] + (mag * SinTheta );
+                    coefficient = -IMX[fBin];
+                    Y[k] = Y[k] + (coefficient * SinTheta );
                     
-                    mag = REX[fBin];
-                    Y[k] = Y[k] + (mag * CosTheta);
+                    coefficient = REX[fBin];
+                    Y[k] = Y[k] + (coefficient * CosTheta);
                 }
 
             }

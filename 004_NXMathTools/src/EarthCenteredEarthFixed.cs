@@ -43,11 +43,8 @@ namespace NXMathTools
         /// <param name="PosInEcef">ECEF cartesian coordinates (x, y, z)</param>
         internal void Geo2Ecef(double[] PosInGeo, double[] PosInEcef)
         {
-            // WGS-84 geodetic constants & derived constants
-            double a = 6378137.0;  // WGS-84 Earth semimajor axis (m)
-            // This literal is 1/298.257223563; e2 holds (1-f)², about 0.99330562, which equals 1 -
-            // e² for WGS-84.
-            double f = 0.0033528106647474805;
+            // WGS-84 derived constant: e2 holds (1-f)², about 0.99330562, which equals 1 - e² for
+            // WGS-84.
             double e2 = (1 - f) * (1 - f);
 
             // convert to Earth-Centered, Earth-Fixed frame
@@ -125,11 +122,11 @@ namespace NXMathTools
         {
             // This is the straight-line chord distance, not the distance along the surface. The
             // result is in the inputs' units and is the same if the two points are swapped.
-            double num1 = (toPosInEcef.x - fromPosInEcef.x) * (toPosInEcef.x - fromPosInEcef.x);
-            double num2 = (toPosInEcef.y - fromPosInEcef.y) * (toPosInEcef.y - fromPosInEcef.y);
-            double num3 = (toPosInEcef.z - fromPosInEcef.z) * (toPosInEcef.z - fromPosInEcef.z);
+            double dx2 = (toPosInEcef.x - fromPosInEcef.x) * (toPosInEcef.x - fromPosInEcef.x);
+            double dy2 = (toPosInEcef.y - fromPosInEcef.y) * (toPosInEcef.y - fromPosInEcef.y);
+            double dz2 = (toPosInEcef.z - fromPosInEcef.z) * (toPosInEcef.z - fromPosInEcef.z);
 
-            return Math.Sqrt(num1 + num2 + num3);
+            return Math.Sqrt(dx2 + dy2 + dz2);
         }
 
         public static class ECEFConverter_Precision

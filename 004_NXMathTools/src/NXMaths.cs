@@ -98,7 +98,7 @@ namespace NXMathTools
             double constantD2R = 57.29577951308232;
             // Total degrees swept over the run; each sample advances J / nTotalSamples degrees,
             // PhaseAngle is in degrees, and dividing by constantD2R converts to radians.
-            double J = 360.0d * (double)Time * (double)WaveHz;
+            double J = 360.0d * Time * WaveHz;
             for (int K = 0; K < nTotalSamples; K++)
                 sinWave[K] = Math.Sin((PhaseAngle + ((J/nTotalSamples)*K))/  constantD2R);
             
@@ -346,7 +346,7 @@ namespace NXMathTools
 
                 // Normal matrix rows are [n, sum x, sum x^2], [sum x, sum x^2, sum x^3], [sum x^2,
                 // sum x^3, sum x^4].
-                M.a = (double)xData.Length;      // Sample Count. Sumx^0
+                M.a = xData.Length;      // Sample Count. Sumx^0
                 M.b = M.d = sumx;
                 M.c = M.e = M.g = sumx2;
                 M.f = M.h = sumx3;
@@ -370,8 +370,6 @@ namespace NXMathTools
             /// </summary>
             private double Get_Determinant(NXMatrix nxm)
             {
-                double result = 0;
-
                 double p1 = (nxm.a * nxm.e * nxm.i);
                 double p2 = (nxm.b * nxm.f * nxm.g);
                 double p3 = (nxm.c * nxm.d * nxm.h);
@@ -380,7 +378,7 @@ namespace NXMathTools
                 double n2 = (nxm.b * nxm.d * nxm.i);
                 double n3 = (nxm.a * nxm.f * nxm.h);
 
-                return result = (p1 + p2 + p3) - (n1 + n2 + n3);
+                return (p1 + p2 + p3) - (n1 + n2 + n3);
             }
 
 
@@ -480,20 +478,19 @@ namespace NXMathTools
                                              ref double areaOneToTwo,
                                              ref double areaTwoToThree)
         {
-            double oneAndTwoAndThreeths = Integrate_Simpsons_ThreeEights_Rule(sampleInterval, sampleZero, sampleOne, sampleTwo, sampleThree);
-            double threeAndOneThird = Integrate_Simpsons_OneThird_Rule(sampleInterval, sampleZero, sampleOne, sampleTwo);
-            double oneandOneThird = Integrate_Simpsons_OneThird_Rule(sampleInterval, sampleOne, sampleTwo, sampleThree);
+            double area0_3 = Integrate_Simpsons_ThreeEights_Rule(sampleInterval, sampleZero, sampleOne, sampleTwo, sampleThree);
+            double area0_2 = Integrate_Simpsons_OneThird_Rule(sampleInterval, sampleZero, sampleOne, sampleTwo);
+            double area1_3 = Integrate_Simpsons_OneThird_Rule(sampleInterval, sampleOne, sampleTwo, sampleThree);
 
             // The three-interval 3/8 total minus a two-interval 1/3 total leaves an estimate for
             // the remaining single interval.
-            double area0_1 = oneAndTwoAndThreeths - oneandOneThird;
-            double area1_2 = oneAndTwoAndThreeths - threeAndOneThird;
-            double area2_3 = oneAndTwoAndThreeths - (area0_1 + area1_2);
+            double area0_1 = area0_3 - area1_3;
+            double area2_3 = area0_3 - area0_2;
+            double area1_2 = area0_3 - (area0_1 + area2_3);
 
             areaZeroToOne = area0_1;
-            // area2_3 is passed out as areaOneToTwo and area1_2 as areaTwoToThree.
-            areaOneToTwo = area2_3;
-            areaTwoToThree = area1_2;
+            areaOneToTwo = area1_2;
+            areaTwoToThree = area2_3;
 
 
         }
@@ -506,8 +503,7 @@ namespace NXMathTools
                                              )
         {
             double tmpVal = sampleInterval * ThreeEigthsConstant;
-            double intResult = tmpVal * (sampleZero + (3 * (sampleOne + sampleTwo)) + sampleThree);
-            return intResult;
+            return tmpVal * (sampleZero + (3 * (sampleOne + sampleTwo)) + sampleThree);
         }
 
         public double Integrate_Simpsons_OneThird_Rule(double sampleInterval,
@@ -517,8 +513,7 @@ namespace NXMathTools
                                              )
         {
             double tmpVal = sampleInterval / 3;
-            double intResult = tmpVal * (sampleZero + (4 * sampleOne) + sampleTwo);
-            return intResult;
+            return tmpVal * (sampleZero + (4 * sampleOne) + sampleTwo);
         }
 
 

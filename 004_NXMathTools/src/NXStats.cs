@@ -37,13 +37,13 @@ namespace NXMathTools
         /// </summary>
         public double Mean(double[] pData, int _from, int _to)
         {
-            double ret = 0L;
+            double ret = 0;
             long n = (_to - _from) + 1;
             for (int i = _from; i <= _to; i++)
             {
                 ret += pData[i];
             }
-            return ret / (double)n;
+            return ret / n;
         }
 
         private double[] getAbsolute(double[] data)

@@ -17,8 +17,7 @@ namespace NXMathTools
         private double NX_MathRound(double value, int rnd)
         {
             double roundFactor = 1000000.0;
-            double rounded = Math.Truncate(value * roundFactor) / roundFactor;
-            return rounded;
+            return Math.Truncate(value * roundFactor) / roundFactor;
         }
 
         /// <summary>
@@ -93,8 +92,8 @@ namespace NXMathTools
             double[] latArray = yData_GNSS_Lat_RAW;
             double[] lonArray = yData_GNSS_Lon_RAW;
 
-            double pvtLat0 = (double)latOrigin;
-            double pvtLon0 = (double)lonOrigin;
+            double pvtLat0 = latOrigin;
+            double pvtLon0 = lonOrigin;
 
             GlobalCoordinates latLonOrigin = new GlobalCoordinates(Angle.FromDegrees(latOrigin), Angle.FromDegrees(lonOrigin));
 
@@ -106,8 +105,8 @@ namespace NXMathTools
                 double yVar = latArray[i] - pvtLat0 >= 0 ? 1f : -1f;
                 double xVar = lonArray[i] - pvtLon0 >= 0 ? 1f : -1f;
 
-                Angle lat2 = Angle.FromDegrees((double)latArray[i]);
-                Angle lon2 = Angle.FromDegrees((double)lonArray[i]);
+                Angle lat2 = Angle.FromDegrees(latArray[i]);
+                Angle lon2 = Angle.FromDegrees(lonArray[i]);
 
                 GlobalCoordinates _COORD_LOCATION = new GlobalCoordinates(lat2, lon2);
 
@@ -123,7 +122,7 @@ namespace NXMathTools
                 // The point is held at the origin latitude, so only the longitude change is
                 // measured.
                 geoReturn = geoCalc.CalculateGeodeticCurve(ellipsoid, latLonOrigin, _COORD_LOCATION_xAxis);
-                double distanceEastWest = (double)geoReturn.EllipsoidalDistanceMeters * xVar;
+                double distanceEastWest = geoReturn.EllipsoidalDistanceMeters * xVar;
                 xAxisPositionVector_EastWest_List[i] = distanceEastWest;
 
 
@@ -131,11 +130,11 @@ namespace NXMathTools
                 // UP ON THE VECTOR AXIS IS TRUE NORTH 
                 // DOWN ON THE 
                 // VECTOR AXIS IS TRUE SOUTH FROM THE ORIGIN OF THE TEST
-                GlobalCoordinates _COORD_LOCATION_yAxis = new GlobalCoordinates(Angle.FromDegrees((double)latArray[i]), Angle.FromDegrees(pvtLon0));
+                GlobalCoordinates _COORD_LOCATION_yAxis = new GlobalCoordinates(Angle.FromDegrees(latArray[i]), Angle.FromDegrees(pvtLon0));
                 // The point is held at the origin longitude, so only the latitude change is
                 // measured.
                 geoReturn = geoCalc.CalculateGeodeticCurve(ellipsoid, latLonOrigin, _COORD_LOCATION_yAxis);
-                double distanceNorthSouth = (double)geoReturn.EllipsoidalDistanceMeters * yVar;
+                double distanceNorthSouth = geoReturn.EllipsoidalDistanceMeters * yVar;
                 yAxisPositionVector_NorthSouth_List[i] = distanceNorthSouth;
 
             }

@@ -100,7 +100,7 @@ namespace NXMathTools
             
             double slope = 0;
             double intercept = 0;
-            double rsquared = 0;
+            double r = 0;
             bool retVal = false;
             // retVal is never reset inside the loop, but the method returns as soon as it becomes
             // true.
@@ -112,7 +112,7 @@ namespace NXMathTools
                     lsDataX[j] = j * dataPeriod;
 
                 }
-                cf.LeastSquaresFit(lsDataX, lsDataY, ref slope, ref intercept, ref rsquared);
+                cf.LeastSquaresFit(lsDataX, lsDataY, ref slope, ref intercept, ref r);
                 if ((tds == enTDSlope.TDFalling) &&
                     (slope < -slopeThreshold)) retVal = true;
                 else if ((tds == enTDSlope.TDRising) &&
@@ -134,7 +134,7 @@ namespace NXMathTools
 
             double slope = 0;
             double intercept = 0;
-            double rsquared = 0;
+            double r = 0;
             bool retVal = false;
             // Windows end at i and reach back nPoints-1 samples; i must be at most dataY.Length -
             // 1.
@@ -149,7 +149,7 @@ namespace NXMathTools
                         lsDataX[j] = j * dataPeriod;
 
                     }
-                    cf.LeastSquaresFit(lsDataX, lsDataY, ref slope, ref intercept, ref rsquared);
+                    cf.LeastSquaresFit(lsDataX, lsDataY, ref slope, ref intercept, ref r);
                     // Backward search treats a slope equal to the threshold (minus the threshold
                     // when falling) as a match, unlike the forward search.
                     if ((tds == enTDSlope.TDFalling) &&
@@ -163,7 +163,7 @@ namespace NXMathTools
                         idx = i - (nPoints - 1) + nPoints / 2;
                         Slope = slope;
                         Intercept = intercept;
-                        R = rsquared;
+                        R = r;
                         return true;
                     }
                 }

@@ -92,7 +92,7 @@ namespace NXMathTools
             double[] lsDataY = new double[nPoints]; 
             double[] lsDataX = new double[nPoints]; 
             double intercept = 0;
-            double rsquared = 0;
+            double r = 0;
             double slope = 0;
             ArrayList crossings = new ArrayList();
             ArrayList slopes = new ArrayList();
@@ -112,7 +112,7 @@ namespace NXMathTools
                     // time on the same axis as i * dataPeriod.
                     lsDataX[j] = i * dataPeriod + j * dataPeriod;
                 }
-                cf.LeastSquaresFit( lsDataX, lsDataY, ref slope, ref intercept, ref rsquared);
+                cf.LeastSquaresFit( lsDataX, lsDataY, ref slope, ref intercept, ref r);
                 
                 itpX = cf.InverseLSFInterpolate(crossingPoint );
                 // Flat windows are skipped; inside this branch TDZero cannot be reached.
