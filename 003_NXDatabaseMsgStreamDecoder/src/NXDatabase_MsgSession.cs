@@ -23,8 +23,7 @@ namespace NXDatabase_MsgStreamDecoder
         /// </summary>
         public bool nxGet_NXDevice_NX_FIRMWARE_VERSION(ref string value)
         {
-            bool isOK = nxBSDecoder.NXN_Get_NXDevice_SessionPropertyValue_WithName_NX_FIRMWARE_VERSION(ref value);
-            return isOK;
+            return nxBSDecoder.NXN_Get_NXDevice_SessionPropertyValue_WithName_NX_FIRMWARE_VERSION(ref value);
         }
 
         public NXDatabase_MsgSession()
@@ -211,7 +210,7 @@ namespace NXDatabase_MsgStreamDecoder
             nxNavPvtList = new System.Collections.Generic.List<NX_NAV_PVT_DATA_ITEM>();
             // Fills nxNavPvtList from the decoder; the result flag is not checked, so an empty
             // list just yields no matches.
-            bool ret = nxBSDecoder.NX_GetList_NXNavPvtDataItems(ref nxNavPvtList);
+            nxBSDecoder.NX_GetList_NXNavPvtDataItems(ref nxNavPvtList);
 
             System.Collections.Generic.List<NX_MSG_BASE> PvtList_NAV_PVT = new System.Collections.Generic.List<NX_MSG_BASE>();
 
@@ -243,37 +242,37 @@ namespace NXDatabase_MsgStreamDecoder
 
                             NX_NAV_PVT_DATA_ITEM nxnavpvt = nxNavPvtList[newDataIdx + x];
                             // Add as a  NX_MSG_UBX_NAV_PVT Message
-                            NX_MSG_STRUCT_UBX_NAV_PVT s1 = new NX_MSG_STRUCT_UBX_NAV_PVT();
+                            NX_MSG_STRUCT_UBX_NAV_PVT pvtStruct = new NX_MSG_STRUCT_UBX_NAV_PVT();
                             // Time of week is the PVT's TOW plus the item's millisecond offset,
                             // e.g. 1000 + 40 gives 1040.
-                            s1.iTOW = nxpvt.TOW + nxnavpvt.modulusITOW;
-                            s1.lat = nxnavpvt.lat;
-                            s1.lon = nxnavpvt.lon;
-                            s1.gSpeed = nxnavpvt.gSpeed;
+                            pvtStruct.iTOW = nxpvt.TOW + nxnavpvt.modulusITOW;
+                            pvtStruct.lat = nxnavpvt.lat;
+                            pvtStruct.lon = nxnavpvt.lon;
+                            pvtStruct.gSpeed = nxnavpvt.gSpeed;
 
-                            s1.day = nxpvt.day;
-                            s1.mon = nxpvt.mon;
-                            s1.year = nxpvt.year;
-                            s1.hour = nxpvt.hour;
-                            s1.min = nxpvt.min;
+                            pvtStruct.day = nxpvt.day;
+                            pvtStruct.mon = nxpvt.mon;
+                            pvtStruct.year = nxpvt.year;
+                            pvtStruct.hour = nxpvt.hour;
+                            pvtStruct.min = nxpvt.min;
                             // Seconds come only from the offset, e.g. an offset of 2340 ms gives
                             // sec 2.
-                            s1.sec = (byte)(nxnavpvt.modulusITOW / 1000);
+                            pvtStruct.sec = (byte)(nxnavpvt.modulusITOW / 1000);
 
                             // valid and flags are built from flag1 bits: bit 0 into flags, bits 1
                             // and 2 into valid, bit 3 into fixType, upper nibble into numSV.
-                            s1.valid = 0x00;
+                            pvtStruct.valid = 0x00;
                             // b68--> b65
-                            s1.numSV = (byte)((nxnavpvt.flag1 >> 4));
+                            pvtStruct.numSV = (byte)((nxnavpvt.flag1 >> 4));
                             // flags
-                            s1.flags |= (byte)((nxnavpvt.flag1 & 0x01));
+                            pvtStruct.flags |= (byte)((nxnavpvt.flag1 & 0x01));
                             // valid
-                            s1.valid |= (byte)((nxnavpvt.flag1 & 0x02));
-                            s1.valid |= (byte)((nxnavpvt.flag1 & 0x04));
+                            pvtStruct.valid |= (byte)((nxnavpvt.flag1 & 0x02));
+                            pvtStruct.valid |= (byte)((nxnavpvt.flag1 & 0x04));
                             // fixType
-                            s1.fixType = (byte)((nxnavpvt.flag1 & 0x08)) == 0x08 ? (byte)(3) : (byte)(0);
+                            pvtStruct.fixType = (nxnavpvt.flag1 & 0x08) == 0x08 ? (byte)3 : (byte)0;
                             // Convert back to NX_MSG_UBX_MSG_NAV_PVT
-                            NX_MSG_UBX_NAV_PVT nxpvt_new = new NX_MSG_UBX_NAV_PVT(s1);
+                            NX_MSG_UBX_NAV_PVT nxpvt_new = new NX_MSG_UBX_NAV_PVT(pvtStruct);
                             // Add it to PvtList
                             PvtList_NAV_PVT.Add(nxpvt_new);
                         }

@@ -25,18 +25,17 @@ namespace NXDatabase_MsgStreamDecoder
       Buffer.BlockCopy(buffer, headerSize + 4, o_payload, 0, payloadSize);
       // Pinning keeps the array from moving while PtrToStructure reads from its address.
       var handle = GCHandle.Alloc(o_payload, GCHandleType.Pinned);
-      T G0;
-      G0 = default(T);
+      T result = default(T);
       try
       {
-        G0 = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+        result = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
       }
       finally
       {
         handle.Free();
       }
 
-      return G0;
+      return result;
     }
 
     /// <summary>
@@ -126,24 +125,23 @@ namespace NXDatabase_MsgStreamDecoder
     /// <returns></returns>
     private bool nxUBX_IsCheckSum_Correct(byte[] msgBytes)
     {
-      byte tmpByte1 = 0x00;
-      byte tmpByte2 = 0x00;
+      byte calcCK_A = 0x00;
+      byte calcCK_B = 0x00;
       // Covers class, ID, both length bytes and the payload, starting at index 2; e.g. payload 4
       // sums 8 bytes.
-      int payloadLength = (msgBytes[4] + msgBytes[5] * 256) + 4;
-      for (int i = 0; i < payloadLength; i++)
+      int checkSumByteCount = (msgBytes[4] + msgBytes[5] * 256) + 4;
+      for (int i = 0; i < checkSumByteCount; i++)
       {
-        tmpByte1 = (byte)(tmpByte1 + msgBytes[((i + 2))]);
+        calcCK_A = (byte)(calcCK_A + msgBytes[((i + 2))]);
         // Running 8-bit Fletcher sums; each byte add wraps at 256.
-        tmpByte2 = (byte)(tmpByte2 + tmpByte1);
+        calcCK_B = (byte)(calcCK_B + calcCK_A);
       }
       // The checksum is taken from the last two bytes, so msgBytes must end right after CK_B.
-      int idxmsgBytesCK_A = (int)(msgBytes.Length - 2);
-      int idxmsgBytesCK_B = (int)(msgBytes.Length - 1);
+      int idxmsgBytesCK_A = msgBytes.Length - 2;
+      int idxmsgBytesCK_B = msgBytes.Length - 1;
       byte cKA = msgBytes[idxmsgBytesCK_A];
       byte cKB = msgBytes[idxmsgBytesCK_B];
-      int chkSum = (tmpByte1 != cKA || tmpByte2 != cKB) ? 0 : 1;
-      return chkSum == 1;
+      return calcCK_A == cKA && calcCK_B == cKB;
     }
     /// <summary>
     /// Task_Nautilus_DataMessageDecoder
@@ -153,7 +151,7 @@ namespace NXDatabase_MsgStreamDecoder
     {
       int payloadByteCount = 0;
       UInt16 payloadLength = 0x00;
-      byte payloadMSB = 0x00;
+      byte payloadLSB = 0x00;
       byte workingByte = 0x00;
 
       while (isProducerTaskRunning == true)
@@ -242,14 +240,14 @@ namespace NXDatabase_MsgStreamDecoder
           else if (msgByteSearchState == enByteSearchType.NX_MSG_PAYLOAD_LSB)
           {
             // save LSB Byte
-            payloadMSB = workingByte;
+            payloadLSB = workingByte;
             msgByteSearchState = enByteSearchType.NX_MSG_PAYLOAD_MSB;
           }
           else if (msgByteSearchState == enByteSearchType.NX_MSG_PAYLOAD_MSB)
           {
             payloadByteCount = 0;
             // Calc the Payload length
-            payloadLength = (UInt16)(workingByte * 256 + payloadMSB);
+            payloadLength = (UInt16)(workingByte * 256 + payloadLSB);
             // Straight check Payload length Zero;
             if (payloadLength == 0x00)
               msgByteSearchState = enByteSearchType.CHKSUM1;
@@ -267,9 +265,8 @@ namespace NXDatabase_MsgStreamDecoder
           }
           else if (msgByteSearchState == enByteSearchType.CHKSUM2)
           {
-            bool nxRes = nxUBX_IsCheckSum_Correct(msgByteList.ToArray());
             // build NX_Message_Item
-            if (nxRes == true)
+            if (nxUBX_IsCheckSum_Correct(msgByteList.ToArray()))
             {
               bcUBX_MessageList.TryAdd(new NX_Message_Item()
               {

@@ -30,7 +30,7 @@ namespace NXDatabase_MsgStreamDecoder
         {
             int payloadByteCount = 0;
             UInt16 payloadLength = 0x00;
-            byte payloadMSB = 0x00;
+            byte payloadLSB = 0x00;
             byte workingByte = 0x00;
 
             // While Producer is Running
@@ -143,7 +143,7 @@ namespace NXDatabase_MsgStreamDecoder
                             payloadLength = 18;
                             msgByteSearchState = enByteSearchType.NX_MSG_PAYLOAD_LSB;
                         }
-                        else if (workingByte == (byte)0x01 || workingByte == (byte)0x00)
+                        else if (workingByte == 0x01 || workingByte == 0x00)
                         {
                             // Ack / Nack
                             payloadLength = 2;
@@ -154,12 +154,12 @@ namespace NXDatabase_MsgStreamDecoder
                             payloadLength = 504;
                             msgByteSearchState = enByteSearchType.NX_MSG_PAYLOAD_LSB;
                         }
-                        else if (workingByte == (byte)0xD5)
+                        else if (workingByte == 0xD5)
                         {
                             payloadLength = 480;
                             msgByteSearchState = enByteSearchType.NX_MSG_PAYLOAD_LSB;
                         }
-                        else if (workingByte == (byte)0xD6)
+                        else if (workingByte == 0xD6)
                         {
                             payloadLength = 490;
                             msgByteSearchState = enByteSearchType.NX_MSG_PAYLOAD_LSB;
@@ -193,7 +193,7 @@ namespace NXDatabase_MsgStreamDecoder
                     else if (msgByteSearchState == enByteSearchType.NX_MSG_PAYLOAD_LSB)
                     {
                         // save LSB Byte
-                        payloadMSB = workingByte;
+                        payloadLSB = workingByte;
                         msgByteSearchState = enByteSearchType.NX_MSG_PAYLOAD_MSB;
                     }
                     else if (msgByteSearchState == enByteSearchType.NX_MSG_PAYLOAD_MSB)
@@ -202,7 +202,7 @@ namespace NXDatabase_MsgStreamDecoder
                         if (currentMsgID == 0x12)
                         {
                             // Calc the Payload length
-                            payloadLength = (UInt16)(workingByte * 256 + payloadMSB);
+                            payloadLength = (UInt16)(workingByte * 256 + payloadLSB);
                         }
                         // Straight check Payload length Zero;
                         if (payloadLength == 0x00)
