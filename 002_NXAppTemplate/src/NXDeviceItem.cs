@@ -366,15 +366,13 @@ namespace NX_AppTemplate
 
         private bool NX_MultiSession_Download_Start()
         {
-            bool bOK = false;
-
             // Clears any stop request from a previous run before the bundle starts.
             isStop_Downloading_Now = false;
             // idxCurrentSessionItem must already point into fmiDownLoadList; the caller sets it to
             // 0 only when the list is non-empty.
             current_NXFile_MetaData_Item = fmiDownLoadList[idxCurrentSessionItem];
               
-            uint StartLife_MemoryBlockAddress = current_NXFile_MetaData_Item.BlockAddressOf_FileData;
+            uint StartFile_MemoryBlockAddress = current_NXFile_MetaData_Item.BlockAddressOf_FileData;
             uint MemoryBlockCount = current_NXFile_MetaData_Item.DataBlockCount;
             isUTCDateTime_OK = true;
 
@@ -392,12 +390,12 @@ namespace NX_AppTemplate
                 // Streaming threads are started once per device run and stopped in the completion
                 // handler.
                 nxDeviceWiFi.nxMultiBlock_StartThreads();
-                NXMultiBlockParameterItem mbi = new NXMultiBlockParameterItem(StartLife_MemoryBlockAddress, MemoryBlockCount);
+                NXMultiBlockParameterItem mbi = new NXMultiBlockParameterItem(StartFile_MemoryBlockAddress, MemoryBlockCount);
               
                 nxDeviceWiFi.NX_Session_Download(mbi);
                 sessionDownloadTime_Start = DateTime.Now;
 
-                NXConsole_Println($"Start Download {StartLife_MemoryBlockAddress} : {MemoryBlockCount}");
+                NXConsole_Println($"Start Download {StartFile_MemoryBlockAddress} : {MemoryBlockCount}");
 
                 string dtSession = current_NXFile_MetaData_Item.NXGet_Session_DateTime_At_TimeZone_ToString(timeZoneInfoLocal);
                 NXDisplayMessage_Println("");
@@ -408,7 +406,7 @@ namespace NX_AppTemplate
 
             // The returned value stays false on every path; the download's outcome is reported
             // through events and state instead.
-            return bOK;
+            return false;
         }
 
         /// <summary>
@@ -459,7 +457,6 @@ namespace NX_AppTemplate
             else
                 dtSession = DateTime.Now;
 
-            string y = dtSession.Year.ToString("00");
             // The file name uses local time in the chosen zone, while the stored ticks below keep
             // the UTC value.
             DateTime dt = TimeZoneInfo.ConvertTimeFromUtc(dtSession, timeZoneInfoLocal);
@@ -503,8 +500,6 @@ namespace NX_AppTemplate
 
             List<NameValueItem> nvData = new List<NameValueItem>();
             NameValueItem nvLoad = new NameValueItem();
-
-            nvLoad = new NameValueItem();
             nvLoad.Name = "NXDevice_SerialNo";
             nvLoad.Value = current_NXDevice_SerialNo;
             nvData.Add(nvLoad);
@@ -523,8 +518,6 @@ namespace NX_AppTemplate
             nvLoad.Name = "BlockCount";
             nvLoad.Value = multiBlockParameterItem.BlockCount.ToString();
             nvData.Add(nvLoad);
-
-            DateTime dtSessionUTC = current_NXFile_MetaData_Item.NXGet_Session_DateTime_UTC();
 
             nvLoad = new NameValueItem();
             nvLoad.Name = "Session_DateTimeTicks";
@@ -597,7 +590,7 @@ namespace NX_AppTemplate
 
                     current_NXFile_MetaData_Item = fmiDownLoadList[idxCurrentSessionItem];
 
-                    uint StartLife_MemoryBlockAddress = current_NXFile_MetaData_Item.BlockAddressOf_FileData;
+                    uint StartFile_MemoryBlockAddress = current_NXFile_MetaData_Item.BlockAddressOf_FileData;
                     uint MemoryBlockCount = current_NXFile_MetaData_Item.DataBlockCount;
                     isUTCDateTime_OK = true;
 
@@ -610,7 +603,7 @@ namespace NX_AppTemplate
 
                     // Each later session reuses the threads and event subscriptions set up for the
                     // first one. Only the block address and count change.
-                    NXMultiBlockParameterItem mbi = new NXMultiBlockParameterItem(StartLife_MemoryBlockAddress, MemoryBlockCount);
+                    NXMultiBlockParameterItem mbi = new NXMultiBlockParameterItem(StartFile_MemoryBlockAddress, MemoryBlockCount);
                     nxDeviceWiFi.NX_Session_Download(mbi);
 
                     sessionDownloadTime_Start = DateTime.Now;
@@ -702,13 +695,13 @@ namespace NX_AppTemplate
 
                     current_NXFile_MetaData_Item = fmiDownLoadList[idxCurrentSessionItem];
 
-                    uint StartLife_MemoryBlockAddress = current_NXFile_MetaData_Item.BlockAddressOf_FileData;
+                    uint StartFile_MemoryBlockAddress = current_NXFile_MetaData_Item.BlockAddressOf_FileData;
                     uint MemoryBlockCount = current_NXFile_MetaData_Item.DataBlockCount;
                     isUTCDateTime_OK = true;
 
                     NXSet_DownloadState(enDownloadStateType.enInProgress);
 
-                    NXMultiBlockParameterItem mbi = new NXMultiBlockParameterItem(StartLife_MemoryBlockAddress, MemoryBlockCount);
+                    NXMultiBlockParameterItem mbi = new NXMultiBlockParameterItem(StartFile_MemoryBlockAddress, MemoryBlockCount);
                     nxDeviceWiFi.NX_Session_Download(mbi);
 
                     sessionDownloadTime_Start = DateTime.Now;
@@ -775,7 +768,7 @@ namespace NX_AppTemplate
             NXSet_Status($"InProgress {idxCurrentSessionItem + 1}/{fmiDownLoadList.Count}");
 
             // Percent of blocks received. For example, 250 of 1000 blocks gives 25.
-            double fv = (blockCountReceived * 1.0 / (current_NXFile_MetaData_Item.DataBlockCount * 1.0)) * 100;
+            double fv = (blockCountReceived * 1.0 / current_NXFile_MetaData_Item.DataBlockCount) * 100;
             // The cast truncates, so 99.9 shows as 99; 100 is set only when the session completes.
             nxProgressValue = (int)(fv);
             NX_Session_Download_Progress_EventHandle();

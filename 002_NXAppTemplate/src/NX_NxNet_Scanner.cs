@@ -80,8 +80,7 @@ namespace NX_AppTemplate
 
         void NXScan_ThreadShutdwon_CompleteEventHandler()
         {
-            int msg = 0;
-            NXScan_ThreadShutdwon_CompleteEvent?.Invoke(this, msg);
+            NXScan_ThreadShutdwon_CompleteEvent?.Invoke(this, 0);
         }
 
 
@@ -503,7 +502,7 @@ namespace NX_AppTemplate
                     // hostname.
                     if (stringItems[1].Contains("NX-") == true)
                     {
-                        arpItem.nxHostname = stringItems[1].ToString();
+                        arpItem.nxHostname = stringItems[1];
 
                         // Remove IPaddress from queue so we don't keep Pinging it
                         int foundAt = ipAddress_SearchList.FindIndex(x => x == arpItem.nxIPAddress);
@@ -600,7 +599,7 @@ namespace NX_AppTemplate
                             string[] stringItems = resultArr[idx].Split(' ');
                             if (stringItems[1].Contains("NX-") == true)
                             {
-                                arpItem.nxHostname = stringItems[1].ToString();
+                                arpItem.nxHostname = stringItems[1];
 
                                 // Remove IPaddress from queue so we don't keep Pinging it ..
                                 int foundAt = ipAddress_SearchList.FindIndex(x => x == arpItem.nxIPAddress);
