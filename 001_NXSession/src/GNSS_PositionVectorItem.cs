@@ -534,7 +534,7 @@ namespace NX_Session
             double start_xAxisPV_Lon = 0;
             double[] x_Lon = xAxisPositionVector_EastWest_List.ToArray();
             double[] y_Lat = yAxisPositionVector_NorthSouth_List.ToArray();
-            double[] xy_Odometer = PositionVector_FromOrigin_ToLocation_List.ToArray();
+            double[] xy_PositionVector = PositionVector_FromOrigin_ToLocation_List.ToArray();
             double[] odo = null;
 
             NXMathTools.NX_GNSS_Build_PositionVector_Methods gnssDistance = new NXMathTools.NX_GNSS_Build_PositionVector_Methods();
@@ -547,7 +547,7 @@ namespace NX_Session
             // For example, with samples at 100.00 and 100.05 and a finish time of 100.02, fract =
             // 0.02 / 0.05 = 0.4.
             double fract = (finishTOW_Time - dataA) / (dataB - dataA);
-            finishTime_DistanceTravelled_PositionVector_XY_FromOrigin = NX_SimpleLinearFit(idxAfter_FinishTOW_Time, fract, xy_Odometer);
+            finishTime_DistanceTravelled_PositionVector_XY_FromOrigin = NX_SimpleLinearFit(idxAfter_FinishTOW_Time, fract, xy_PositionVector);
             finishTime_DistanceTravelled_Odometer = NX_SimpleLinearFit(idxAfter_FinishTOW_Time, fract, odo);
             finishTime_xAxisPV_Lon = NX_SimpleLinearFit(idxAfter_FinishTOW_Time, fract, x_Lon);
             finishTime_yAxisPV_Lat = NX_SimpleLinearFit(idxAfter_FinishTOW_Time, fract, y_Lat);
@@ -693,9 +693,9 @@ namespace NX_Session
         public void NX_Integrate_100hz_Speed()
         {
             NXMathTools.NXMaths xmaths = new NXMathTools.NXMaths();
-            double disX = 0.0;
-            double disY = 0.0;
-            double disZ = 0.0;
+            double areaZeroToOne = 0.0;
+            double areaOneToTwo = 0.0;
+            double areaTwoToThree = 0.0;
 
             System.Collections.Generic.List<double> xPartialDistancesTotal = new System.Collections.Generic.List<double>();
             double[] speedArray = pvtGNSS_Speed_100hz_Array;
@@ -710,11 +710,11 @@ namespace NX_Session
                 if (!((x + 3) < speedArray.Length))
                     break;
 
-                xmaths.Integrate_Composite_Simpsons_Rule(timeExposure, speedArray[x], speedArray[x + 1], speedArray[x + 2], speedArray[x + 3], ref disX, ref disY, ref disZ);
+                xmaths.Integrate_Composite_Simpsons_Rule(timeExposure, speedArray[x], speedArray[x + 1], speedArray[x + 2], speedArray[x + 3], ref areaZeroToOne, ref areaOneToTwo, ref areaTwoToThree);
 
-                xPartialDistancesTotal.Add(disX);
-                xPartialDistancesTotal.Add(disY);
-                xPartialDistancesTotal.Add(disZ);
+                xPartialDistancesTotal.Add(areaZeroToOne);
+                xPartialDistancesTotal.Add(areaOneToTwo);
+                xPartialDistancesTotal.Add(areaTwoToThree);
             }
 
             System.Collections.Generic.List<double> xDistancesTotalAccumulate = new System.Collections.Generic.List<double>();

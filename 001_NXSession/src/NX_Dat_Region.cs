@@ -66,7 +66,7 @@ namespace NX_Session
 
         private string nx_Delimiter = ";";
         /// <summary>
-        /// This value is not read anywhere in the code shown; the end zones use timeOfTheEndZones.
+        /// This value is not read anywhere; the end zones use timeOfTheEndZones.
         /// </summary>
         private double fixedPrePostPeriod = 5.00;
 
@@ -163,7 +163,6 @@ namespace NX_Session
 
             double[] imu_TimeArray = null, xAxisAccArray = null;
             nxSession.NXGet_IMU_AccX(ref imu_TimeArray, ref xAxisAccArray);
-            double[] imu_20hz_TimeArray = imu_TimeArray;
 
             // The IMU window is looked up from the GNSS sample times actually chosen, not from the
             // requested region times. This way both series start and end on the same instant.
@@ -171,9 +170,9 @@ namespace NX_Session
             var entTime_end_GNSSTime = pvtTOWArray[GNSS_Idx_Finish];
 
             int imu_Idx_Start = 0;
-            nxSession.NX_FindClosest(entTime_begin_GNSSTime, imu_20hz_TimeArray, out imu_Idx_Start);
+            nxSession.NX_FindClosest(entTime_begin_GNSSTime, imu_TimeArray, out imu_Idx_Start);
             int imu_Idx_Finish = 0;
-            nxSession.NX_FindClosest(entTime_end_GNSSTime, imu_20hz_TimeArray, out imu_Idx_Finish);
+            nxSession.NX_FindClosest(entTime_end_GNSSTime, imu_TimeArray, out imu_Idx_Finish);
 
             // Both counts are inclusive of start and finish, which is why 1 is added. For example,
             // indexes 10 to 29 give 20 samples.
@@ -205,7 +204,6 @@ namespace NX_Session
             for (int j = GNSS_Idx_Start; j <= GNSS_Idx_Finish; j++)
             {
                 posVectorItem.pvtGNSS_TOWArray[ptv_Idx] = pvtTOWArray[j];
-                var xData_GNSS_Time_RAW = nxSession.xData_GNSS_Time_RAW[j];
 
                 posVectorItem.pvtLatArray[ptv_Idx] = nxSession.yData_GNSS_Lat_RAW[j];
                 posVectorItem.pvtLonArray[ptv_Idx] = nxSession.yData_GNSS_Lon_RAW[j];
@@ -218,7 +216,7 @@ namespace NX_Session
 
             /////////////////////////////////////////////////////////////////////////
 
-            double[] speedArrayAfterCubicSpline, speedAccelerationArrayAfterCubicSpline, times1 = null;
+            double[] timeArrayAfterCubicSpline, speedArrayAfterCubicSpline, speedAccelerationArrayAfterCubicSpline = null;
 
             var samplePeriod_20hz = posVectorItem.NX_GetGNSS_SamplePeriod_20hz();
             var samplePeriod_100hz = posVectorItem.NX_GetGNSS_SamplePeriod_100hz();
@@ -226,16 +224,14 @@ namespace NX_Session
             // The spline call is made with both sample periods, so the 100 Hz series is produced
             // from the 20 Hz GNSS data.
             nxSession.NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(samplePeriod_20hz, samplePeriod_100hz,
-                                out speedArrayAfterCubicSpline, out speedAccelerationArrayAfterCubicSpline);
+                                out timeArrayAfterCubicSpline, out speedArrayAfterCubicSpline);
 
-            nxSession.NXBuild_Derivative_DataArray(speedArrayAfterCubicSpline,
-                                    speedAccelerationArrayAfterCubicSpline, ref times1);
+            nxSession.NXBuild_Derivative_DataArray(timeArrayAfterCubicSpline,
+                                    speedArrayAfterCubicSpline, ref speedAccelerationArrayAfterCubicSpline);
             int startIdx = 0;
-            // The first array returned by the cubic spline call is searched as a time axis. It is
-            // also what fills the 100 Hz TOW column below.
-            nxSession.NX_FindClosest(entTime_begin_GNSSTime, speedArrayAfterCubicSpline, out startIdx);
+            nxSession.NX_FindClosest(entTime_begin_GNSSTime, timeArrayAfterCubicSpline, out startIdx);
             int finishIdx = 0;
-            nxSession.NX_FindClosest(entTime_end_GNSSTime, speedArrayAfterCubicSpline, out finishIdx);
+            nxSession.NX_FindClosest(entTime_end_GNSSTime, timeArrayAfterCubicSpline, out finishIdx);
 
 
             ptv_Idx = 0;
@@ -261,15 +257,13 @@ namespace NX_Session
             }
 
             ptv_Idx = 0;
-            // Column mapping: the first spline output goes to TOW, the second goes to Speed, and
-            // the derivative array from NXBuild_Derivative_DataArray goes to Speed_Acc.
             for (int j = startIdx; j <= finishIdx; j++)
             {
                 //****  100hz
-                posVectorItem.pvtGNSS_TOW_100hz_Array[ptv_Idx] = speedArrayAfterCubicSpline[j];
-                posVectorItem.pvtGNSS_Speed_100hz_Array[ptv_Idx] = speedAccelerationArrayAfterCubicSpline[j];
+                posVectorItem.pvtGNSS_TOW_100hz_Array[ptv_Idx] = timeArrayAfterCubicSpline[j];
+                posVectorItem.pvtGNSS_Speed_100hz_Array[ptv_Idx] = speedArrayAfterCubicSpline[j];
 
-                posVectorItem.pvtGNSS_Speed_Acc_100hz_Array[ptv_Idx] = times1[j];
+                posVectorItem.pvtGNSS_Speed_Acc_100hz_Array[ptv_Idx] = speedAccelerationArrayAfterCubicSpline[j];
 
                 ptv_Idx++;
             }

@@ -411,19 +411,19 @@ namespace NX_Session
             int idxGNSS_END = 0;
             NX_FindClosest(finishTime + timeEndZone, gnss_time_Array, out idxGNSS_END);
 
-            List<double> positionXVectorList;
             List<double> positionYVectorList;
+            List<double> positionXVectorList;
             List<double> positionXYVectorList;
 
-            NX_Build_PositionVectos_X_Y_XY_VINCENTY_ELLIPSOID(startTime, finishTime, out positionXVectorList, out positionYVectorList, out positionXYVectorList);
+            NX_Build_PositionVectos_X_Y_XY_VINCENTY_ELLIPSOID(startTime, finishTime, out positionYVectorList, out positionXVectorList, out positionXYVectorList);
 
-            double[] positionYVector = positionYVectorList.ToArray();
             double[] positionXVector = positionXVectorList.ToArray();
+            double[] positionYVector = positionYVectorList.ToArray();
             double[] positionXYVector = positionXYVectorList.ToArray();
 
             double[] odometerDispVincentyXY = null;
 
-            NX_Get_Builds_Odometer_From_XYData_Arrays(idxGNSS_Begin, idxGNSS_END, positionYVector, positionXVector, out odometerDispVincentyXY);
+            NX_Get_Builds_Odometer_From_XYData_Arrays(idxGNSS_Begin, idxGNSS_END, positionXVector, positionYVector, out odometerDispVincentyXY);
 
             csvItemsList.Add("[NX_BEGIN_GNSS_POSITION_VECTORS]");
             string gnssPRITOW_header = "ItemNo" + nx_Delimiter + " TOW";
@@ -438,8 +438,8 @@ namespace NX_Session
             {
                 double tow = gnss_time_Array[idxOffset];
 
-                double Vincenty_X = positionYVector[idxOffset];
-                double Vincenty_Y = positionXVector[idxOffset];
+                double Vincenty_X = positionXVector[idxOffset];
+                double Vincenty_Y = positionYVector[idxOffset];
 
                 double Vincenty_XY = positionXYVector[idxOffset];
                 double odometerXY = odometerDispVincentyXY[idxOffset];
@@ -786,11 +786,7 @@ namespace NX_Session
             double[] gnss_time_100HZ_RAW = null;
             double[] gnss_speed_100HZ_DelayCorrected = null;
 
-            // This is the transition span passed to the 100 Hz cubic-spline speed build.
-            double transitionSpan = 0.05; //Arbitrary
-            double sampletime = sampleTimePeriod_GNSS_100HZ;
-
-            NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(transitionSpan, sampletime, out gnss_time_100HZ_RAW, out gnss_speed_100HZ_DelayCorrected);
+            NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(sampleTimePeriod_GNSS_20HZ, sampleTimePeriod_GNSS_100HZ, out gnss_time_100HZ_RAW, out gnss_speed_100HZ_DelayCorrected);
 
             //Given event times for STROKE
             foreach (NX_Stroke_EventDetector_Item stroke in strokeEventList)
@@ -851,8 +847,8 @@ namespace NX_Session
                 // The first-approximation index is saved before the start index is overwritten.
                 stroke.closestIndex_IMU_FirstApprox = stroke.closestIndex_IMU_Start;
                 int idx2 = stroke.closestIndex_IMU_Start;
-                double yLast = imu_accX_Array_Raw[idx2];
-                double yFirst = 0;
+                double yBefore = imu_accX_Array_Raw[idx2];
+                double yAfter = 0;
                 // Steps backward while acceleration is not negative, so the scan below begins at a
                 // negative sample and can find an upward crossing; it stops at the first sample.
                 while (idx2 > 0 && imu_accX_Array_Raw[idx2] >= 0)
@@ -862,16 +858,16 @@ namespace NX_Session
                 for (int idx = idx2; idx < stroke.closestIndex_IMU_End; idx++)
                 {
                     //Need To Find the Zero Crossings
-                    yLast = imu_accX_Array_Raw[idx];
-                    yFirst = imu_accX_Array_Raw[idx + 1];
+                    yBefore = imu_accX_Array_Raw[idx];
+                    yAfter = imu_accX_Array_Raw[idx + 1];
 
                     // An upward crossing is a sample at or below zero followed by one at or above
                     // zero.
-                    if (yLast <= 0 && yFirst >= 0)
+                    if (yBefore <= 0 && yAfter >= 0)
                     {
                         CurveFit curveFit = new CurveFit();
                         double[] xTimes = new double[] { imu_time_Raw[idx], imu_time_Raw[idx + 1] };
-                        double[] yValues = new double[] { yLast, yFirst };
+                        double[] yValues = new double[] { yBefore, yAfter };
                         double m = 0;
                         double c = 0;
                         double r_value = 0;

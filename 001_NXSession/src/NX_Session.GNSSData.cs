@@ -33,8 +33,8 @@ namespace NX_Session
             for(int x=0; x<nxNAV_PVT_List.Count; x++)
             {
                 // Bit 0x02 of valid is tested on its own; the other bits are ignored.
-                int records = nxNAV_PVT_List[x].valid & 0x02;
-                if (records == 2) { i = x; break; }
+                int validTimeBit = nxNAV_PVT_List[x].valid & 0x02;
+                if (validTimeBit == 2) { i = x; break; }
             }
             // ADD TO THE START NEGATIVE, TIMES.
             //
@@ -113,14 +113,14 @@ namespace NX_Session
         //
         void nxFillInMissingSamples(uint nxSamplePeriod)
         {
-            const int cnst_ = 0;
-            double complete = nxSamplePeriod * 1.0;
+            const int clearedValue = 0;
+            double samplePeriod = nxSamplePeriod * 1.0;
             for (int x = 1; x < nxNAV_PVT_List.Count; x++)
             {
                 // This relies on TOW_Diff having been set before the call. The inserted sample's
                 // own TOW_Diff is not computed here, so the differences must be rebuilt
                 // afterwards.
-                double diff = nxNAV_PVT_List[x].TOW_Diff / complete;
+                double diff = nxNAV_PVT_List[x].TOW_Diff / samplePeriod;
                 // The gap ratio is TOW_Diff over the period. For example, with a 50 ms period, a
                 // diff of 100 gives 2.0, so exactly one sample is missing. A gap of 3 periods or
                 // more falls outside 1.8 to 2.2 and is left alone.
@@ -138,10 +138,10 @@ namespace NX_Session
                     // flags are cleared after insertion through the same object reference.
                     nxNAV_PVT_List.Insert(x, newMsgObj);
                     // Zeroed valid and fixType mark the sample as synthetic for later consumers.
-                    newMsgObj.bxMsg.valid = cnst_;
-                    newMsgObj.bxMsg.fixType = cnst_;
-                    newMsgObj.bxMsg.reserved2 = cnst_;
-                    newMsgObj.bxMsg.nano = cnst_;
+                    newMsgObj.bxMsg.valid = clearedValue;
+                    newMsgObj.bxMsg.fixType = clearedValue;
+                    newMsgObj.bxMsg.reserved2 = clearedValue;
+                    newMsgObj.bxMsg.nano = clearedValue;
                     // This skips over the original sample, which has moved to x+1, so it is not
                     // tested against the newly inserted one.
                     x++;
@@ -189,17 +189,17 @@ namespace NX_Session
                         // The time-of-day and quality fields are zeroed, while position and ground
                         // speed are carried over from the previous sample. This makes the repaired
                         // sample hold the last known position.
-                        nxNAV_PVT_List[x].bxMsg.hour = (byte)0;
-                        nxNAV_PVT_List[x].bxMsg.min = (byte)0;
-                        nxNAV_PVT_List[x].bxMsg.sec = (byte)0;
-                        nxNAV_PVT_List[x].bxMsg.valid = (byte)0;
-                        nxNAV_PVT_List[x].bxMsg.fixType = (byte)0;
-                        nxNAV_PVT_List[x].bxMsg.reserved2 = (byte)0;
+                        nxNAV_PVT_List[x].bxMsg.hour = 0;
+                        nxNAV_PVT_List[x].bxMsg.min = 0;
+                        nxNAV_PVT_List[x].bxMsg.sec = 0;
+                        nxNAV_PVT_List[x].bxMsg.valid = 0;
+                        nxNAV_PVT_List[x].bxMsg.fixType = 0;
+                        nxNAV_PVT_List[x].bxMsg.reserved2 = 0;
                         nxNAV_PVT_List[x].bxMsg.lat = nxNAV_PVT_List[x - 1].bxMsg.lat;
                         nxNAV_PVT_List[x].bxMsg.lon = nxNAV_PVT_List[x - 1].bxMsg.lon;
                         nxNAV_PVT_List[x].bxMsg.hAcc = 0;
-                        nxNAV_PVT_List[x].bxMsg.numSV = (byte)0;
-                        nxNAV_PVT_List[x].bxMsg.pDOP = (ushort)0;
+                        nxNAV_PVT_List[x].bxMsg.numSV = 0;
+                        nxNAV_PVT_List[x].bxMsg.pDOP = 0;
                         nxNAV_PVT_List[x].bxMsg.gSpeed = nxNAV_PVT_List[x - 1].bxMsg.gSpeed;
                         nxNAV_PVT_List[x].bxMsg.sAcc = 0;
                     }
@@ -297,23 +297,23 @@ namespace NX_Session
             // length.
             NXGet_GNSS_Lon_Component_Velocity_FiniteDifferenceMethod(ref xData_GNSS_Time_Local, ref yData_GNSS_Lon_Vel);
             xData_GNSS_Time = xData_GNSS_Time_Local;
-            int u = yData_GNSS_Lon_Vel.Length;
+            int count = yData_GNSS_Lon_Vel.Length;
 
             // SPEED USING HYPOTENUSE IN (LAT_LEG=> LON_LEG).
             // SIMPLE METHOD.
             //
-            yData_GNSS_LatLon_Speed = new double[u];
+            yData_GNSS_LatLon_Speed = new double[count];
             
-            double t2_lon;
-            double t1_lat;
+            double latVel;
+            double lonVel;
             double hyp;
 
-            for (int x=0;x<u;x++)
+            for (int x=0;x<count;x++)
             {
-                t1_lat = Math.Abs(yData_GNSS_Lon_Vel[x]);
-                t2_lon = Math.Abs(yData_GNSS_Lat_Vel[x]);
+                lonVel = Math.Abs(yData_GNSS_Lon_Vel[x]);
+                latVel = Math.Abs(yData_GNSS_Lat_Vel[x]);
                 // Speed is the length of the vector made from the two component velocities.
-                hyp = Math.Sqrt((t1_lat * t1_lat) + (t2_lon * t2_lon));
+                hyp = Math.Sqrt((lonVel * lonVel) + (latVel * latVel));
 
                 yData_GNSS_LatLon_Speed[x] = hyp;
             }
@@ -321,12 +321,12 @@ namespace NX_Session
             // CLIP.
             //
             int len = yData_GNSS_LatLon_Speed.Length;
-            const double cnst_ = 9;
+            const double maxSpeed = 9;
             for(int x=0;x<len;x++)
             {
                 // The hypotenuse is never negative, so in effect only speeds above 9 are replaced
                 // with 0.
-                if (yData_GNSS_LatLon_Speed[x] > cnst_ || yData_GNSS_LatLon_Speed[x] < -cnst_)
+                if (yData_GNSS_LatLon_Speed[x] > maxSpeed || yData_GNSS_LatLon_Speed[x] < -maxSpeed)
                     yData_GNSS_LatLon_Speed[x] = 0;
             }
         }
@@ -341,11 +341,11 @@ namespace NX_Session
             // CLIP.
             //
             int len = yData_GNSS_LatLon_Speed_Acceleration.Length;
-            const double cnst_ = 20;
+            const double maxAcceleration = 20;
             for (int x = 0; x < len; x++)
             {
                 // Accelerations outside ±20 are replaced with 0 rather than limited to ±20.
-                if (yData_GNSS_LatLon_Speed_Acceleration[x] > cnst_ || yData_GNSS_LatLon_Speed_Acceleration[x] < -cnst_)
+                if (yData_GNSS_LatLon_Speed_Acceleration[x] > maxAcceleration || yData_GNSS_LatLon_Speed_Acceleration[x] < -maxAcceleration)
                     yData_GNSS_LatLon_Speed_Acceleration[x] = 0;
             }
         }
@@ -454,8 +454,6 @@ namespace NX_Session
             //
             double initialLat = yData_GNSS_Lat_RAW[0];
             double initialLon = yData_GNSS_Lon_RAW[0];
-            double[] try_yData_GNSS_Lat_RAW = yData_GNSS_Lat_RAW;
-            double[] try_yData_GNSS_Lon_RAW = yData_GNSS_Lon_RAW;
             
             // QUANDRANT SIGN.            
             //
@@ -464,12 +462,12 @@ namespace NX_Session
 
                 // The sign comes from the change since the previous sample. A change of exactly
                 // zero counts as positive, meaning north or east.
-                double north = try_yData_GNSS_Lat_RAW[x] - try_yData_GNSS_Lat_RAW[x - 1] >= 0.0 ? 1 : -1;
-                double east = try_yData_GNSS_Lon_RAW[x] - try_yData_GNSS_Lon_RAW[x - 1] >= 0.0 ? 1 : -1;
+                double north = yData_GNSS_Lat_RAW[x] - yData_GNSS_Lat_RAW[x - 1] >= 0.0 ? 1 : -1;
+                double east = yData_GNSS_Lon_RAW[x] - yData_GNSS_Lon_RAW[x - 1] >= 0.0 ? 1 : -1;
 
                 // The haversine result is in km, hence the × 1000. Summing the steps gives the
                 // cumulative path length.
-                double travel = nX_Haversine.GetDistance(try_yData_GNSS_Lat_RAW[x - 1], try_yData_GNSS_Lon_RAW[x - 1], try_yData_GNSS_Lat_RAW[x], try_yData_GNSS_Lon_RAW[x]) * 1000.00; // METERS.
+                double travel = nX_Haversine.GetDistance(yData_GNSS_Lat_RAW[x - 1], yData_GNSS_Lon_RAW[x - 1], yData_GNSS_Lat_RAW[x], yData_GNSS_Lon_RAW[x]) * 1000.00; // METERS.
                 DistTravelled[x] = DistTravelled[x - 1] + travel;
 
 
@@ -479,7 +477,7 @@ namespace NX_Session
                 // THE RESULT IS IN METERS.
                 // RIGHT ANGLE TRIANGLE...
                 //
-                double eastWest = nX_Haversine.GetDistance(try_yData_GNSS_Lat_RAW[x], try_yData_GNSS_Lon_RAW[x - 1], try_yData_GNSS_Lat_RAW[x], try_yData_GNSS_Lon_RAW[x]) * 1000.0; // METERS.
+                double eastWest = nX_Haversine.GetDistance(yData_GNSS_Lat_RAW[x], yData_GNSS_Lon_RAW[x - 1], yData_GNSS_Lat_RAW[x], yData_GNSS_Lon_RAW[x]) * 1000.0; // METERS.
                 eastWest *= east; // ADD THE DIRECTION, I.E. MINUS OR POSITIVE...
                 // FINALLY, FOR EAST-WEST CO-ORD...
                 location_EastWest_RAW[x] = (eastWest + location_EastWest_RAW[x - 1]);
@@ -490,7 +488,7 @@ namespace NX_Session
                 // THE RESULT IS IN METERS
                 // RIGHT ANGLE TRIANGLE...
                 //
-                double northSouth = nX_Haversine.GetDistance(try_yData_GNSS_Lat_RAW[x - 1], try_yData_GNSS_Lon_RAW[x], try_yData_GNSS_Lat_RAW[x], try_yData_GNSS_Lon_RAW[x]) * 1000.0; // METERS.
+                double northSouth = nX_Haversine.GetDistance(yData_GNSS_Lat_RAW[x - 1], yData_GNSS_Lon_RAW[x], yData_GNSS_Lat_RAW[x], yData_GNSS_Lon_RAW[x]) * 1000.0; // METERS.
 
                 northSouth *= north; // ADD THE DIRECTION, I.E. MINUS OR POSITIVE...
                 // FINALLY, FOR NORTH-SOUTH CO-ORD...
@@ -668,8 +666,6 @@ namespace NX_Session
                 // ` THEN YOU CAN RESAMPLE AT A LATER STAGE IF YOU MUST...
             }
 
-            double[] try_yData_GNSS_Lat_RAW = this.yData_GNSS_Lat_RAW;
-            double[] try_yData_GNSS_Lon_RAW = this.yData_GNSS_Lon_RAW;
 
             // ORIGIN LOCATION...
             //
@@ -685,12 +681,12 @@ namespace NX_Session
             {
                 // The sign is taken relative to the origin, not the previous sample. A difference
                 // of exactly zero counts as positive.
-                double north = try_yData_GNSS_Lat_RAW[x] - initialLat >= 0.0 ? 1 : -1;
-                double east = try_yData_GNSS_Lon_RAW[x] - initialLon >= 0.0 ? 1 : -1;
+                double north = yData_GNSS_Lat_RAW[x] - initialLat >= 0.0 ? 1 : -1;
+                double east = yData_GNSS_Lon_RAW[x] - initialLon >= 0.0 ? 1 : -1;
 
                 // CHANGE VINCENTY DUE TO NEW NUGET.
                 //
-                GlobalCoordinates globalCoordinates_CurrentLocation = new GlobalCoordinates(Angle.FromDegrees(try_yData_GNSS_Lat_RAW[x]), Angle.FromDegrees(try_yData_GNSS_Lon_RAW[x]));
+                GlobalCoordinates globalCoordinates_CurrentLocation = new GlobalCoordinates(Angle.FromDegrees(yData_GNSS_Lat_RAW[x]), Angle.FromDegrees(yData_GNSS_Lon_RAW[x]));
                 // The first distance is the full ellipsoidal distance from the origin to the
                 // current point.
                 GeodeticCurve geodeticCurveElipsoidal = geo.CalculateGeodeticCurve(reference, globalCoordinates_OriginLocation, globalCoordinates_CurrentLocation);
@@ -702,7 +698,7 @@ namespace NX_Session
 
                 // CHANGE VINCENTY DUE TO NEW NUGET.
                 //
-                GlobalCoordinates globalCoordinates_CurrentLocation_O2XAxis = new GlobalCoordinates(Angle.FromDegrees(initialLat), Angle.FromDegrees(try_yData_GNSS_Lon_RAW[x]));
+                GlobalCoordinates globalCoordinates_CurrentLocation_O2XAxis = new GlobalCoordinates(Angle.FromDegrees(initialLat), Angle.FromDegrees(yData_GNSS_Lon_RAW[x]));
                 // The east-west distance runs along the origin latitude out to the current
                 // longitude.
                 geodeticCurveElipsoidal = geo.CalculateGeodeticCurve(reference, globalCoordinates_OriginLocation, globalCoordinates_CurrentLocation_O2XAxis);
@@ -715,7 +711,7 @@ namespace NX_Session
 
                 // CHANGE VINCENTY DUE TO NEW NUGET.
                 //
-                GlobalCoordinates globalCoordinates_CurrentLocation_O2YAxis = new GlobalCoordinates(Angle.FromDegrees(try_yData_GNSS_Lat_RAW[x]), Angle.FromDegrees(initialLon));
+                GlobalCoordinates globalCoordinates_CurrentLocation_O2YAxis = new GlobalCoordinates(Angle.FromDegrees(yData_GNSS_Lat_RAW[x]), Angle.FromDegrees(initialLon));
                 // The north-south distance runs along the origin longitude out to the current
                 // latitude.
                 geodeticCurveElipsoidal = geo.CalculateGeodeticCurve(reference, globalCoordinates_OriginLocation, globalCoordinates_CurrentLocation_O2YAxis);

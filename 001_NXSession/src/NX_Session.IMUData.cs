@@ -61,7 +61,7 @@ namespace NX_Session
             // beyond it.
             do
             {
-                elt = Math.Round(firsPoint_LessSytep__Rounded + ((double)nSample) * reSamplingPeriod, 3);
+                elt = Math.Round(firsPoint_LessSytep__Rounded + nSample * reSamplingPeriod, 3);
                 dlst.Add(elt);
                 nSample++;
             } while (elt < x_lastVal);
@@ -103,7 +103,7 @@ namespace NX_Session
                 // Rounded to 2 decimals here but the grid in xDataResampled is rounded to 3, so y
                 // is computed at a time that can differ slightly from the stored x when the period
                 // has a third decimal.
-                double xpos = Math.Round(firsPoint_LessSytep__Rounded + ((double)n) * reSamplingPeriod, 2);
+                double xpos = Math.Round(firsPoint_LessSytep__Rounded + n * reSamplingPeriod, 2);
                 for (; x2 < x_LengthArrays; x2++)
                 {
                     // A grid time past the last input sample takes the line through the last two.
@@ -172,7 +172,7 @@ namespace NX_Session
         public void Get_CubicSpline_Interploated_PlusPost(
             double originalSamplePeriod,
             double newSamplePeriod,
-            ref double[] yData_GNSS_Time_Interpolated,
+            ref double[] xData_GNSS_Time_Interpolated,
             ref double[] yData_GNSS_Vel_Interpolated)
         {
 
@@ -247,7 +247,7 @@ namespace NX_Session
                 }
             }
 
-            yData_GNSS_Time_Interpolated = lstxD.ToArray();
+            xData_GNSS_Time_Interpolated = lstxD.ToArray();
             yData_GNSS_Vel_Interpolated = lstyD.ToArray();
         }
 
@@ -256,7 +256,7 @@ namespace NX_Session
 
             // Defaults for before the session properties are read; NXGet_IMU_Base_Data overwrites
             // both.
-            NXIMU_SetGravityScale(2.0);
+            NXIMU_SetGravityScale(NXIMU_SESSION_GRAVITY_SCALE_DEFAULT);
             NXIMU_SetGyroScale(NXIMU_SESSION_GYRO_SCALE_DEFAULT);
 
         }
@@ -420,10 +420,10 @@ namespace NX_Session
             yData_IMU_Acc = yData_IMU_AccZ_RAW_FixedPeriod_Corrected;
         }
 
-        public void Get_IMU_GyrX_RAW(ref double[] xData_IMU_Time, ref double[] yData_IMU_Acc)
+        public void Get_IMU_GyrX_RAW(ref double[] xData_IMU_Time, ref double[] yData_IMU_Gyr)
         {
             xData_IMU_Time = xData_IMU_Time_RAW_FixedPeriod_LAG_Offset_Corrected;
-            yData_IMU_Acc = yData_IMU_GyrX_RAW_FixedPeriod_Corrected;
+            yData_IMU_Gyr = yData_IMU_GyrX_RAW_FixedPeriod_Corrected;
         }
 
         public double[] Get_IMU_GyrX_RAW()
@@ -439,16 +439,16 @@ namespace NX_Session
             return yData_IMU_GyrZ_RAW_FixedPeriod_Corrected;
         }
 
-        public void Get_IMU_GyrY_RAW(ref double[] xData_IMU_Time, ref double[] yData_IMU_Acc)
+        public void Get_IMU_GyrY_RAW(ref double[] xData_IMU_Time, ref double[] yData_IMU_Gyr)
         {
             xData_IMU_Time = xData_IMU_Time_RAW_FixedPeriod_LAG_Offset_Corrected;
-            yData_IMU_Acc = yData_IMU_GyrY_RAW_FixedPeriod_Corrected;
+            yData_IMU_Gyr = yData_IMU_GyrY_RAW_FixedPeriod_Corrected;
         }
 
-        public void Get_IMU_GyrZ_RAW(ref double[] xData_IMU_Time, ref double[] yData_IMU_Acc)
+        public void Get_IMU_GyrZ_RAW(ref double[] xData_IMU_Time, ref double[] yData_IMU_Gyr)
         {
             xData_IMU_Time = xData_IMU_Time_RAW_FixedPeriod_LAG_Offset_Corrected;
-            yData_IMU_Acc = yData_IMU_GyrZ_RAW_FixedPeriod_Corrected;
+            yData_IMU_Gyr = yData_IMU_GyrZ_RAW_FixedPeriod_Corrected;
         }
 
         private void NX_Reset_IMU_AccX_ZeroOffset(double newYZeroOffset)

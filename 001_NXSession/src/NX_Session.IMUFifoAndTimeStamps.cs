@@ -102,12 +102,12 @@ namespace NX_Session
                     nxIMU_TimeStamp_SYNC_MsgList.Add(tmpxTS2);
                 }
 
-                double tmpGNSS_SeedTime, zeroMillis;
-                uint maxUint, wrapAdjust;
+                double tmpGNSS_SeedTime, wrapMillis;
+                uint wrapMillisUint, wrapAdjust;
                 double resultWrap;
 
-                zeroMillis = (double)4294967.0;
-                maxUint = 4294967;
+                wrapMillis = 4294967.0;
+                wrapMillisUint = 4294967;
                 // Both message lists must already be built before this runs, and the satellite
                 // list must hold at least one entry, because its first time mark seeds the wrap
                 // offset for every motion timestamp.
@@ -115,7 +115,7 @@ namespace NX_Session
 
                 // This counts how many whole millisecond wraps of 4294967 the seed time has
                 // already passed. For example, a seed of 9000000 floors to 2.
-                resultWrap = tmpGNSS_SeedTime / zeroMillis;
+                resultWrap = tmpGNSS_SeedTime / wrapMillis;
                 wrapAdjust = (uint)Math.Floor(resultWrap);
 
                 for (int nCnt = 0; nCnt < nxIMU_TimeStamp_SYNC_MsgList.Count; nCnt++)
@@ -123,7 +123,7 @@ namespace NX_Session
                     // Every entry is shifted by the same whole number of wraps, which keeps the
                     // spacing between entries unchanged. With 2 wraps, each value gains 8589934
                     // ms.
-                    nxIMU_TimeStamp_SYNC_MsgList[nCnt].bxMsg.tsESP_ISR_TS_MILLIS += (uint)((uint)maxUint * (uint)wrapAdjust);
+                    nxIMU_TimeStamp_SYNC_MsgList[nCnt].bxMsg.tsESP_ISR_TS_MILLIS += wrapMillisUint * wrapAdjust;
                 }
             }
             else
@@ -378,8 +378,7 @@ namespace NX_Session
                     // build with an exception rather than writing a bad period.
                     if ((microSecIndexDiff <= 0))
                         throw new ArgumentException(string.Format("Time period is {0} and should be > ZERO", microSecIndexDiff));
-                    double asiaDouble = (double)curBase.nxn_FIFO_SampleCount;
-                    picSec = (double)asiaDouble;
+                    picSec = curBase.nxn_FIFO_SampleCount;
                     // Converting to seconds and dividing by the block's sample count gives seconds
                     // per sample. For example, 20000 us over 50 samples is 0.02 s / 50 = 0.0004 s.
                     microSecIndexDiff /= secTimeToMicrosec_Factor;
@@ -611,7 +610,7 @@ namespace NX_Session
             {
                 // The threshold sits 800000 ms, which is 800 s, below the week length of 604800000
                 // ms. A drop from above it to below it is read as the week rolling over.
-                uint maxTOW = (uint)604000000;
+                uint maxTOW = 604000000;
                 uint prevTOW = nxGNSS_TimeStamp_SYNC_MsgList[0].tsUBX_TOW_ZeroRef;
                 uint currTOW = 0;
                 // This pass updates the stored TOW values and the difference of each entry it
@@ -623,7 +622,7 @@ namespace NX_Session
                     {
                         // One week is added to the wrapped entry. For example, a TOW of 1000 after
                         // 604799000 becomes 604801000.
-                        nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef += (uint)604800000;
+                        nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef += UBX_GNSS_TOW_ROLLOVER_VALUE;
                         nxGNSS_TimeStamp_SYNC_MsgList[i].ts_TOW_Diff =
                             (uint)(nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef - nxGNSS_TimeStamp_SYNC_MsgList[i - 1].tsUBX_TOW_ZeroRef);
                         // prevTOW takes the adjusted value, so a later entry that is also small
@@ -677,20 +676,20 @@ namespace NX_Session
                 {
                     // This picks the first fix at or after the mark's TOW. When there is none,
                     // First throws, and the catch removes the mark.
-                    var zztop = gnssPVT_MsgList.Where(x => x.TOW >= nxTms.tsUBX_TOW_ZeroRef).First();
-                    int xi = gnssPVT_MsgList.IndexOf(zztop);
-                    if (zztop != null)
+                    var nearestPVT = gnssPVT_MsgList.Where(x => x.TOW >= nxTms.tsUBX_TOW_ZeroRef).First();
+                    int xi = gnssPVT_MsgList.IndexOf(nearestPVT);
+                    if (nearestPVT != null)
                     {
                         // Bit 2 of valid must be set, together with a time accuracy below 1000,
                         // for the mark to be kept.
-                        bool h = (zztop.valid & (1 << 2)) == (1 << 2);
-                        bool l = (zztop.valid & (1 << 1)) == (1 << 1);
-                        bool vd = (zztop.valid & (1 << 0)) == (1 << 0);
+                        bool fullyResolved = (nearestPVT.valid & (1 << 2)) == (1 << 2);
+                        bool validTime = (nearestPVT.valid & (1 << 1)) == (1 << 1);
+                        bool validDate = (nearestPVT.valid & (1 << 0)) == (1 << 0);
 
-                        bool cond_tAcc = zztop.tAcc < 1000;     // uint32  mSec
-                        bool cond31_no_of_svs_in_nav = zztop.numSV >= 10;
+                        bool cond_tAcc = nearestPVT.tAcc < 1000;     // uint32  mSec
+                        bool cond31_no_of_svs_in_nav = nearestPVT.numSV >= 10;
 
-                        if (h && cond_tAcc) nxTms.isValidPVTMsg = true;
+                        if (fullyResolved && cond_tAcc) nxTms.isValidPVTMsg = true;
 
                         if (!nxTms.isPPSMsg || !nxTms.isValidPVTMsg)
                         {
@@ -774,7 +773,7 @@ namespace NX_Session
             // handle the TOW roll-over wrap at 604800000 mSec
             if (NX_GetGNSS_TOW_RollOver_Status())
             {
-                uint maxTOW = (uint)604000000;
+                uint maxTOW = 604000000;
                 uint prevTOW = nxGNSS_TimeStamp_SYNC_MsgList[0].tsUBX_TOW_ZeroRef;
                 uint currTOW = 0;
                 for (int i = 1; i < nxGNSS_TimeStamp_SYNC_MsgList.Count; i++)
@@ -782,7 +781,7 @@ namespace NX_Session
                     currTOW = nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef;
                     if (prevTOW > maxTOW && currTOW < maxTOW)
                     {
-                        nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef += (uint)604800000;
+                        nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef += UBX_GNSS_TOW_ROLLOVER_VALUE;
                         nxGNSS_TimeStamp_SYNC_MsgList[i].ts_TOW_Diff =
                             (uint)(nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef - nxGNSS_TimeStamp_SYNC_MsgList[i - 1].tsUBX_TOW_ZeroRef);
                         prevTOW = nxGNSS_TimeStamp_SYNC_MsgList[i].tsUBX_TOW_ZeroRef;

@@ -318,9 +318,9 @@ namespace NX_Session
                 item._r = max;
 
                 // The peak index runs 0..39 for lags -20..+19, so toIdx - idx gives +20 down to
-                // -19 counts; each count is taken as 10 ms. Example: peak at idx 23 gives 20 - 23
+                // -19 counts; each count is one 10 ms IMU sample. Example: peak at idx 23 gives 20 - 23
                 // = -3 counts, -0.030 s.
-                item._lagPeriodCorrection = (toIdx - idx) * 10.0 * 1e-3;
+                item._lagPeriodCorrection = (toIdx - idx) * sampleTimePeriod_IMU_100Hz;
                 item._lagCountCorrection = toIdx - idx;
 
                 int regionIndex = nxPaddleRegionList.IndexOf(item);
@@ -343,9 +343,9 @@ namespace NX_Session
         private void NX_GetSyncLag_By_RegionList_IMUAccX_LatLon_Acc()
         {
             double[] xData1 = null;
-            double[] yDataDoppler = null;
+            double[] yDataLatLonAcc = null;
 
-            NXGet_GNSS_LatLon_Speed_Acc_FiniteDifferenceMethod(ref xData1, ref yDataDoppler);
+            NXGet_GNSS_LatLon_Speed_Acc_FiniteDifferenceMethod(ref xData1, ref yDataLatLonAcc);
 
             xData1 = null;
 
@@ -369,7 +369,7 @@ namespace NX_Session
 
                 for (int idx0 = idxEvent_RegionStart_GNSS; idx0 < idxEvent_RegionStart_GNSS + length_GNSS; idx0++)
                 {
-                    xCorrData1[idx++] = yDataDoppler[idx0];
+                    xCorrData1[idx++] = yDataLatLonAcc[idx0];
                 }
 
                 int idxEvent_Region_Start_IMU = item.idxEvent_Region_Start_IMU;
@@ -401,7 +401,7 @@ namespace NX_Session
 
                 item._r = max;
 
-                item._lagPeriodCorrection = (toIdx - idx) * 10.0 * 1e-3;
+                item._lagPeriodCorrection = (toIdx - idx) * sampleTimePeriod_IMU_100Hz;
                 item._lagCountCorrection = toIdx - idx;
             }
         }

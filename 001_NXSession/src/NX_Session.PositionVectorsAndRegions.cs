@@ -255,9 +255,7 @@ namespace NX_Session
          // The rnd argument is ignored. Truncation always happens at 1e-6, and toward zero for
          // negative values.
          double rndTen = 1000000.0;
-         double arnd = Math.Truncate((value * rndTen)) / rndTen;
-
-         return arnd;
+         return Math.Truncate((value * rndTen)) / rndTen;
       }
 
       public void DEPNX_Get_Builds_Odometer_From_XYData_Arrays(int idxBegin, int idxEnd,
@@ -343,7 +341,7 @@ namespace NX_Session
             new VelThresholdItem{velThreshold=1},
             };
 
-         int dbgCnt = 0;
+         int idxNextRegionToAdjust = 0;
 
          foreach (VelThresholdItem vti in VelocityThresholdList)
          {
@@ -355,10 +353,10 @@ namespace NX_Session
 
             //check here if the results is an increase in one that is already found
             //go to next region on the list: every region this pass added is slope-adjusted once
-            while (nxThreshold_PaddleRegionList.Count > dbgCnt)
+            while (nxThreshold_PaddleRegionList.Count > idxNextRegionToAdjust)
             {
-               NX_SlopeDetectRegion_StartEnd(nxThreshold_PaddleRegionList[dbgCnt]);
-               dbgCnt++;
+               NX_SlopeDetectRegion_StartEnd(nxThreshold_PaddleRegionList[idxNextRegionToAdjust]);
+               idxNextRegionToAdjust++;
             }
 
          }
@@ -367,8 +365,6 @@ namespace NX_Session
 
       private bool NX_Detect_If_AlreadyFound(int _idx,ref int idxRegionStart,ref int idxRegionEnd)
       {
-         bool bFound = false;
-
          foreach (NX_PaddleRegionItem pti in nxThreshold_PaddleRegionList)
          {
             // Both ends are inclusive. The first matching region in list order wins.
@@ -380,7 +376,7 @@ namespace NX_Session
             }
          }
 
-         return bFound;
+         return false;
       }
 
       private void NX_CheckForRegionMerge()
@@ -445,7 +441,7 @@ namespace NX_Session
          bwf.Filter(arrGNSS_velocity, out arrVelocity_FiletedLowPass, samplePeriod, lowPassFilterCutOff, enDigFlt.LPZeroPhasedBW);
 
          SlopeDetector slopeDetector = new SlopeDetector();
-         slopeDetector.DataPeriod = 0.05;    //20Hz
+         slopeDetector.DataPeriod = samplePeriod;    //20Hz
          slopeDetector.SlopeThreshold = 0.0;
          int slopeIdxRegionStart_GNSS = -1;
 
@@ -943,9 +939,7 @@ namespace NX_Session
          // squared deviations. If either series is constant, sqrt_xY is 0 and the result is NaN or
          // infinity. An empty array gives NaN from the 0/0 means. yData must be at least as long
          // as xData.
-         double pppmc = sumXY_total / sqrt_xY;
-
-         return pppmc;
+         return sumXY_total / sqrt_xY;
 
       }
 

@@ -117,11 +117,10 @@ namespace NX_Session
             // becomes 0/0 in double arithmetic and gives NaN.
             double valueScale_Y_Pos = sum_y_Pos / y_Pos_Count;
             double valueScale_Y_Neg = sum_y_Neg / y_Neg_Count;
-            double t = (valueScale_Y_Neg / 1.0);
             // The shift is minus the mean of the non-positive samples. For example, negatives of
             // -2 and -4 have a mean of -3, so every sample is raised by 3, and the threshold at 0
             // then sits where the raw signal was -3.
-            double scaleFactor_Y = t * -1;
+            double scaleFactor_Y = valueScale_Y_Neg * -1;
 
             //Y Points Translated
             List<double> yData_ScaledDataList = new List<double>();
@@ -932,8 +931,7 @@ namespace NX_Session
                 // gives NaN here.
                 double valueScale_Y_Pos = sum_Positive_IMU / count_Positive_IMU;
                 double valueScale_Y_Neg = sum_Negative_IMU / count_Negative_IMU;
-                double t = (valueScale_Y_Neg / 1.0);
-                double scaleFactor_Y = t * -1;
+                double scaleFactor_Y = valueScale_Y_Neg * -1;
 
                 //Y Points Translated
                 List<double> yData_ScaledDataList = new List<double>();

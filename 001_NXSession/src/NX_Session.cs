@@ -12,7 +12,7 @@ namespace NX_Session
     public partial class NX_Session
     {
 
-        #region International NX_Session Constants
+        #region Internal NX_Session Constants
         //*****************************************************************************************************************
         private const uint UBX_GNSS_TOW_ROLLOVER_VALUE = 604800000;
         /// <summary>
@@ -359,14 +359,14 @@ namespace NX_Session
             {
                 // The lag period in seconds is turned into a whole number of 20 Hz samples; a lag
                 // of 0.12 s gives 2.4, rounded to 2 samples, which is 0.10 s.
-                double lagPeriodCorrection = nxPaddleRegionList[i]._lagPeriodCorrection/0.05;
+                double lagPeriodCorrection = nxPaddleRegionList[i]._lagPeriodCorrection/sampleTimePeriod_GNSS_20HZ;
                 double dblLagCountCorrection = Math.Round(lagPeriodCorrection);
 
                 int lagCountCorrection = (int)dblLagCountCorrection;
 
                // The period passed on is the rounded sample count back in seconds, so it matches
                // the shift that is actually applied.
-               dblLagCountCorrection *= 0.05;
+               dblLagCountCorrection *= sampleTimePeriod_GNSS_20HZ;
 
                NX_AdjustSyncLAG_Of_Speed_Region_With_INS_DEL(ref theDataList, nxPaddleRegionList[i].idxEvent_RegionStart_GNSS,
                     nxPaddleRegionList[i].idxEvent_RegionEnd_GNSS, lagCountCorrection, dblLagCountCorrection);
@@ -572,8 +572,8 @@ namespace NX_Session
                         nxNAV_DOP_List.Add(nxNAV_DOP_mtxItem);
                         break;
                     case NXDatabase_MsgStreamDecoder.enNautilusMsgType.enNautilusMsgDATA_NX_NAV_PPS_TS:
-                        NXDatabase_MsgStreamDecoder.NX_MSG_NX_NAV_PPS_TS nxNAV_PVT_NX_ITEM = (NXDatabase_MsgStreamDecoder.NX_MSG_NX_NAV_PPS_TS)nxMSG_checkItem;
-                        nxPPS_List.Add(nxNAV_PVT_NX_ITEM);
+                        NXDatabase_MsgStreamDecoder.NX_MSG_NX_NAV_PPS_TS nxNAV_PPS_Item = (NXDatabase_MsgStreamDecoder.NX_MSG_NX_NAV_PPS_TS)nxMSG_checkItem;
+                        nxPPS_List.Add(nxNAV_PPS_Item);
                         break;
                     case NXDatabase_MsgStreamDecoder.enNautilusMsgType.enNautilusMsgDATA_UBX_ACK:
                         NXDatabase_MsgStreamDecoder.NX_MSG_UBX_ACK nxACK_mtxItem = (NXDatabase_MsgStreamDecoder.NX_MSG_UBX_ACK)nxMSG_checkItem;
@@ -638,7 +638,7 @@ namespace NX_Session
                 GNSS_PVT_RowNo.Add(i);
                 xData_GNSS_Time_RAW[i] = nxNAV_PVT_List[i].dTOW;
                 // Version 1.0.2.7 isr
-                byte nxFlag = (byte)((byte)nxNAV_PVT_List[i].flag & 0x1);
+                byte nxFlag = (byte)(nxNAV_PVT_List[i].flag & 0x1);
                 // Epochs with no fix, with bit 0 clear or with no satellites keep their time and
                 // position but get a speed of zero, so every series keeps one entry per PVT record
                 // and the indexes stay aligned.
@@ -653,7 +653,7 @@ namespace NX_Session
                 }
                 else
                 {
-                    yData_GNSS_Doppler_Speed_RAW[i] = (double)nxNAV_PVT_List[i].gSpeed;
+                    yData_GNSS_Doppler_Speed_RAW[i] = nxNAV_PVT_List[i].gSpeed;
                     yData_GNSS_Lat_RAW[i] = nxNAV_PVT_List[i].Lat;
                     yData_GNSS_Lon_RAW[i] = nxNAV_PVT_List[i].Lon;
                     yData_GNSS_HeightAboveMeanSeaLevel[i] = nxNAV_PVT_List[i].hMSL;

@@ -96,7 +96,7 @@ namespace NX_Session
                 double mean_Negative = sum_Negative / count_Negative;
                 // The shift is the magnitude of the negative mean. Example: a mean of -0.8 adds
                 // 0.8, so the zero threshold sits at -0.8 in the original signal.
-                double meanDelta = mean_Negative / 1.0 * -1.0;
+                double meanDelta = mean_Negative * -1.0;
 
 
                 List<double> adjustedDataArray = new List<double>();

@@ -54,10 +54,7 @@ namespace NX_Session
                     eventCount++;
                 }
 
-                int sum;
-                sum = 0;
-
-                sum = lSampleCount.Sum();
+                int sum = lSampleCount.Sum();
 
                 // Integer division truncates, so a sum of 291 over 2 events gives 145.
                 meanSampleCount = eventCount > 0 ? sum / eventCount : 0;

@@ -183,7 +183,7 @@ namespace NX_Session
         /// Same chunk-and-stitch scheme as the corrected Doppler method, but it reads uncorrected
         /// Doppler speed.
         /// </summary>
-        public void NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(double originalSamplePeriod, double newSamplePeriod, out double[] yData_GNSS_Time_Interpolated, out double[] yData_GNSS_Vel_Interpolated)
+        public void NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(double originalSamplePeriod, double newSamplePeriod, out double[] xData_GNSS_Time_Interpolated, out double[] yData_GNSS_Vel_Interpolated)
         {
             double[] yDataSpeedArray = null;
             double[] xTimeTags = null;
@@ -316,7 +316,7 @@ namespace NX_Session
                 yValues_Completed.Add(K.yData_SplineInterpolated[k]);
             }
 
-            yData_GNSS_Time_Interpolated = xValues_Completed.ToArray();
+            xData_GNSS_Time_Interpolated = xValues_Completed.ToArray();
             yData_GNSS_Vel_Interpolated = yValues_Completed.ToArray();
 
         }
@@ -326,7 +326,7 @@ namespace NX_Session
         /// trimmed by idx4 on both sides. The first 25 input samples and any tail after the last
         /// full chunk are not returned.
         /// </summary>
-        public void Orig_NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(double originalSamplePeriod, double newSamplePeriod, ref double[] yData_GNSS_Time_Interpolated, ref double[] yData_GNSS_Vel_Interpolated)
+        public void Orig_NXGet_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread_PlusPost(double originalSamplePeriod, double newSamplePeriod, ref double[] xData_GNSS_Time_Interpolated, ref double[] yData_GNSS_Vel_Interpolated)
         {
             double[] yDataSpeedArray = null;
             double[] xTimeTags = null;
@@ -400,7 +400,7 @@ namespace NX_Session
                 }
             } //for
 
-            yData_GNSS_Time_Interpolated = xValues2.ToArray();
+            xData_GNSS_Time_Interpolated = xValues2.ToArray();
             yData_GNSS_Vel_Interpolated = yValues2.ToArray();
 
         }
@@ -410,7 +410,7 @@ namespace NX_Session
         /// start 599 apart, so each output chunk spans 599 input intervals and ends where the next
         /// begins.
         /// </summary>
-        public void Get_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread(double originalSamplePeriod, double newSamplePeriod, ref double[] yData_GNSS_Time_Interpolated, ref double[] yData_GNSS_Vel_Interpolated)
+        public void Get_GNSS_Vel_Acc_100HZ_CubicSpline_MultiThread(double originalSamplePeriod, double newSamplePeriod, ref double[] xData_GNSS_Time_Interpolated, ref double[] yData_GNSS_Vel_Interpolated)
         {
             double[] yDataSpeedArray = null;
             double[] xTimeTags = null;
@@ -500,7 +500,7 @@ namespace NX_Session
             } // for
 
 
-            yData_GNSS_Time_Interpolated = xValues.ToArray();
+            xData_GNSS_Time_Interpolated = xValues.ToArray();
             yData_GNSS_Vel_Interpolated = yValues.ToArray();
         }
 
@@ -509,7 +509,7 @@ namespace NX_Session
         /// sample is the next chunk's first, so (2000 - 1) * factor points tile the time axis
         /// without gaps.
         /// </summary>
-        public void Get_GNSS_Vel_Acc_100HZ_CubicSpline(double originalSamplePeriod, double newSamplePeriod, ref double[] yData_GNSS_Time_Interpolated, ref double[] yData_GNSS_Vel_Interpolated)
+        public void Get_GNSS_Vel_Acc_100HZ_CubicSpline(double originalSamplePeriod, double newSamplePeriod, ref double[] xData_GNSS_Time_Interpolated, ref double[] yData_GNSS_Vel_Interpolated)
         {
             double[] yDataSpeedArray = null;
             double[] xTimeTags = null;
@@ -560,7 +560,7 @@ namespace NX_Session
                 }
             }
 
-            yData_GNSS_Time_Interpolated = xValues.ToArray();
+            xData_GNSS_Time_Interpolated = xValues.ToArray();
             yData_GNSS_Vel_Interpolated = yValues.ToArray();
         }
 
@@ -710,8 +710,8 @@ namespace NX_Session
                 switch (baseMsg.nxMsgType)
                 {
                     case enNautilusMsgType.UBX_NAV_DOP:
-                        NX_MSG_UBX_NAV_DOP ubx_nav_att = baseMsg as NX_MSG_UBX_NAV_DOP;
-                        nxNAV_DOP_List.Add(ubx_nav_att);
+                        NX_MSG_UBX_NAV_DOP ubx_nav_dop = baseMsg as NX_MSG_UBX_NAV_DOP;
+                        nxNAV_DOP_List.Add(ubx_nav_dop);
 
                         break;
 
