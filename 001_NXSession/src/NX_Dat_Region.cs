@@ -1494,12 +1494,12 @@ namespace NX_Session
             int beforeTStartIndex = 0;
             nxSession.NX_FindClosestBefore(startTOWTime, pvtTOWArray, out beforeTStartIndex);
 
-            double meanValue1 = 0;
-            NX_Find_meanValue_AtStartTime_From_StatsMean(startTOWTime, pvtTOWArray, pvtLatArray, ref meanValue1);
-            double meanValue2 = 0;
-            NX_Find_meanValue_AtStartTime_From_StatsMean(startTOWTime, pvtTOWArray, pvtLonArray, ref meanValue2);
-            double meanValue3 = 0;
-            NX_Find_meanValue_AtStartTime_From_StatsMean(startTOWTime, pvtTOWArray, pvtHaeArray, ref meanValue3);
+            double meanLat = 0;
+            NX_Find_meanValue_AtStartTime_From_StatsMean(startTOWTime, pvtTOWArray, pvtLatArray, ref meanLat);
+            double meanLon = 0;
+            NX_Find_meanValue_AtStartTime_From_StatsMean(startTOWTime, pvtTOWArray, pvtLonArray, ref meanLon);
+            double meanHae = 0;
+            NX_Find_meanValue_AtStartTime_From_StatsMean(startTOWTime, pvtTOWArray, pvtHaeArray, ref meanHae);
 
             // Build look ahead distance TOW_List Array with index to a pre-computed distance
             List<TimeDistanceItem> TOW_List = new List<TimeDistanceItem>();
@@ -1507,20 +1507,20 @@ namespace NX_Session
             int afterFinishTOWIndex = -1;
             for (int i= beforeTStartIndex; i < dataArrayLen; i++)
             {
-                double a = pvtLatArray[i];
-                double b = pvtLonArray[i];
-                double c = pvtHaeArray[i];
+                double lat = pvtLatArray[i];
+                double lon = pvtLonArray[i];
+                double hae = pvtHaeArray[i];
 
                 // The current sample's latitude and longitude are paired with the start's mean
                 // height rather than the sample's own height. Height changes therefore do not add
                 // to this distance, here or in the post-finish loop below.
-                double distance = ecef_Converter.NX_GetDistance(meanValue1, meanValue2, meanValue3, a, b, meanValue3);
+                double distance = ecef_Converter.NX_GetDistance(meanLat, meanLon, meanHae, lat, lon, meanHae);
                 double timeX = pvtTOWArray[i];
                 double elapsedTime = timeX - startTOWTime;
 
                 TOW_List.Add(new TimeDistanceItem()
                 {
-                    towTime = timeX, distance = distance, elapsedTime = elapsedTime, lat=a, lon=b, alt=meanValue3
+                    towTime = timeX, distance = distance, elapsedTime = elapsedTime, lat=lat, lon=lon, alt=meanHae
                 });
 
                 // A synthetic StartTime entry with zero distance is added right after the first
@@ -1558,24 +1558,23 @@ namespace NX_Session
             // sample, it is the synthetic StartTime entry, whose time is the start time and whose
             // distance is zero.
             var before = TOW_List[beforeTOWFinsishIdx];
-            var ddX1 = before.towTime;
+            var towTimeBefore = before.towTime;
             var after = TOW_List[afterFinishTOWIndex];
-            var ddX2 = after.towTime;
-            var ddXElapsed = ddX2 - startTOWTime;
+            var towTimeAfter = after.towTime;
+            var elapsedTowTimeAfter = towTimeAfter - startTOWTime;
 
-            var dderivX1 = before.distance;
-            var dis = reference_distance - dderivX1; // 355 - 350 = 5;
-            var dddX2 = TOW_List[afterFinishTOWIndex].distance;
-            var dddX1 = TOW_List[beforeTOWFinsishIdx].distance;
-            var ddd = dddX2 - dddX1;    // 360 - 350 = 10
-            var fract = dis / ddd;  // 5 / 10 = 0.5
+            var distBefore = before.distance;
+            var sampleDistance = reference_distance - distBefore; // 355 - 350 = 5;
+            var distAfter = TOW_List[afterFinishTOWIndex].distance;
+            var diffDist = distAfter - distBefore;    // 360 - 350 = 10
+            var fract = sampleDistance / diffDist;  // 5 / 10 = 0.5
 
             // The finish mark is interpolated linearly between the two samples that bracket the
             // reference distance, over their own time gap.
             // Worked numbers: the before sample is at 30.0 s and 350 m, the after sample is at
             // 30.05 s and 360 m, and the reference is 355 m. Then fract is 0.5, and the mark is
             // 0.5 * 0.05 + 30.0 = 30.025 s.
-            finish_time_mark = (fract * (ddX2 - ddX1) + ddX1);
+            finish_time_mark = (fract * (towTimeAfter - towTimeBefore) + towTimeBefore);
             var finish_time_markElapsedTime = finish_time_mark - startTOWTime;
 
             // Inserting at Count - 1 places the FinishTime entry between the before and after
@@ -1590,21 +1589,21 @@ namespace NX_Session
 
             #region Populate Post Finish Area  
             int afterTOW_Finish_Idx = 0;
-            nxSession.NX_FindClosestAfter(ddX2 , pvtTOWArray, out afterTOW_Finish_Idx);
+            nxSession.NX_FindClosestAfter(towTimeAfter , pvtTOWArray, out afterTOW_Finish_Idx);
 
             int LA_entTimeIdxOut = 0;
-            nxSession.NX_FindClosest(ddX2 + SStartTOWPadding, pvtTOWArray, out LA_entTimeIdxOut);
+            nxSession.NX_FindClosest(towTimeAfter + SStartTOWPadding, pvtTOWArray, out LA_entTimeIdxOut);
 
             // Samples start one past the first sample after the crossing time and stop short of
             // the sample closest to one second later. Only towTime, elapsedTime and distance are
             // set on these entries.
             for (int i = afterTOW_Finish_Idx + 1; i < LA_entTimeIdxOut; i++)
             {
-                var tempX1 = pvtLatArray[i];
-                var tempX2 = pvtLonArray[i];
-                var tempX3 = pvtHaeArray[i];
+                var lat = pvtLatArray[i];
+                var lon = pvtLonArray[i];
+                var hae = pvtHaeArray[i];
 
-                double distance = ecef_Converter.NX_GetDistance(meanValue1, meanValue2, meanValue3, tempX1, tempX2, meanValue3);
+                double distance = ecef_Converter.NX_GetDistance(meanLat, meanLon, meanHae, lat, lon, meanHae);
 
                 TOW_List.Add(new TimeDistanceItem()
                 {

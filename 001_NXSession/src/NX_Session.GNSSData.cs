@@ -745,8 +745,6 @@ namespace NX_Session
                 // ` THEN YOU CAN RESAMPLE AT A LATER STAGE IF YOU MUST...
             }
 
-            double[] xData_GNSS_Lat_RAW = yData_GNSS_Lat_RAW;
-            double[] xData_GNSS_Lon_RAW = yData_GNSS_Lon_RAW;
 
             // USE A WINDOW OF 2 SECONDS BEFORE THE BEGIN TIME.
             //
@@ -868,8 +866,6 @@ namespace NX_Session
             Ellipsoid reference = Ellipsoid.WGS84;
             int count = yData_GNSS_Lat_RAW.Length;
 
-            double[] xData_GNSS_Lat_RAW = yData_GNSS_Lat_RAW;
-            double[] xData_GNSS_Lon_RAW = yData_GNSS_Lon_RAW;
 
 
             int obs_TOW = 0;
@@ -897,12 +893,12 @@ namespace NX_Session
             // Every sample is processed, whatever towEnd is.
             for (int x = 1; x < yData_GNSS_Lon_RAW.Length; x++)
             {
-                north = xData_GNSS_Lat_RAW[x] - initialLat >= 0.0 ? 1 : -1;
-                east = xData_GNSS_Lon_RAW[x] - initialLon >= 0.0 ? 1 : -1;
+                north = yData_GNSS_Lat_RAW[x] - initialLat >= 0.0 ? 1 : -1;
+                east = yData_GNSS_Lon_RAW[x] - initialLon >= 0.0 ? 1 : -1;
 
                 // CHANGE VINCENTY DUE TO NEW NUGET.
                 //
-                GlobalCoordinates globalCoordinates_CurrentLocation = new GlobalCoordinates(Angle.FromDegrees(xData_GNSS_Lat_RAW[x]), Angle.FromDegrees(xData_GNSS_Lon_RAW[x]));
+                GlobalCoordinates globalCoordinates_CurrentLocation = new GlobalCoordinates(Angle.FromDegrees(yData_GNSS_Lat_RAW[x]), Angle.FromDegrees(yData_GNSS_Lon_RAW[x]));
                 GeodeticCurve geodeticCurveElipsoidal = geo.CalculateGeodeticCurve(reference, globalCoordinates_OriginLocation, globalCoordinates_CurrentLocation);
                 double geodesicDistanceElipsoidal = geodeticCurveElipsoidal.EllipsoidalDistanceMeters;
 
@@ -916,7 +912,7 @@ namespace NX_Session
                 // WHOLE X_AXIS/EAST/WEST VECTOR POSITION...
                 // FOR THIS WE SET THE y axis AS THE INITIAL LAT VALUE... O2X AXIS ORIGIN TO X_AXIS ALONG  THE INITIAL LAT!!
                 //
-                GlobalCoordinates globalCoordinates_CurrentLocation_O2XAxis = new GlobalCoordinates(Angle.FromDegrees(initialLat), Angle.FromDegrees(xData_GNSS_Lon_RAW[x]));
+                GlobalCoordinates globalCoordinates_CurrentLocation_O2XAxis = new GlobalCoordinates(Angle.FromDegrees(initialLat), Angle.FromDegrees(yData_GNSS_Lon_RAW[x]));
                 geodeticCurveElipsoidal = geo.CalculateGeodeticCurve(reference, globalCoordinates_OriginLocation, globalCoordinates_CurrentLocation_O2XAxis);
                 geodesicDistanceElipsoidal = geodeticCurveElipsoidal.EllipsoidalDistanceMeters;
 
@@ -931,7 +927,7 @@ namespace NX_Session
                 // WHOLE Y_AXIS/NORTH/SOUTH VECTOR POSITION...
                 // FOR THIS WE SET THE x axis AS THE INITIAL LON VALUE... O2Y AXIS ORIGIN TO Y_AXIS ALONG  THE INITIAL LON!!
                 //
-                GlobalCoordinates globalCoordinates_CurrentLocation_O2YAxis = new GlobalCoordinates(Angle.FromDegrees(xData_GNSS_Lat_RAW[x]), Angle.FromDegrees(initialLon));
+                GlobalCoordinates globalCoordinates_CurrentLocation_O2YAxis = new GlobalCoordinates(Angle.FromDegrees(yData_GNSS_Lat_RAW[x]), Angle.FromDegrees(initialLon));
                 geodeticCurveElipsoidal = geo.CalculateGeodeticCurve(reference, globalCoordinates_OriginLocation, globalCoordinates_CurrentLocation_O2YAxis);
                 geodesicDistanceElipsoidal = geodeticCurveElipsoidal.EllipsoidalDistanceMeters;
 
