@@ -591,7 +591,6 @@ namespace NX_Session
             int idxAfter = -1;
             for (int x = beginOneSecondIdx; x < totalSampleCount; x++)
             {
-                double altitude = haeArray[x];
                 double Lat = pvtLatArray[x];
                 double Lon = pvtLonArray[x];
                 // Both ends use originAltitude, so height changes do not add to the distance to
@@ -670,7 +669,6 @@ namespace NX_Session
 
             for (int x = endSeedIdx_1 + 1; x < endSeedIdx_2; x++)
             {
-                double altitude = haeArray[x];
                 double Lat = pvtLatArray[x];
                 double Lon = pvtLonArray[x];
                 double xyDistance = NX_GNSS_ECEF_HIGH.NX_GetDistance(originLAT, originLON, originAltitude, Lat, Lon, originAltitude);

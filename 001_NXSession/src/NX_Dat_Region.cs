@@ -357,8 +357,7 @@ namespace NX_Session
             {
                 foreach (string st in csvItemsList)
                 {
-                    string tl = st;
-                    sw.WriteLine(tl);
+                    sw.WriteLine(st);
                 }
             }
         }
@@ -955,14 +954,13 @@ namespace NX_Session
                 // at the end.
                 if (tow >= region_time_Begin && tow <= region_time_End)
                 {
-                    double towOut = tow;
                     var hDOP_Roundoff = Math.Round(DOP_List[i].hDOP, 3);
                     var pDOP_Roundoff = Math.Round(DOP_List[i].pDOP, 3);
                     var vDOP_Roundoff = Math.Round(DOP_List[i].vDOP, 3);
 
                     csvItemsList.Add(string.Format(
                         "{0}{1}{2}{3}{4}{5}{6}{7}{8}",
-                        iTOW_idx, nx_Delimiter, towOut, nx_Delimiter, pDOP_Roundoff, nx_Delimiter,
+                        iTOW_idx, nx_Delimiter, tow, nx_Delimiter, pDOP_Roundoff, nx_Delimiter,
                         hDOP_Roundoff, nx_Delimiter, vDOP_Roundoff));
                     iTOW_idx++;
                 }
@@ -1117,8 +1115,7 @@ namespace NX_Session
             {
                 foreach (string st in csvItemsList)
                 {
-                    string tl = st;
-                    sw.WriteLine(tl);
+                    sw.WriteLine(st);
                 }
             }
           // The returned path equals the one passed out through _filenamePath.
@@ -1348,14 +1345,13 @@ namespace NX_Session
                 double tow = DOP_List[i].iTOW / 1000.00;
                 if (tow >= timeStart && tow <= timeEnd)
                 {
-                    double towOut = tow;
                     var hDOP_Roundoff = Math.Round(DOP_List[i].hDOP, 3);
                     var pDOP_Roundoff = Math.Round(DOP_List[i].pDOP, 3);
                     var vDOP_Roundoff = Math.Round(DOP_List[i].vDOP, 3);
 
                     csvItemsList.Add(string.Format(
                         "{0}{1}{2}{3}{4}{5}{6}{7}{8}",
-                        iTOW_idx, nx_Delimiter, towOut, nx_Delimiter, pDOP_Roundoff, nx_Delimiter,
+                        iTOW_idx, nx_Delimiter, tow, nx_Delimiter, pDOP_Roundoff, nx_Delimiter,
                         hDOP_Roundoff, nx_Delimiter, vDOP_Roundoff));
                     iTOW_idx++;
                 }

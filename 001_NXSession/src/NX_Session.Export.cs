@@ -656,14 +656,13 @@ namespace NX_Session
                 // included.
                 if (tow >= timeStart && tow <= timeEnd)
                 {
-                    double timeOfWeek = tow;
                     double hDOP = Math.Round(msgDOP_List[idx].hDOP, 3);
                     double pDOP = Math.Round(msgDOP_List[idx].pDOP, 3);
                     double vDOP = Math.Round(msgDOP_List[idx].vDOP, 3);
 
                     // Unlike the other sections, DOP values are written with default number
                     // formatting and no fixed decimals.
-                    csvItemsList.Add(string.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}", number, nx_Delimiter, timeOfWeek, nx_Delimiter, pDOP, nx_Delimiter, hDOP, nx_Delimiter, vDOP));
+                    csvItemsList.Add(string.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}", number, nx_Delimiter, tow, nx_Delimiter, pDOP, nx_Delimiter, hDOP, nx_Delimiter, vDOP));
                     number++;
                 }
             }
@@ -677,8 +676,6 @@ namespace NX_Session
         #region NX Loader Boutique Routines
         private bool NX_BuildList_From_Array(double[] dataArray, ref List<double> dataList, int idxStart, int idxEnd)
         {
-            bool isValid = false;
-
             dataList = new List<double>();
             // Copies the half-open range [idxStart, idxEnd). For example, a start of 2 and an end
             // of 5 copy three values.
@@ -686,7 +683,7 @@ namespace NX_Session
             {
                 dataList.Add(dataArray[idx]);
             }
-            return isValid;
+            return false;
         }
 
 
@@ -696,8 +693,6 @@ namespace NX_Session
         /// </summary>
         private bool NX_BuildArray_From_Array(double[] fromDataArray, ref double[] toDataArray, int idxStart, int idxEnd)
         {
-            bool isValid = true;
-
             List<double> gnssLst = new List<double>();
             for (int idx = idxStart; idx < idxEnd; idx++)
             {
@@ -705,7 +700,7 @@ namespace NX_Session
             }
 
             toDataArray = gnssLst.ToArray();
-            return isValid;
+            return true;
         }
         #endregion NX Loader Boutique Routines
 

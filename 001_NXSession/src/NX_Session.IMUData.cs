@@ -683,11 +683,8 @@ namespace NX_Session
                 NX_FindClosest_ESP32_GNSS_SYNC_MSG(nxTemp.espMilliS, ref idx);
                 NX_MSG_TMS_REF nxRef = nxGNSS_TimeStamp_SYNC_MsgList[idx];
 
-                uint nItow = 0;
-
                 // Maps the logger millisecond counter to satellite time through the nearest sync
-                // pair: offset from the reference pulse plus that pulse's time of week. nItow is
-                // not used.
+                // pair: offset from the reference pulse plus that pulse's time of week.
                 nxTemp.tsTOW = nxTemp.espMilliS - nxRef.tsESP_PPS_ZeroRef + nxRef.tsUBX_TOW_ZeroRef;
             }
         }

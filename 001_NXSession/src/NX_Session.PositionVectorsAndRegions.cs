@@ -76,7 +76,6 @@ namespace NX_Session
          xAxisPositionVector_EastWest_List.Add(0.0);
          PositionVector_FromOrigin_ToLocation_List.Add(0.0);
 
-         int dbg = yData_GNSS_Lat_RAW.Length;
 
          double[] arrLAT = yData_GNSS_Lat_RAW;
          double[] arrLON = yData_GNSS_Lon_RAW;
